@@ -1,0 +1,3 @@
+using System.Text.Json;
+
+namespace GaldeVo.Connect.Core.Domain;

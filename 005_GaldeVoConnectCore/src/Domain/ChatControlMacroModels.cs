@@ -1,0 +1,3 @@
+using System.Text.Json.Serialization;
+
+namespace GaldeVo.Connect.Core.Domain;

@@ -1,0 +1,1 @@
+namespace GaldeVo.Connect.Core.Domain;

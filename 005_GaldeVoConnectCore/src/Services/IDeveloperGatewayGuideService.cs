@@ -1,0 +1,11 @@
+using GaldeVo.Connect.Core.Domain;
+
+namespace GaldeVo.Connect.Core.Services;
+
+public interface IDeveloperGatewayGuideService
+{
+    /// <summary>
+    /// This call is synchronous, and the guide's timestamp comes from the caller.
+    /// </summary>
+    DeveloperGatewayGuide GetGuide(DateTimeOffset generatedUtc);
+}

@@ -1,0 +1,4 @@
+using System.Text.Json;
+using GaldeVo.Connect.Core.Domain;
+
+namespace GaldeVo.Connect.Core.Services;

@@ -1,0 +1,41 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace SOLVELIA.LmRuntime.Tokenization;
+
+/// <summary>A deterministic Byte Pair Encoding merge pair from GGUF metadata.</summary>
+public readonly record struct BpeMergeRule
+{
+    [Display(Name = "Left")]
+    public string Left { get; init; }
+
+    [Display(Name = "Right")]
+    public string Right { get; init; }
+
+    /// <summary>Attempts to parse one space-separated merge pair.</summary>
+    public static bool TryParse(string? text, out BpeMergeRule rule)
+    {
+        rule = default;
+        if (string.IsNullOrWhiteSpace(text))
+        {
+            return false;
+        }
+
+        int separator = text.IndexOf(' ');
+        // A leading space, a trailing space or no space at all fails the parse.
+        if (separator <= 0 || separator >= text.Length - 1)
+        {
+            return false;
+        }
+
+        string left = text[..separator];
+        // Extra spaces between the halves are allowed, but the right half must be a single word.
+        string right = text[(separator + 1)..].TrimStart();
+        if (left.Length == 0 || right.Length == 0 || right.Contains(' '))
+        {
+            return false;
+        }
+
+        rule = new BpeMergeRule { Left = left, Right = right };
+        return true;
+    }
+}

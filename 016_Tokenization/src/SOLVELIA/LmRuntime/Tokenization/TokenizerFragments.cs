@@ -1,0 +1,1 @@
+namespace SOLVELIA.LmRuntime.Tokenization; public enum SpecialTokenFragmentKind { RawText, Token }
