@@ -3,9 +3,9 @@ namespace SOLVELIA.LmRuntime.Gguf;
 public enum GgufByteOrder
 {
     /// <summary>
-    /// Auto leaves the byte order to be decided elsewhere rather than naming one.
+    /// Unknown leaves the byte order to be decided elsewhere rather than naming one.
     /// </summary>
-    Auto,
+    Unknown,
     LittleEndian,
     BigEndian
 }
