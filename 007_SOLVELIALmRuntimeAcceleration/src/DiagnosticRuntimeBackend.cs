@@ -10,31 +10,31 @@ public abstract class DiagnosticRuntimeBackend : IRuntimeBackend
     /// <summary>
     /// Initializes a new instance of the <see cref="DiagnosticRuntimeBackend"/> class.
     /// </summary>
-    /// <param name="id">Stable backend identifier.</param>
+    /// <param name="backendId">Stable backend identifier.</param>
     /// <param name="kind">Backend kind.</param>
     /// <param name="displayName">Operator-visible backend name.</param>
-    /// <param name="backendApiName">Backend API name.</param>
-    /// <param name="runtimeIdentifiers">Runtime identifiers that may include native assets.</param>
+    /// <param name="executionTarget">Backend API name.</param>
+    /// <param name="supportedRuntimeIdentifiers">Runtime identifiers that may include native assets.</param>
     /// <param name="diagnostics">Static package diagnostics.</param>
     /// <param name="nativeGenerationPackageLanes">Optional native generation package-lane contracts.</param>
     protected DiagnosticRuntimeBackend(
-        string id,
+        string backendId,
         RuntimeBackendKind kind,
         string displayName,
-        string backendApiName,
-        IEnumerable<string> runtimeIdentifiers,
+        string executionTarget,
+        IEnumerable<string> supportedRuntimeIdentifiers,
         IEnumerable<string> diagnostics,
         IEnumerable<NativeGenerationPackageLaneContract>? nativeGenerationPackageLanes = null)
     {
         // Id, DisplayName and the API name are rejected when null or whitespace, so every
         // diagnostic string built from them later names a real value.
-        Id = RequiredText(id, nameof(id));
+        Id = RequiredText(backendId, nameof(backendId));
         Kind = kind;
         DisplayName = RequiredText(displayName, nameof(displayName));
         // The checked API name is kept in a local because it feeds both the capability record and
         // the readiness requirement text.
-        var normalizedBackendApiName = RequiredText(backendApiName, nameof(backendApiName));
-        ArgumentNullException.ThrowIfNull(runtimeIdentifiers);
+        var normalizedBackendApiName = RequiredText(executionTarget, nameof(executionTarget));
+        ArgumentNullException.ThrowIfNull(supportedRuntimeIdentifiers);
         ArgumentNullException.ThrowIfNull(diagnostics);
         // The capability flags are fixed claims about what the backend would support. They are not
         // detected, and ProbeAsync still reports the backend unavailable.
@@ -54,7 +54,7 @@ public abstract class DiagnosticRuntimeBackend : IRuntimeBackend
         };
         // Null, empty and whitespace entries are dropped without error, so an empty input sequence
         // leaves an empty list rather than failing.
-        Capabilities.RuntimeIdentifiers.AddRange(runtimeIdentifiers.Where(value => !string.IsNullOrWhiteSpace(value)));
+        Capabilities.RuntimeIdentifiers.AddRange(supportedRuntimeIdentifiers.Where(value => !string.IsNullOrWhiteSpace(value)));
         Capabilities.Diagnostics.AddRange(diagnostics.Where(value => !string.IsNullOrWhiteSpace(value)));
         // The readiness requirements are derived from the API name alone. Every backend therefore
         // lists the same seven requirements with its own name substituted.

@@ -128,10 +128,10 @@ public sealed class NativeGenerationPackageLaneContract
     /// <param name="packageVersion">Future NuGet package version.</param>
     /// <param name="runtimeIdentifier">Lane runtime identifier.</param>
     /// <param name="backendId">Owning backend id.</param>
-    /// <param name="backendApiName">Represented backend API name.</param>
-    /// <param name="generationBinaryFileName">Primary native generation binary file name.</param>
-    /// <param name="requiredFor">Current readiness requirement that needs this lane.</param>
-    /// <param name="requiredEvidence">Ordered evidence requirements.</param>
+    /// <param name="executionTarget">Represented backend API name.</param>
+    /// <param name="binaryFileName">Primary native generation binary file name.</param>
+    /// <param name="requirementReason">Current readiness requirement that needs this lane.</param>
+    /// <param name="diagnostics">Ordered evidence requirements.</param>
     /// <param name="nativeAssetPackagePath">Package-relative native asset directory.</param>
     /// <param name="requiredDevice">Optional device requirement; omit when the lane records none.</param>
     /// <returns>An unready package-lane contract.</returns>
@@ -140,23 +140,23 @@ public sealed class NativeGenerationPackageLaneContract
         string packageVersion,
         string runtimeIdentifier,
         string backendId,
-        string backendApiName,
-        string generationBinaryFileName,
-        string requiredFor,
-        IEnumerable<string> requiredEvidence,
+        string executionTarget,
+        string binaryFileName,
+        string requirementReason,
+        IEnumerable<string> diagnostics,
         string nativeAssetPackagePath = "runtimes/win-x64/native/",
         NativeGenerationRequiredDevice? requiredDevice = null)
     {
         // The evidence sequence is checked before the text arguments, so a null sequence is
         // reported first.
-        ArgumentNullException.ThrowIfNull(requiredEvidence);
+        ArgumentNullException.ThrowIfNull(diagnostics);
         var normalizedPackageId = RequiredText(packageId, nameof(packageId));
         var normalizedPackageVersion = RequiredText(packageVersion, nameof(packageVersion));
         var normalizedRuntimeIdentifier = RequiredText(runtimeIdentifier, nameof(runtimeIdentifier));
         var normalizedBackendId = RequiredText(backendId, nameof(backendId));
-        var normalizedBackendApiName = RequiredText(backendApiName, nameof(backendApiName));
-        var normalizedBinaryFile = RequiredText(generationBinaryFileName, nameof(generationBinaryFileName));
-        var normalizedRequiredFor = RequiredText(requiredFor, nameof(requiredFor));
+        var normalizedBackendApiName = RequiredText(executionTarget, nameof(executionTarget));
+        var normalizedBinaryFile = RequiredText(binaryFileName, nameof(binaryFileName));
+        var normalizedRequiredFor = RequiredText(requirementReason, nameof(requirementReason));
         // The default path is also validated, so an explicitly passed whitespace path throws just
         // like the other required text.
         var normalizedNativeAssetPackagePath = RequiredText(nativeAssetPackagePath, nameof(nativeAssetPackagePath));
@@ -179,7 +179,7 @@ public sealed class NativeGenerationPackageLaneContract
             AuthorityBoundary = NativeGenerationAuthorityBoundary.Closed()
         };
         // Blank evidence entries are dropped, and the order of the remaining entries is kept.
-        contract.RequiredEvidence.AddRange(requiredEvidence.Where(value => !string.IsNullOrWhiteSpace(value)));
+        contract.RequiredEvidence.AddRange(diagnostics.Where(value => !string.IsNullOrWhiteSpace(value)));
         return contract;
     }
 

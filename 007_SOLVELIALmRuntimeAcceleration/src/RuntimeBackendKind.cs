@@ -4,7 +4,7 @@ public enum RuntimeBackendKind
 {
     CpuManaged,
 
-    Cuda,
+    Accelerated,
     DirectML,
     Vulkan,
     Rocm,
