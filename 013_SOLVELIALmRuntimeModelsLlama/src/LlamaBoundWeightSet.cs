@@ -45,7 +45,7 @@ public sealed class LlamaBoundWeightSet
                 BlockIndex = binding.Requirement.BlockIndex,
                 Binding = binding,
                 View = view,
-                StorageMode = binding.IsAlias ? LlamaWeightStorageMode.AliasedQuantized : LlamaWeightStorageMode.QuantizedMapped
+                StorageMode = binding.IsAlias ? LlamaWeightStorageMode.Alias : LlamaWeightStorageMode.Mapped
             });
         }
 

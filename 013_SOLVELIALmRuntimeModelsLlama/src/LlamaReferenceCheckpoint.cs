@@ -208,6 +208,115 @@ public static partial class LlamaSessionArtifactSerializer
         return Deserialize(File.ReadAllBytes(Path.GetFullPath(path)), maximumByteCount);
     }
 
+    /// <summary>Parses a sealed artifact after checking its size limit and SHA-256 seal.</summary>
+    /// <param name="bytes">Sealed artifact bytes.</param>
+    /// <param name="maximumByteCount">Maximum byte count.</param>
+    public static LlamaSessionArtifact Deserialize(ReadOnlySpan<byte> bytes, int maximumByteCount = 536870912)
+    {
+        if (maximumByteCount <= 32)
+        {
+            throw new ArgumentOutOfRangeException(nameof(maximumByteCount));
+        }
+        if (bytes.Length > maximumByteCount)
+        {
+            throw new InvalidDataException($"Complete session artifact exceeds the configured {maximumByteCount} byte limit.");
+        }
+        EnsureAvailable(bytes, 0, Magic.Length + 32);
+        ReadOnlySpan<byte> payload = bytes[..^32];
+        Span<byte> seal = stackalloc byte[32];
+        SHA256.HashData(payload, seal);
+        if (!seal.SequenceEqual(bytes[^32..]))
+        {
+            throw new InvalidDataException("Complete session artifact seal does not match its content.");
+        }
+        if (!payload.StartsWith(Magic))
+        {
+            throw new InvalidDataException("Complete session artifact magic is invalid.");
+        }
+
+        // Fields are read in the exact order Serialize writes them.
+        int offset = Magic.Length;
+        int schemaVersion = ReadInt32(payload, ref offset);
+        if (schemaVersion != SchemaVersion)
+        {
+            throw new InvalidDataException($"Unsupported complete session schema version {schemaVersion}.");
+        }
+        string packageVersion = ReadString(payload, ref offset, "package version");
+        string minimumCompatible = ReadString(payload, ref offset, "minimum compatible package version");
+        string maximumCompatible = ReadString(payload, ref offset, "maximum compatible package version");
+        string modelSha256 = ReadString(payload, ref offset, "model SHA-256");
+        string configurationFingerprint = ReadString(payload, ref offset, "configuration fingerprint");
+        string tokenizerFingerprint = ReadString(payload, ref offset, "tokenizer fingerprint");
+        string cacheLayoutFingerprint = ReadString(payload, ref offset, "cache layout fingerprint");
+        string samplerMode = ReadString(payload, ref offset, "sampler mode");
+        string claimStatus = ReadString(payload, ref offset, "claim status");
+        var generatedUtc = DateTimeOffset.FromUnixTimeMilliseconds(ReadInt64(payload, ref offset));
+        int endOfSequence = ReadInt32(payload, ref offset);
+        var stopTokenIds = new int[ReadBoundedCount(payload, ref offset, payload.Length / sizeof(int), "stop token count")];
+        for (int index = 0; index < stopTokenIds.Length; index++)
+        {
+            stopTokenIds[index] = ReadInt32(payload, ref offset);
+        }
+        int position = ReadInt32(payload, ref offset);
+        var tokenHistory = new int[ReadBoundedCount(payload, ref offset, payload.Length / sizeof(int), "token history count")];
+        for (int index = 0; index < tokenHistory.Length; index++)
+        {
+            tokenHistory[index] = ReadInt32(payload, ref offset);
+        }
+        var lastLogits = new float[ReadBoundedCount(payload, ref offset, payload.Length / sizeof(float), "logit count")];
+        for (int index = 0; index < lastLogits.Length; index++)
+        {
+            lastLogits[index] = BitConverter.Int32BitsToSingle(ReadInt32(payload, ref offset));
+            if (!float.IsFinite(lastLogits[index]))
+            {
+                throw new InvalidDataException("Complete session state contains a non-finite logit.");
+            }
+        }
+        int cacheLength = ReadBoundedCount(payload, ref offset, payload.Length, "cache length");
+        EnsureAvailable(payload, offset, cacheLength);
+        ReferenceKvPortableSnapshot cache = ReferenceKvCacheSerializer.Deserialize(payload.Slice(offset, cacheLength), maximumByteCount);
+        offset += cacheLength;
+        if (offset != payload.Length)
+        {
+            throw new InvalidDataException("Complete session artifact has trailing bytes.");
+        }
+        // The embedded cache was written with the artifact's model digest and layout, so any other
+        // pair means the two parts do not belong together.
+        if (!string.Equals(cache.ModelArtifactFingerprint, modelSha256, StringComparison.Ordinal) ||
+            !string.Equals(cache.CacheLayoutFingerprint, cacheLayoutFingerprint, StringComparison.Ordinal))
+        {
+            throw new InvalidDataException("Complete session cache does not match the artifact model or cache layout.");
+        }
+
+        var snapshot = new LlamaReferenceSessionSnapshot
+        {
+            Position = position,
+            TokenHistory = tokenHistory,
+            LastLogits = lastLogits,
+            KeyValueCache = cache.Snapshot
+        };
+        ValidateSnapshot(snapshot);
+
+        return new LlamaSessionArtifact
+        {
+            EndOfSequenceTokenId = endOfSequence == -1 ? null : endOfSequence,
+            SchemaVersion = schemaVersion,
+            PackageVersion = packageVersion,
+            MinimumCompatiblePackageVersion = minimumCompatible,
+            MaximumCompatiblePackageVersion = maximumCompatible,
+            ModelSha256 = modelSha256,
+            ConfigurationFingerprint = configurationFingerprint,
+            TokenizerFingerprint = tokenizerFingerprint,
+            CacheLayoutFingerprint = cacheLayoutFingerprint,
+            SamplerMode = samplerMode,
+            StopTokenIds = stopTokenIds,
+            GeneratedUtc = generatedUtc,
+            ClaimStatus = claimStatus,
+            ContentSha256 = Convert.ToHexString(seal).ToLowerInvariant(),
+            Snapshot = snapshot
+        };
+    }
+
     private static void ValidateOptions(LlamaSessionPersistenceOptions options)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(options.PackageVersion);

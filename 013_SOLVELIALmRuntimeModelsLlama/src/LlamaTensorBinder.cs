@@ -444,11 +444,11 @@ public sealed class LlamaTensorBinder
             AbsoluteOffset = descriptor.AbsoluteOffset,
             DataType = traits!.DataType,
             StorageKind = isAlias
-                ? TensorBindingStorageKind.AliasView
-                : TensorBindingStorageKind.MappedWeightSource,
+                ? TensorBindingStorageKind.Alias
+                : TensorBindingStorageKind.MemoryMappedFile,
             Ownership = isAlias
-                ? TensorBindingOwnership.SharedAlias
-                : TensorBindingOwnership.ModelOwnedMapping,
+                ? TensorBindingOwnership.BorrowedAlias
+                : TensorBindingOwnership.BorrowedModelStorage,
             IsAlias = isAlias
         });
     }

@@ -13,7 +13,7 @@ public sealed class MappedFloat16VectorSource : IReadOnlyVectorSource
     {
         _view = view ?? throw new ArgumentNullException(nameof(view));
         // Validates that the view holds a Float16 vector and yields its element count.
-        Length = MappedScalarSourceValidation.ValidateVector(view, GgmlTensorType.Float16);
+        Length = MappedScalarSourceValidation.ValidateVector(view, GgmlTensorType.F16);
         StorageDiagnostics = MappedSourceValidation.Diagnostics(view, false);
     }
 
@@ -24,7 +24,7 @@ public sealed class MappedFloat16VectorSource : IReadOnlyVectorSource
     public TensorDataType DataType => TensorDataType.Float16;
 
     [Display(Name = "Storage Type")]
-    public GgmlTensorType StorageType => GgmlTensorType.Float16;
+    public GgmlTensorType StorageType => GgmlTensorType.F16;
 
     [Display(Name = "Storage Diagnostics")]
     public WeightSourceStorageDiagnostics StorageDiagnostics { get; }
@@ -37,6 +37,6 @@ public sealed class MappedFloat16VectorSource : IReadOnlyVectorSource
             _view.GetSpan(),
             destination[..Length],
             _view.ByteOrder,
-            allowConversion: false);
+            isBFloat16: false);
     }
 }

@@ -15,7 +15,7 @@ public sealed class MappedBFloat16VectorSource : IReadOnlyVectorSource
     private readonly MappedTensorView _view;
     public MappedBFloat16VectorSource(MappedTensorView view) { _view=view??throw new ArgumentNullException(nameof(view)); Length=MappedScalarSourceValidation.ValidateVector(view,GgmlTensorType.BF16); StorageDiagnostics=MappedSourceValidation.Diagnostics(view,false); }
     [Display(Name="Length")] public int Length { get; }
-    [Display(Name="Data Type")] public TensorDataType DataType => TensorDataType.BF16;
+    [Display(Name="Data Type")] public TensorDataType DataType => TensorDataType.BFloat16;
     [Display(Name="Storage Type")] public GgmlTensorType StorageType => GgmlTensorType.BF16;
     [Display(Name="Storage Diagnostics")] public WeightSourceStorageDiagnostics StorageDiagnostics { get; }
     /// <summary>
@@ -40,7 +40,7 @@ public sealed class MappedFloat16MatrixSource : IReadOnlyMatrixSource
     public MappedFloat16MatrixSource(MappedTensorView view) { _view=view??throw new ArgumentNullException(nameof(view)); (RowCount,ColumnCount)=MappedSourceValidation.ValidateMatrix(view,GgmlTensorType.F16); _rowByteCount=checked(ColumnCount*2); StorageDiagnostics=MappedSourceValidation.Diagnostics(view,false); }
     [Display(Name="Row Count")] public int RowCount { get; }
     [Display(Name="Column Count")] public int ColumnCount { get; }
-    [Display(Name="Data Type")] public TensorDataType DataType => TensorDataType.F16;
+    [Display(Name="Data Type")] public TensorDataType DataType => TensorDataType.Float16;
     [Display(Name="Storage Type")] public GgmlTensorType StorageType => GgmlTensorType.F16;
     [Display(Name="Storage Diagnostics")] public WeightSourceStorageDiagnostics StorageDiagnostics { get; }
     /// <summary>
@@ -58,7 +58,7 @@ public sealed class MappedBFloat16MatrixSource : IReadOnlyMatrixSource
     public MappedBFloat16MatrixSource(MappedTensorView view) { _view=view??throw new ArgumentNullException(nameof(view)); (RowCount,ColumnCount)=MappedSourceValidation.ValidateMatrix(view,GgmlTensorType.BF16); _rowByteCount=checked(ColumnCount*2); StorageDiagnostics=MappedSourceValidation.Diagnostics(view,false); }
     [Display(Name="Row Count")] public int RowCount { get; }
     [Display(Name="Column Count")] public int ColumnCount { get; }
-    [Display(Name="Data Type")] public TensorDataType DataType => TensorDataType.BF16;
+    [Display(Name="Data Type")] public TensorDataType DataType => TensorDataType.BFloat16;
     [Display(Name="Storage Type")] public GgmlTensorType StorageType => GgmlTensorType.BF16;
     [Display(Name="Storage Diagnostics")] public WeightSourceStorageDiagnostics StorageDiagnostics { get; }
     /// <summary>

@@ -22,7 +22,7 @@ public sealed class MappedFloat32VectorSource : IReadOnlyVectorSource
         _view = view ?? throw new ArgumentNullException(nameof(view));
         // Both the file type and the view's logical type must be F32, because CopyTo decodes the
         // raw bytes as four-byte floats.
-        if (view.Descriptor.GgmlType != GgmlTensorType.F32 || view.DataType != TensorDataType.F32)
+        if (view.Descriptor.GgmlType != GgmlTensorType.F32 || view.DataType != TensorDataType.Float32)
         {
             throw new NotSupportedException($"Tensor '{view.Descriptor.Name}' must use F32 storage for vector execution.");
         }
@@ -41,13 +41,13 @@ public sealed class MappedFloat32VectorSource : IReadOnlyVectorSource
         {
             throw new InvalidDataException($"Tensor '{view.Descriptor.Name}' byte length {view.Descriptor.ByteLength} does not match vector length {Length}.");
         }
-        StorageDiagnostics = MappedSourceValidation.Diagnostics(view, decodedDuringExecution: false);
+        StorageDiagnostics = MappedSourceValidation.Diagnostics(view, isAlias: false);
     }
 
     /// <summary>Vector length.</summary>
     [Display(Name = "Length")] public int Length { get; }
     /// <summary>Logical element type.</summary>
-    [Display(Name = "Data Type")] public TensorDataType DataType => TensorDataType.F32;
+    [Display(Name = "Data Type")] public TensorDataType DataType => TensorDataType.Float32;
     /// <summary>Storage type.</summary>
     [Display(Name = "Storage Type")] public GgmlTensorType StorageType => GgmlTensorType.F32;
     /// <summary>Storage residency diagnostics.</summary>
@@ -87,7 +87,7 @@ public sealed class MappedFloat32MatrixSource : IReadOnlyMatrixSource
         (RowCount, ColumnCount) = MappedSourceValidation.ValidateMatrix(view, GgmlTensorType.F32);
         // Row stride in bytes; for 4096 columns each row occupies 16384 bytes of the mapped span.
         _rowByteCount = checked(ColumnCount * sizeof(float));
-        StorageDiagnostics = MappedSourceValidation.Diagnostics(view, decodedDuringExecution: false);
+        StorageDiagnostics = MappedSourceValidation.Diagnostics(view, isAlias: false);
     }
 
     /// <summary>Matrix row count.</summary>
@@ -95,7 +95,7 @@ public sealed class MappedFloat32MatrixSource : IReadOnlyMatrixSource
     /// <summary>Matrix column count.</summary>
     [Display(Name = "Column Count")] public int ColumnCount { get; }
     /// <summary>Logical element type.</summary>
-    [Display(Name = "Data Type")] public TensorDataType DataType => TensorDataType.F32;
+    [Display(Name = "Data Type")] public TensorDataType DataType => TensorDataType.Float32;
     /// <summary>Storage type.</summary>
     [Display(Name = "Storage Type")] public GgmlTensorType StorageType => GgmlTensorType.F32;
     /// <summary>Storage residency diagnostics.</summary>
@@ -168,7 +168,7 @@ public sealed class MappedQ8_0MatrixSource : IReadOnlyMatrixSource
         // whole number of blocks; otherwise trailing columns would be dropped.
         _blocksPerRow = ColumnCount / QuantizationFormatLayout.Q8_0BlockValueCount;
         _rowByteCount = checked(_blocksPerRow * QuantizationFormatLayout.Q8_0BlockByteCount);
-        StorageDiagnostics = MappedSourceValidation.Diagnostics(view, decodedDuringExecution: false);
+        StorageDiagnostics = MappedSourceValidation.Diagnostics(view, isAlias: false);
     }
 
     /// <summary>Matrix row count.</summary>
@@ -176,7 +176,7 @@ public sealed class MappedQ8_0MatrixSource : IReadOnlyMatrixSource
     /// <summary>Matrix column count.</summary>
     [Display(Name = "Column Count")] public int ColumnCount { get; }
     /// <summary>Logical element type.</summary>
-    [Display(Name = "Data Type")] public TensorDataType DataType => TensorDataType.I8;
+    [Display(Name = "Data Type")] public TensorDataType DataType => TensorDataType.Q8_0;
     /// <summary>Storage type.</summary>
     [Display(Name = "Storage Type")] public GgmlTensorType StorageType => GgmlTensorType.Q8_0;
     /// <summary>Storage residency diagnostics.</summary>
@@ -237,7 +237,7 @@ public sealed class MappedQ4_0MatrixSource : IReadOnlyMatrixSource
         // Same block-count rule as Q8_0, using the Q4_0 block sizes.
         _blocksPerRow = ColumnCount / QuantizationFormatLayout.Q4_0BlockValueCount;
         _rowByteCount = checked(_blocksPerRow * QuantizationFormatLayout.Q4_0BlockByteCount);
-        StorageDiagnostics = MappedSourceValidation.Diagnostics(view, decodedDuringExecution: false);
+        StorageDiagnostics = MappedSourceValidation.Diagnostics(view, isAlias: false);
     }
 
     /// <summary>Matrix row count.</summary>
@@ -245,7 +245,7 @@ public sealed class MappedQ4_0MatrixSource : IReadOnlyMatrixSource
     /// <summary>Matrix column count.</summary>
     [Display(Name = "Column Count")] public int ColumnCount { get; }
     /// <summary>Logical element type.</summary>
-    [Display(Name = "Data Type")] public TensorDataType DataType => TensorDataType.I4;
+    [Display(Name = "Data Type")] public TensorDataType DataType => TensorDataType.Q4_0;
     /// <summary>Storage type.</summary>
     [Display(Name = "Storage Type")] public GgmlTensorType StorageType => GgmlTensorType.Q4_0;
     /// <summary>Storage residency diagnostics.</summary>

@@ -57,7 +57,7 @@ internal static class MappedSourceValidation
     /// instead of producing wrong values.
     /// </summary>
     internal static void RequireLittleEndianQuantized(MappedTensorView view)
-    { if (view.ByteOrder != GgufByteOrder.Little) throw new NotSupportedException($"Mapped {view.Descriptor.GgmlType} reference execution currently requires little-endian GGUF storage."); }
+    { if (view.ByteOrder != GgufByteOrder.LittleEndian) throw new NotSupportedException($"Mapped {view.Descriptor.GgmlType} reference execution currently requires little-endian GGUF storage."); }
 
     internal static void CopyFloat32(MappedTensorView view, ReadOnlySpan<byte> bytes, Span<float> destination)
     {
@@ -69,7 +69,7 @@ internal static class MappedSourceValidation
             var span = bytes.Slice(checked(i * 4), 4);
             // Each value is read in the file's byte order and then reinterpreted as its IEEE bit
             // pattern, so big-endian files decode correctly too.
-            var raw = view.ByteOrder == GgufByteOrder.Big ? BinaryPrimitives.ReadInt32BigEndian(span) : BinaryPrimitives.ReadInt32LittleEndian(span);
+            var raw = view.ByteOrder == GgufByteOrder.BigEndian ? BinaryPrimitives.ReadInt32BigEndian(span) : BinaryPrimitives.ReadInt32LittleEndian(span);
             destination[i] = BitConverter.Int32BitsToSingle(raw);
         }
     }

@@ -79,6 +79,15 @@ internal sealed partial class RealModelSmokeExecution
     /// </summary>
     internal RealModelSmokeStage CompletedStage { get; private set; } = RealModelSmokeStage.ParseOnly;
 
+    private RealModelSmokeExecution(RealModelSmokeOptions options, string modelPath)
+    {
+        Options = options;
+        ModelPath = modelPath;
+        _diagnostics = [];
+        _unsupportedDiagnostics = [];
+        _stageEvidence = [];
+    }
+
     internal static RealModelSmokeExecution Create(RealModelSmokeOptions options)
     {
         ArgumentNullException.ThrowIfNull(options);

@@ -195,6 +195,97 @@ public static partial class ReferenceKvCacheSerializer
         cache.Restore(portable.Snapshot);
     }
 
+    /// <summary>
+    /// Checks the size limit and the SHA-256 seal, then decodes the header and the populated
+    /// prefix into full-capacity arrays. Nothing outside the returned object is touched.
+    /// </summary>
+    public static ReferenceKvPortableSnapshot Deserialize(
+        ReadOnlySpan<byte> bytes,
+        int maximumByteCount = DefaultMaximumByteCount)
+    {
+        if (maximumByteCount <= 0)
+            throw new ArgumentOutOfRangeException(nameof(maximumByteCount));
+        if (bytes.Length > maximumByteCount)
+            throw new InvalidDataException(
+                $"Portable key/value snapshot length {bytes.Length} exceeds the configured limit {maximumByteCount}.");
+        if (bytes.Length < Magic.Length + 32)
+            throw new EndOfStreamException("Portable key/value snapshot is truncated.");
+
+        int hashOffset = bytes.Length - 32;
+        Span<byte> hash = stackalloc byte[32];
+        SHA256.HashData(bytes[..hashOffset], hash);
+        if (!hash.SequenceEqual(bytes[hashOffset..]))
+            throw new InvalidDataException("Portable key/value snapshot content hash does not match.");
+
+        ReadOnlySpan<byte> source = bytes[..hashOffset];
+        if (!source.StartsWith(Magic))
+            throw new InvalidDataException("Portable key/value snapshot magic is invalid.");
+
+        int offset = Magic.Length;
+        int schemaVersion = ReadInt32(source, ref offset);
+        if (schemaVersion != SchemaVersion)
+            throw new InvalidDataException($"Unsupported portable key/value snapshot schema version {schemaVersion}.");
+
+        int layerCount = ReadPositiveInt32(source, ref offset, "layer count");
+        int contextLength = ReadPositiveInt32(source, ref offset, "context length");
+        int keyValueHeadCount = ReadPositiveInt32(source, ref offset, "key/value head count");
+        int headWidth = ReadPositiveInt32(source, ref offset, "head width");
+        int usedTokenCount = ReadInt32(source, ref offset);
+        if ((uint)usedTokenCount > (uint)contextLength)
+            throw new InvalidDataException("Portable key/value snapshot used-token count exceeds context capacity.");
+
+        int valuesPerTokenLayer = checked(keyValueHeadCount * headWidth);
+        int populatedValues = checked(layerCount * usedTokenCount * valuesPerTokenLayer);
+        int fullCapacityValues = checked(layerCount * contextLength * valuesPerTokenLayer);
+
+        if (ReadInt32(source, ref offset) != populatedValues ||
+            (long)ReadInt32(source, ref offset) != (long)populatedValues * sizeof(float) * 2)
+            throw new InvalidDataException("Portable key/value snapshot payload counts do not match its geometry.");
+
+        string configuration = ReadString(source, ref offset, "configuration fingerprint");
+        string modelFingerprint = ReadString(source, ref offset, "model-artifact fingerprint");
+        string layoutFingerprint = ReadString(source, ref offset, "cache-layout fingerprint");
+
+        // The payload must be present in full before the capacity arrays are allocated.
+        EnsureAvailable(source, offset, checked(populatedValues * sizeof(float) * 2));
+        var keys = new float[fullCapacityValues];
+        var values = new float[fullCapacityValues];
+        for (int layer = 0; layer < layerCount; layer++)
+        {
+            int layerBase = layer * contextLength * valuesPerTokenLayer;
+            for (int position = 0; position < usedTokenCount; position++)
+            {
+                int destinationOffset = layerBase + position * valuesPerTokenLayer;
+                ReadFiniteFloats(source, ref offset, keys, destinationOffset, valuesPerTokenLayer, "key");
+                ReadFiniteFloats(source, ref offset, values, destinationOffset, valuesPerTokenLayer, "value");
+            }
+        }
+
+        if (offset != source.Length)
+            throw new InvalidDataException("Portable key/value snapshot has trailing bytes.");
+
+        return new ReferenceKvPortableSnapshot
+        {
+            SchemaVersion = schemaVersion,
+            ConfigurationFingerprint = configuration,
+            ModelArtifactFingerprint = modelFingerprint,
+            CacheLayoutFingerprint = layoutFingerprint,
+            ContentSha256 = Convert.ToHexString(hash).ToLowerInvariant(),
+            Snapshot = new ReferenceKvCacheSnapshot
+            {
+                SchemaVersion = 1,
+                ConfigurationFingerprint = configuration,
+                LayerCount = layerCount,
+                ContextLength = contextLength,
+                KeyValueHeadCount = keyValueHeadCount,
+                HeadWidth = headWidth,
+                UsedTokenCount = usedTokenCount,
+                Keys = keys,
+                Values = values
+            }
+        };
+    }
+
     private static void ValidateSnapshot(ReferenceKvCacheSnapshot snapshot)
     {
         if (snapshot.SchemaVersion != 1)
