@@ -1,0 +1,93 @@
+using System.Text;
+using SOLVELIA.LmRuntime.Gguf;
+using SOLVELIA.LmRuntime.Tensors;
+
+namespace SOLVELIA.LmRuntime.Tests.Gguf;
+
+public sealed class GgufReaderTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("gguf-reader-").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, recursive: true);
+
+    [Fact]
+    public void WrittenFileReadsBackWithItsMetadataTensorAndDump()
+    {
+        string path = Write("small.gguf", version: 3);
+
+        GgufModel model = GgufReader.Read(path, new GgufParseOptions());
+
+        Assert.Equal(GgufByteOrder.LittleEndian, model.ByteOrder);
+        Assert.True(model.TryGetString("general.architecture", out string architecture));
+        Assert.Equal("llama", architecture);
+        Assert.True(model.TryGetUInt32("llama.context_length", out uint context));
+        Assert.Equal(16u, context);
+        Assert.True(model.TryGetTensor("output_norm.weight", out GgufTensorDescriptor? tensor));
+        Assert.Equal(GgmlTensorType.F32, tensor.GgmlType);
+        Assert.Equal(16UL, tensor.ByteLength);
+        Assert.Equal(0UL, tensor.AbsoluteOffset % model.Alignment);
+        using (FileStream stream = File.OpenRead(path))
+        {
+            var bytes = new byte[16];
+            stream.Position = (long)tensor.AbsoluteOffset;
+            stream.ReadExactly(bytes);
+            Assert.Equal([1f, 2f, 3f, 4f], Enumerable.Range(0, 4).Select(i => BitConverter.ToSingle(bytes, i * 4)));
+        }
+
+        string dump = GgufDumpWriter.Write(model);
+        Assert.Contains("metadata.general.architecture: llama", dump);
+        Assert.Contains("tensor.output_norm.weight: type=F32 dims=[4]", dump);
+    }
+
+    [Fact]
+    public void TryReadReportsMalformedFilesInsteadOfThrowing()
+    {
+        string badVersion = Write("version.gguf", version: 9);
+        string truncated = Path.Combine(_folder, "truncated.gguf");
+        File.WriteAllBytes(truncated, File.ReadAllBytes(Write("whole.gguf", version: 3))[..40]);
+        File.WriteAllBytes(Path.Combine(_folder, "magic.gguf"), Encoding.ASCII.GetBytes("GGML0000"));
+
+        Assert.False(GgufReader.TryRead(badVersion).Succeeded);
+        Assert.False(GgufReader.TryRead(truncated).Succeeded);
+        Assert.NotEmpty(GgufReader.TryRead(Path.Combine(_folder, "magic.gguf")).Diagnostics);
+    }
+
+    private string Write(string name, uint version)
+    {
+        string path = Path.Combine(_folder, name);
+        using var writer = new BinaryWriter(File.Create(path), Encoding.UTF8);
+        writer.Write("GGUF"u8);
+        writer.Write(version);
+        writer.Write(1UL);
+        writer.Write(2UL);
+        WriteString(writer, "general.architecture");
+        writer.Write(8u);
+        WriteString(writer, "llama");
+        WriteString(writer, "llama.context_length");
+        writer.Write(4u);
+        writer.Write(16u);
+        WriteString(writer, "output_norm.weight");
+        writer.Write(1u);
+        writer.Write(4UL);
+        writer.Write((uint)GgmlTensorType.F32);
+        writer.Write(0UL);
+        while (writer.BaseStream.Position % 32 != 0)
+        {
+            writer.Write((byte)0);
+        }
+
+        foreach (float value in new[] { 1f, 2f, 3f, 4f })
+        {
+            writer.Write(value);
+        }
+
+        return path;
+    }
+
+    private static void WriteString(BinaryWriter writer, string value)
+    {
+        byte[] bytes = Encoding.UTF8.GetBytes(value);
+        writer.Write((ulong)bytes.Length);
+        writer.Write(bytes);
+    }
+}
