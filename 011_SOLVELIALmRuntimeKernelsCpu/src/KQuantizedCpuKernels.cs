@@ -322,7 +322,7 @@ public static class KQuantizedCpuKernels
         minimum = (packed[index + 4] >> 4) | ((packed[index] >> 6) << 4);
     }
 
-    private static float ReadFiniteHalf(ReadOnlySpan<byte> bytes, string fieldName)
+    internal static float ReadFiniteHalf(ReadOnlySpan<byte> bytes, string fieldName)
     {
         // Infinity and NaN scales are rejected as corrupt data before they can spread through the
         // sums.
@@ -331,7 +331,7 @@ public static class KQuantizedCpuKernels
         return value;
     }
 
-    private static void ValidateExactBlock(ReadOnlySpan<byte> block, int expectedLength, string parameterName, string format)
+    internal static void ValidateExactBlock(ReadOnlySpan<byte> block, int expectedLength, string parameterName, string format)
     {
         if (block.Length != expectedLength)
         {

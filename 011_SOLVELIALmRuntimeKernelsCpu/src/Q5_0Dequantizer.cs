@@ -43,14 +43,9 @@ public static class Q5_0Dequantizer
             }
 
             int highBit = (highBits[index / 8] >> (index % 8)) & 0x01;
-            int quantized = nibble | (highBit << 4);
-
-            // Values 16 to 31 are shifted to -16 to -1, so the decoded range is -16 to 15 times
-            // the scale.
-            if (quantized >= 16)
-            {
-                quantized -= 32;
-            }
+            // Five-bit values 0 to 31 are centred by subtracting 16, so the decoded range is -16
+            // to 15 times the scale.
+            int quantized = (nibble | (highBit << 4)) - 16;
 
             destination[index] = quantized * scale;
         }
