@@ -23,7 +23,7 @@ public sealed class ClaimBoundaryRule
     /// Gets the rule severity.
     /// </summary>
     [Display(Name = "Severity")]
-    public ClaimBoundarySeverity Severity { get; init; } = ClaimBoundarySeverity.Block;
+    public ConstraintSeverity Severity { get; init; } = ConstraintSeverity.Block;
 
     /// <summary>
     /// Gets the deterministic no-op reason emitted when the rule is violated.

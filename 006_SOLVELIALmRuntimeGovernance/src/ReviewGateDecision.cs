@@ -17,7 +17,7 @@ public sealed class ReviewGateDecision
     /// True when execution may continue, either directly or through review.
     /// </summary>
     [Display(Name = "Allowed")]
-    public bool Allowed => Status is ReviewGateStatus.Allow or ReviewGateStatus.Review;
+    public bool Allowed => Status is ReviewGateStatus.NotRequired or ReviewGateStatus.Approved or ReviewGateStatus.ReviewRequired;
 
     /// <summary>
     /// No-op reason used only when execution is denied.

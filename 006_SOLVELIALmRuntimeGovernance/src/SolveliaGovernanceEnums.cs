@@ -111,3 +111,47 @@ public enum GovernanceActionKind
     Reactivate = 6,
     Freeze = 7
 }
+
+/// <summary>
+/// Claim admissibility status recorded on a quarantine record.
+/// </summary>
+public enum ClaimStatus
+{
+    Quarantined = 0
+}
+
+/// <summary>
+/// Lifecycle status of a claim, as requested and applied by a claim transition.
+/// </summary>
+public enum ClaimLifecycleStatus
+{
+}
+
+/// <summary>
+/// Kind of a constraint, requirement, or canon node.
+/// </summary>
+public enum ConstraintNodeKind
+{
+}
+
+/// <summary>
+/// Closure status of a constraint node.
+/// </summary>
+public enum ConstraintNodeStatus
+{
+}
+
+/// <summary>
+/// Scope that a constraint admission rule evaluates.
+/// </summary>
+public enum ConstraintScope
+{
+}
+
+/// <summary>
+/// Status selected by the runtime budget gate.
+/// </summary>
+public enum BudgetDecisionStatus
+{
+    Approved = 0
+}
