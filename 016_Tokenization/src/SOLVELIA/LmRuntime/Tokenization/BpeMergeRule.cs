@@ -1,20 +1,21 @@
 using System.ComponentModel.DataAnnotations;
+using System.Diagnostics.CodeAnalysis;
 
 namespace SOLVELIA.LmRuntime.Tokenization;
 
 /// <summary>A deterministic Byte Pair Encoding merge pair from GGUF metadata.</summary>
-public readonly record struct BpeMergeRule
+public sealed record BpeMergeRule
 {
     [Display(Name = "Left")]
-    public string Left { get; init; }
+    public string Left { get; init; } = string.Empty;
 
     [Display(Name = "Right")]
-    public string Right { get; init; }
+    public string Right { get; init; } = string.Empty;
 
     /// <summary>Attempts to parse one space-separated merge pair.</summary>
-    public static bool TryParse(string? text, out BpeMergeRule rule)
+    public static bool TryParse(string? text, [NotNullWhen(true)] out BpeMergeRule? rule)
     {
-        rule = default;
+        rule = null;
         if (string.IsNullOrWhiteSpace(text))
         {
             return false;
