@@ -54,40 +54,14 @@ public sealed class GgufReaderTests : IDisposable
 
     private string Write(string name, uint version)
     {
-        string path = Path.Combine(_folder, name);
-        using var writer = new BinaryWriter(File.Create(path), Encoding.UTF8);
-        writer.Write("GGUF"u8);
-        writer.Write(version);
-        writer.Write(1UL);
-        writer.Write(2UL);
-        WriteString(writer, "general.architecture");
-        writer.Write(8u);
-        WriteString(writer, "llama");
-        WriteString(writer, "llama.context_length");
-        writer.Write(4u);
-        writer.Write(16u);
-        WriteString(writer, "output_norm.weight");
-        writer.Write(1u);
-        writer.Write(4UL);
-        writer.Write((uint)GgmlTensorType.F32);
-        writer.Write(0UL);
-        while (writer.BaseStream.Position % 32 != 0)
-        {
-            writer.Write((byte)0);
-        }
-
-        foreach (float value in new[] { 1f, 2f, 3f, 4f })
-        {
-            writer.Write(value);
-        }
-
+        string path = new TestGgufWriter()
+            .Add("general.architecture", "llama")
+            .Add("llama.context_length", 16u)
+            .Tensor("output_norm.weight", [1f, 2f, 3f, 4f], GgmlTensorType.F32, 4)
+            .Save(Path.Combine(_folder, name));
+        byte[] bytes = File.ReadAllBytes(path);
+        BitConverter.TryWriteBytes(bytes.AsSpan(4), version);
+        File.WriteAllBytes(path, bytes);
         return path;
-    }
-
-    private static void WriteString(BinaryWriter writer, string value)
-    {
-        byte[] bytes = Encoding.UTF8.GetBytes(value);
-        writer.Write((ulong)bytes.Length);
-        writer.Write(bytes);
     }
 }
