@@ -7,7 +7,6 @@ using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using GaldeVo.Connect.App.Services.LocalUiDogfood;
-using GaldeVo.Connect.Core.Abstractions;
 using GaldeVo.Connect.Core.Domain;
 using Microsoft.UI.Xaml;
 using ISettingsService = GaldeVo.Connect.App.Services.ISettingsService;

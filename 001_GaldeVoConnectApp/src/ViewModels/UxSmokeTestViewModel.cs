@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using CommunityToolkit.Mvvm.Input;
 using GaldeVo.Connect.Core.Domain;
-using GaldeVo.Connect.Core.Hashing;
 using GaldeVo.Connect.Core.Services;
 
 namespace GaldeVo.Connect.App.ViewModels;

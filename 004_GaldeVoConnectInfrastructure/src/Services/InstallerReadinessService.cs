@@ -3,7 +3,6 @@ using System.Text.Json;
 using GaldeVo.Connect.Core;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
-using GaldeVo.Connect.Core.Settings;
 using GaldeVo.Connect.Infrastructure.Persistence;
 
 namespace GaldeVo.Connect.Infrastructure.Services;

@@ -2,7 +2,6 @@ namespace GaldeVo.Connect.Infrastructure.Services;
 
 using System.Security.Cryptography;
 using GaldeVo.Connect.Core.Domain;
-using GaldeVo.Connect.Core.Policies;
 
 internal enum LocalModelStoredSnapshotFindingStyle
 {

@@ -1,5 +1,4 @@
 using GaldeVo.Connect.Core.Domain;
-using GaldeVo.Connect.Core.Models;
 using GaldeVo.Connect.Core.Services;
 using System.Collections.Generic;
 using System.Text.Json;

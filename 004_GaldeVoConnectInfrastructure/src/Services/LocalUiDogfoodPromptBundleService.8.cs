@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using GaldeVo.Connect.Core.Models;
 using GaldeVo.Connect.Core.Services;
 
 namespace GaldeVo.Connect.Infrastructure.Services;

@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using GaldeVo.Connect.Core.Cryptography;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
 

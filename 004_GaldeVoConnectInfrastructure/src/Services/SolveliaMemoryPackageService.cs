@@ -3,8 +3,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
-using GaldeVo.Connect.Core.Models;
-using GaldeVo.Connect.Core.Models.Memory;
 using GaldeVo.Connect.Core.Services;
 
 namespace GaldeVo.Connect.Infrastructure.Services;

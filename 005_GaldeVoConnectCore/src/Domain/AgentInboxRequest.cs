@@ -40,7 +40,7 @@ public sealed record AgentInboxRequest
     /// </summary>
     [Display(Name = "Status")]
     public required AgentInboxRequestStatus Status { get; init; } =
-        AgentInboxRequestStatus.PendingReview;
+        AgentInboxRequestStatus.Pending;
 
     [Display(Name = "Runtime Effect")]
     public required string RuntimeEffect { get; init; } = "None. Preview request only.";
@@ -51,7 +51,7 @@ public sealed record AgentInboxRequest
 
     [Display(Name = "Source")]
     public required AgentInboxRequestSource Source { get; init; } =
-        AgentInboxRequestSource.DemoAgent;
+        AgentInboxRequestSource.Demo;
 
     /// <summary>
     /// Decision fields stay unset until a person decides; DecisionUtc null means no decision has

@@ -5,6 +5,11 @@ namespace GaldeVo.Connect.Core.Domain;
 
 public sealed record CommandExecutionCapabilityPreferenceEvidence
 {
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public CommandExecutionCapabilityPreferenceEvidence()
+    {
+    }
+
     public const string EnabledStatus = "Enabled For Owner-Scoped Local Sessions";
     public const string DisabledStatus = "Disabled By Local Settings";
     public const string ScopeRequiredGateStatus = "Scope Required";

@@ -7,6 +7,11 @@ namespace GaldeVo.Connect.Core.Domain;
 
 public sealed partial record CommandExecutionGateBindingEvidence
 {
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public CommandExecutionGateBindingEvidence()
+    {
+    }
+
     [Display(Name = "Required For")]
     public string RequiredFor { get; init; } = "Required For Command Execution Gate Binding";
 

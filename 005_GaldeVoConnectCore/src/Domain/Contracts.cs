@@ -85,7 +85,7 @@ public sealed record LocalModelRuntimeBackendInventory
             findings.Add(
                 "Runtime backend inventory: automatic backend selection remains active; no direct backend/device selector was requested.");
             return new LocalModelRuntimeBackendInventorySelectionEvidence(
-                AcceptedForSelection: true,
+                IsAccepted: true,
                 this,
                 findings);
         }
@@ -100,7 +100,7 @@ public sealed record LocalModelRuntimeBackendInventory
             findings.Add(
                 $"Runtime backend inventory blocked: preferred backend ID '{offloadPlan.PreferredBackendId}' is not present in local runtime backend inventory.");
             return new LocalModelRuntimeBackendInventorySelectionEvidence(
-                AcceptedForSelection: false,
+                IsAccepted: false,
                 this,
                 findings);
         }

@@ -39,15 +39,6 @@ public enum OperationalReadinessStatus
     Blocking,
 }
 
-public sealed record DiagnosticCheck(
-    string Key,
-    string Title,
-    DiagnosticCheckStatus Status,
-    DiagnosticCheckSeverity Severity,
-    string Detail,
-    string Remediation,
-    DateTimeOffset CheckedUtc);
-
 /// <summary>
 /// Listening is nullable, so null is a third state apart from true and false. The three
 /// process-name lists default to null, not to empty lists, and readers must allow for that.
@@ -367,28 +358,3 @@ public sealed record DiagnosticAgentAlignmentStatus(
     string SolveliaPackageLmRuntimeHandoffSourceDigest,
     string SolveliaPackageLmRuntimeHandoffDisclosureBoundary,
     string SolveliaPackageLmRuntimeHandoffRequirement);
-
-/// <summary>
-/// ApiProbes is the only nullable list here; PortChecks and Checks are not marked nullable.
-/// </summary>
-public sealed record DiagnosticReport(
-    string ReportId,
-    DateTimeOffset CreatedUtc,
-    string OverallStatus,
-    IReadOnlyList<DiagnosticPortCheck> PortChecks,
-    IReadOnlyList<DiagnosticApiProbe>? ApiProbes,
-    DiagnosticBindingStatus BindingStatus,
-    DiagnosticEnterpriseReadiness EnterpriseReadiness,
-    DiagnosticGovernanceIntegrity GovernanceIntegrity,
-    DiagnosticMemoryStorageSeparation MemoryStorageSeparation,
-    DiagnosticMemoryStoreStatus MemoryStoreStatus,
-    DiagnosticAgentAlignmentStatus AgentAlignment,
-    IReadOnlyList<DiagnosticCheck> Checks,
-    string ActiveProjectName,
-    string DetectedProjectName,
-    string DetectedProjectPath,
-    string SessionProjectName,
-    string SessionProjectPath,
-    string InstallProjectName,
-    string InstallProjectPath,
-    string ProjectSessionRemediation);

@@ -26,6 +26,11 @@ public sealed record HumanReviewQueueSummary
 }
 public sealed record HumanSafeTaskChecklistReleaseSummary
 {
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public HumanSafeTaskChecklistReleaseSummary()
+    {
+    }
+
     /// <summary>
     /// Because these members are required, every object initializer must set them, which overwrites
     /// these defaults. The defaults apply only through a constructor marked SetsRequiredMembers.

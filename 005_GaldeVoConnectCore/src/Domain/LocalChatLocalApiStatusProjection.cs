@@ -77,10 +77,10 @@ public sealed record LocalChatLocalApiStatusProjection(
         LocalModelWorkerSessionStartResult? workerSession)
     {
         // Streaming counts as ready only when the turn is ready for a worker and the session both
-        // has streaming enabled and is in StreamingReady or Running.
+        // has streaming enabled and is in Ready or Streaming.
         var workerStreamingReady = turn.Outcome == LocalChatTurnOutcome.ReadyForWorker
             && workerSession?.StreamingEnabled == true
-            && workerSession.State is LocalModelWorkerSessionState.StreamingReady or LocalModelWorkerSessionState.Running;
+            && workerSession.State is LocalModelWorkerSessionState.Ready or LocalModelWorkerSessionState.Streaming;
 
         if (workerStreamingReady)
         {

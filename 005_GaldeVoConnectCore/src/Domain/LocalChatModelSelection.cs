@@ -246,11 +246,11 @@ public sealed record LocalChatModelSwitchCompletionStatusProjection
     {
         ArgumentNullException.ThrowIfNull(result);
 
-        // A switch counts as completed only for an Activate action with an Activated outcome, at
+        // A switch counts as completed only for an Activate action with a Succeeded outcome, at
         // least one affected entry, and runtime execution still not allowed. A result that already
         // allows runtime execution is reported as not completed.
         var completed = result.Action == LocalModelLifecycleAction.Activate &&
-                        result.Outcome == LocalModelLifecycleOutcome.Activated &&
+                        result.Outcome == LocalModelLifecycleOutcome.Succeeded &&
                         result.AffectedEntryIds.Count > 0 &&
                         !result.RuntimeExecutionAllowed;
 

@@ -76,10 +76,10 @@ public sealed record LocalChatViabilityEvidence
             findings.Add("Required For Runtime Kind Viability: runtime kind must be GGUF chat/instruct or ONNX portable inference.");
         }
 
-        // PlanningOnly and UnsupportedRequired modes fail even when BlocksRuntimeReadiness is
+        // PlanningOnly and GpuRequiredNotSatisfied modes fail even when BlocksRuntimeReadiness is
         // false.
         if (readiness.RuntimeOffloadPlan.BlocksRuntimeReadiness ||
-            readiness.RuntimeOffloadPlan.Mode is LocalModelRuntimeOffloadMode.UnsupportedRequired or LocalModelRuntimeOffloadMode.PlanningOnly)
+            readiness.RuntimeOffloadPlan.Mode is LocalModelRuntimeOffloadMode.GpuRequiredNotSatisfied or LocalModelRuntimeOffloadMode.PlanningOnly)
         {
             findings.Add("Required For Runtime Offload Viability: offload plan must not block runtime readiness.");
         }
@@ -119,14 +119,14 @@ public sealed record LocalChatViabilityEvidence
         }
 
         // Runs only when a loaded profile and the long-term wiki are both present. It adds the
-        // context evidence's own findings, marked as a rejected policy violation.
+        // context evidence's own findings.
         if (promptAssembly.SolveliaRuntimeContext.LoadedSolveliaProfilePresent &&
             promptAssembly.LongTermWikiIncluded)
         {
             findings.AddRange(LocalSolveliaRuntimeContextEvidence.Create(
                 promptAssembly.SolveliaRuntimeContext,
-                solveliaPolicyViolationRejected: true,
-                requiredFor: "Required For SOLVELIA Runtime Context Viability").Findings);
+                protocolObjectPresent: true,
+                findingPrefix: "Required For SOLVELIA Runtime Context Viability").Findings);
         }
 
         // Any finding makes the result not viable. RequiresNoOp is then true, because it is the
@@ -152,13 +152,13 @@ public sealed record LocalChatViabilityEvidence
     {
         // Only these two runtime kinds can pass. Any kind added later fails until it is listed
         // here.
-        return runtimeKind is LocalModelRuntimeKind.GgufChatInstruct or LocalModelRuntimeKind.Onnx;
+        return runtimeKind is LocalModelRuntimeKind.GgufChatInstruct or LocalModelRuntimeKind.OnnxPortableInference;
     }
 
     private static bool IsAcceptedLocalApiBinding(LocalModelLocalApiBinding binding)
     {
         return binding is LocalModelLocalApiBinding.Disabled
             or LocalModelLocalApiBinding.NamedPipe
-            or LocalModelLocalApiBinding.LoopbackOnly;
+            or LocalModelLocalApiBinding.Loopback127001;
     }
 }

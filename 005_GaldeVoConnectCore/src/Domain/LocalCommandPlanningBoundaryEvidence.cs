@@ -141,7 +141,7 @@ public sealed partial record LocalCommandPlanningBoundaryEvidence
             "queue receipt",
             grantBinding.CommandDispatchExecuted || grantConsumption.CommandDispatchExecuted,
             rawShellTextPersisted: grantBinding.RawShellTextPersisted,
-            parametersPersisted: selectedActionParametersPersisted,
+            planParametersPersisted: selectedActionParametersPersisted,
             promptTextPersisted: false,
             generatedTextPersisted: false,
             publicSiteCommandDispatchAllowed: grantBinding.PublicSiteCommandDispatchAllowed

@@ -156,7 +156,7 @@ public sealed partial record LocalCommandStepEvidence
         // it here.
         var dispatchBoundaryEvidence =
             LocalCommandDispatchBoundaryEvidence.Create(
-                sourceLayer: "planning boundary",
+                sourceBoundary: "planning boundary",
                 commandDispatchExecuted: boundary.CommandDispatchExecuted,
                 rawShellTextPersisted: boundary.RawShellTextPersisted,
                 planParametersPersisted:
@@ -166,7 +166,7 @@ public sealed partial record LocalCommandStepEvidence
                 generatedTextPersisted: boundary.GeneratedTextPersisted,
                 publicSiteCommandDispatchAllowed:
                     boundary.PublicSiteCommandDispatchAllowed,
-                providerAuthorityAllowed: false,
+                providerApiAuthorityAllowed: false,
                 wikiAuthorityGrantAllowed: false,
                 solveliaAuthorityGrantAllowed: false);
 

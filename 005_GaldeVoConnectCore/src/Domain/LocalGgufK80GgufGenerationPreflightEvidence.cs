@@ -221,7 +221,7 @@ public sealed record LocalGgufK80GgufGenerationPreflightEvidence
         }
 
         return CreateResult(
-            hasFail ? LocalGgufSmokeTestEvidenceState.Fail : LocalGgufSmokeTestEvidenceState.Passed,
+            hasFail ? LocalGgufSmokeTestEvidenceState.Blocked : LocalGgufSmokeTestEvidenceState.Passed,
             integrationEnabled,
             windowsSupported,
             workerExecutablePresent,

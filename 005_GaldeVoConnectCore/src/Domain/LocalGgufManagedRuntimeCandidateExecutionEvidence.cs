@@ -45,7 +45,7 @@ public sealed record LocalGgufManagedRuntimeCandidateExecutionEvidence
         AddRequirementState(pending, blockers, "deterministic fixture", snapshot.DeterministicFixtureState);
 
         // Each failed check below blocks, regardless of how the individual review states read.
-        if (handoff.State != SolveliaLmRuntimeHandoffArchiveState.Ok)
+        if (handoff.State != SolveliaLmRuntimeHandoffArchiveState.Accepted)
         {
             blockers.Add("accepted runtime source handoff");
         }

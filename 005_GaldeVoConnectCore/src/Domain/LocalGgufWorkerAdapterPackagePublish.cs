@@ -77,16 +77,3 @@ public sealed record LocalGgufWorkerAdapterPackagePublishResult
     [Display(Name = "Findings")]
     public IReadOnlyList<string> Findings { get; init; } = [];
 }
-
-/// <summary>Outcome values for GGUF worker adapter package publishing.</summary>
-public enum LocalGgufWorkerAdapterPackagePublishOutcome
-{
-    /// <summary>Disabled by explicit caller choice.</summary>
-    Disabled = 0,
-
-    /// <summary>Published.</summary>
-    Published = 1,
-
-    /// <summary>Blocked.</summary>
-    Blocked = 2
-}

@@ -1,5 +1,3 @@
-using GaldeVo.Connect.Core.Interactions;
-
 namespace GaldeVo.Connect.Core.Domain;
 
 public static class LocalModelCatalogEntryBrowseResultPresentation

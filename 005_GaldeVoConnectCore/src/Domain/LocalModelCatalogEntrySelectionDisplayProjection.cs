@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
-using GaldeVo.Connect.Core.Interactions;
 
 namespace GaldeVo.Connect.Core.Domain;
 

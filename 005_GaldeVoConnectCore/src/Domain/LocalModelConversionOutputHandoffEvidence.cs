@@ -98,8 +98,8 @@ public sealed record LocalModelConversionOutputHandoffEvidence : IEquatable<Loca
         string? inventorySidecarSha256,
         string? sandboxReceiptSha256)
     {
-        // This overload passes every sandbox approval flag as false, so the nested receipt check
-        // runs with no approvals granted.
+        // This overload passes every sandbox authority flag as false, so the nested receipt check
+        // runs with no authority granted.
         return Validate(
             sourceEntryId,
             sourceSha256,
@@ -113,13 +113,13 @@ public sealed record LocalModelConversionOutputHandoffEvidence : IEquatable<Loca
             inventorySidecarSha256,
             LocalModelConversionSandboxReceiptEvidence.Validate(
                 sandboxReceiptSha256,
-                approvedOutputKind: false,
-                approvedToolchainProvenance: false,
-                approvedRuntimeInvocation: false,
-                approvedResourceEnforcement: false,
-                approvedCacheProvenance: false,
-                approvedToolLicenses: false,
-                approvedRuntimeCompatibility: false));
+                galdeVoConversionExecutionAllowed: false,
+                galdeVoRuntimeExecutionAllowed: false,
+                providerApisAllowed: false,
+                networkAccessAllowed: false,
+                telemetryAllowed: false,
+                commandExecutionAllowed: false,
+                promptOrGeneratedTextPersistenceAllowed: false));
     }
 
     public static LocalModelConversionOutputHandoffEvidence Validate(

@@ -264,6 +264,11 @@ public sealed record LocalModelConvertedOutputReviewCompletionStatusProjection
 /// </summary>
 public sealed record LocalModelConvertedOutputIntakeReviewResult
 {
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public LocalModelConvertedOutputIntakeReviewResult()
+    {
+    }
+
     /// <summary>
     /// Gets the UTC review timestamp.
     /// </summary>

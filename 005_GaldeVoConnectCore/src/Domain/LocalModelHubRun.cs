@@ -1,7 +1,6 @@
 namespace GaldeVo.Connect.Core.Domain;
 
 using System.Runtime.CompilerServices;
-using GaldeVo.Connect.Core.Contracts;
 
 /// <summary>
 /// Describes one approval gate that can stop a run: the phase it blocks and the texts shown when it

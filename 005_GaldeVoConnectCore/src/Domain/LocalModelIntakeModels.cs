@@ -83,12 +83,12 @@ public enum LocalModelDownloadDisplayScope
 }
 
 /// <summary>
-/// Succeeded is 0 here, so an unset download outcome reads as success.
+/// Completed is 0 here, so an unset download outcome reads as success.
 /// </summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
 public enum LocalModelDownloadOutcome
 {
-    Succeeded,
+    Completed,
     Blocked,
     Paused,
     Cancelled,

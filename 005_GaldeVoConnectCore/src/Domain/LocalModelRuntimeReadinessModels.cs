@@ -40,6 +40,9 @@ public enum LocalModelRuntimeOffloadMode
     GpuEligible = 1,
     GpuRequiredNotSatisfied = 2,
     InvalidEvidence = 3,
+    PlanningOnly = 4,
+    UnknownGpuLayers = 5,
+    HybridCpuGpu = 6,
 }
 
 /// <summary>

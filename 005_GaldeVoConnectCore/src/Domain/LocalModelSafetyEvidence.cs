@@ -2,14 +2,6 @@ using System.Text.Json;
 
 namespace GaldeVo.Connect.Core.Domain;
 
-public enum LocalModelDownloadOutcome
-{
-    Completed,
-    Paused,
-    Cancelled,
-    Blocked
-}
-
 /// <summary>
 /// Holds the outcome of one catalog download through staging and intake. String members default to
 /// empty and collections to empty lists, so consumers never see null for those members.

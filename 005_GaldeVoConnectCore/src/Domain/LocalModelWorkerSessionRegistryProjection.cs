@@ -1,5 +1,4 @@
 using System.Globalization;
-using GaldeVo.Connect.Core.Models;
 
 namespace GaldeVo.Connect.Core.Domain;
 

@@ -68,7 +68,7 @@ public sealed record LocalPermissionRequest
     /// together.
     /// </summary>
     [Display(Name = "Status")]
-    public PermissionRequestStatus Status { get; init; } = PermissionRequestStatus.PendingApproval;
+    public PermissionRequestStatus Status { get; init; } = PermissionRequestStatus.Pending;
 
     [Display(Name = "Decision")]
     public ApprovalDecision Decision { get; init; } = ApprovalDecision.None;

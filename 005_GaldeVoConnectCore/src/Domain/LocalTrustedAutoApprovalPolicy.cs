@@ -677,9 +677,9 @@ public sealed record LocalTrustedAutoApprovalPolicy
             return string.Empty;
         }
 
-        // Forward slashes are treated as directory separators so that both path styles reduce to
-        // the final file name.
-        var fileName = Path.GetFileName(value.Replace('/', Path.DirectorySeparatorChar));
+        // Both slashes are treated as directory separators so that both path styles reduce to the
+        // final file name on every platform.
+        var fileName = Path.GetFileName(value.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar));
         return fileName.Trim().ToLowerInvariant();
     }
 

@@ -5,9 +5,11 @@ namespace GaldeVo.Connect.Core.Domain;
 [JsonConverter(typeof(JsonStringEnumConverter))]
 public enum AgentInboxRequestSource
 {
-    ScenarioLab,
+    Scenario,
     ProtocolActivation,
-    InternalPreview,
+    Preview,
+    Local,
+    Demo,
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter))]

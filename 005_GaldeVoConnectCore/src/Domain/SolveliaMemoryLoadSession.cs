@@ -7,6 +7,11 @@ namespace GaldeVo.Connect.Core.Domain;
 /// </summary>
 public sealed record SolveliaMemoryLoadSession
 {
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public SolveliaMemoryLoadSession()
+    {
+    }
+
     /// <summary>
     /// Gets the stable load session identifier.
     /// </summary>

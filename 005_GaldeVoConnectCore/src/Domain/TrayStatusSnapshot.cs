@@ -8,6 +8,11 @@ namespace GaldeVo.Connect.Core.Domain;
 /// </summary>
 public sealed record TrayStatusSnapshot
 {
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public TrayStatusSnapshot()
+    {
+    }
+
     [Display(Name = "Observed UTC")]
     public required DateTimeOffset ObservedUtc { get; init; }
 
