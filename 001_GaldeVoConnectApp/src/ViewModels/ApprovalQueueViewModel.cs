@@ -470,7 +470,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
         }
     }
 
-    public Task ApproveSelectedRequestAsync() => SubmitSelectedDecisionAsync(ApprovalDecision.Allowed);
+    public Task ApproveSelectedRequestAsync() => SubmitSelectedDecisionAsync(ApprovalDecision.Approved);
 
     public Task DenySelectedRequestAsync() => SubmitSelectedDecisionAsync(ApprovalDecision.Denied);
 
@@ -482,7 +482,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
     {
         // Each call creates a new pending demo request from the same scenario key; nothing
         // prevents duplicates.
-        var request = await inboxService.CreateFromScenarioAsync(DemoScenarioKey, DemoRequestActor, AgentInboxRequestSource.Demo, clock.UtcNow(), requestedStatus: AgentInboxRequestStatus.Pending);
+        var request = await inboxService.CreateFromScenarioAsync(DemoScenarioKey, DemoRequestActor, AgentInboxRequestSource.Demo, clock.UtcNow(), initialStatus: AgentInboxRequestStatus.Pending);
         await requestRoomService.GetOrCreateAsync(request.RequestId, clock.UtcNow());
         var status = await trayStatusService.GetSnapshotAsync();
         await trayIconService.UpdateAsync(status);
@@ -619,7 +619,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
         // Remote desktop actions get their own wording; every other request type reports the
         // envelope's decision, for example "Denied request <id>".
         StatusMessage = request.RequestType == "remote.desktopAction"
-            ? decision == ApprovalDecision.Allowed
+            ? decision == ApprovalDecision.Approved
                 ? $"Allowed once: {envelope.RequestId}. The exact remote action may run when its authenticated session retries."
                 : $"Denied: {envelope.RequestId}. The authenticated remote session will receive a rejection."
             : $"{envelope.Decision} request {envelope.RequestId}. Audit event created.";

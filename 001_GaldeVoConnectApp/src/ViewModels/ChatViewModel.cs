@@ -23,10 +23,10 @@ public sealed class ChatViewModel : ViewModelBase
     private LocalChatTurnResult? preparedTurnResult;
     private int latestWorkerTerminalDisplayEventCount;
     private bool structuredOutputRequired;
-    private LocalModelLocalApiBinding requestedLocalApiBinding = LocalModelLocalApiBinding.None;
+    private LocalModelLocalApiBinding requestedLocalApiBinding = LocalModelLocalApiBinding.Disabled;
     private LocalModelRuntimeOffloadPreference runtimeOffloadPreference = LocalModelRuntimeOffloadPreference.Auto;
     private bool localApiEnabled;
-    private LocalModelLocalApiBinding localApiBinding = LocalModelLocalApiBinding.None;
+    private LocalModelLocalApiBinding localApiBinding = LocalModelLocalApiBinding.Disabled;
     private bool includeLongTermWikiMemory;
     private bool includeRegisteredLocalFileContext;
     private bool solveliaProfileReadyForWorker;
@@ -146,8 +146,8 @@ public sealed class ChatViewModel : ViewModelBase
     [Display(Name = "Local API Binding Choices")]
     public ObservableCollection<LocalModelLocalApiBinding> LocalApiBindingChoices { get; } =
     [
-        LocalModelLocalApiBinding.None,
-        LocalModelLocalApiBinding.LoopbackHttp,
+        LocalModelLocalApiBinding.Disabled,
+        LocalModelLocalApiBinding.Loopback127001,
         LocalModelLocalApiBinding.NamedPipe,
     ];
 
@@ -155,9 +155,9 @@ public sealed class ChatViewModel : ViewModelBase
     public ObservableCollection<LocalModelRuntimeOffloadPreference> RuntimeOffloadPreferenceChoices { get; } =
     [
         LocalModelRuntimeOffloadPreference.Auto,
-        LocalModelRuntimeOffloadPreference.PreferCpu,
-        LocalModelRuntimeOffloadPreference.PreferGpu,
-        LocalModelRuntimeOffloadPreference.RequireGpu,
+        LocalModelRuntimeOffloadPreference.CpuOnly,
+        LocalModelRuntimeOffloadPreference.GpuPreferred,
+        LocalModelRuntimeOffloadPreference.GpuRequired,
     ];
 
     public ChatViewModel(
@@ -1295,7 +1295,7 @@ public sealed class ChatViewModel : ViewModelBase
             StructuredOutputSchemaJson = StructuredOutputSchemaJson,
             UserApprovedRuntimeStart = userApprovedRuntimeStart,
             UserApprovedWorkerStart = userApprovedWorkerStart,
-            UserApprovedLocalApi = localApiBinding != LocalModelLocalApiBinding.None,
+            UserApprovedLocalApi = localApiBinding != LocalModelLocalApiBinding.Disabled,
             RequestedLocalApiBinding = localApiBinding,
             RuntimeOffloadPreference = RuntimeOffloadPreference,
             RuntimePreferredBackendId = RuntimePreferredBackendId,
@@ -1566,7 +1566,7 @@ public sealed class ChatViewModel : ViewModelBase
             {
                 WorkerEventCount++;
                 WorkerEvents.Add($"{item.Kind}: {item.Content}");
-                if (item.Kind == LocalModelWorkerStreamEventKind.TokenReceived)
+                if (item.Kind == LocalModelWorkerStreamEventKind.Token)
                 {
                     WorkerTokenEventCount++;
                     // The preview grows by concatenation, and the character count is its total
@@ -1575,7 +1575,7 @@ public sealed class ChatViewModel : ViewModelBase
                     WorkerStreamedCharacterCount = GeneratedTextPreview.Length;
                     UpdateWorkerStreamTokenProgress();
                 }
-                else if (item.Kind == LocalModelWorkerStreamEventKind.Heartbeat)
+                else if (item.Kind == LocalModelWorkerStreamEventKind.Progress)
                 {
                     WorkerStreamProgressSummary = LocalChatWorkerLiveStatusProjection.CreateProgressSummary(
                         item,
@@ -1627,7 +1627,7 @@ public sealed class ChatViewModel : ViewModelBase
         WorkerSessionTerminalKind = "None";
         // Only Requested and Streaming count as started. Any other state is reported as not
         // reaching streaming.
-        WorkerSmokeEvidenceSummary = result.State is LocalModelWorkerSessionState.Requested or LocalModelWorkerSessionState.Streaming
+        WorkerSmokeEvidenceSummary = result.State is LocalModelWorkerSessionState.Ready or LocalModelWorkerSessionState.Streaming
             ? "Worker session started; terminal evidence pending."
             : "Worker session did not reach streaming.";
         WorkerSessionPromptTextPersisted = false;
@@ -1740,7 +1740,7 @@ public sealed class ChatViewModel : ViewModelBase
         var modeSummary = plan.Mode switch
         {
             LocalModelRuntimeOffloadMode.GpuEligible => "GPU offload eligible; verified local GPU memory satisfies the model requirement.",
-            LocalModelRuntimeOffloadMode.Blocked => "Runtime blocked; verified local GPU memory does not satisfy the model requirement.",
+            LocalModelRuntimeOffloadMode.GpuRequiredNotSatisfied => "Runtime blocked; verified local GPU memory does not satisfy the model requirement.",
             LocalModelRuntimeOffloadMode.InvalidEvidence => "Runtime blocked; verified hardware evidence has invalid GPU memory byte values.",
             _ => "CPU runtime path accepted; no GPU memory is required by verified evidence."
         };
@@ -1751,11 +1751,11 @@ public sealed class ChatViewModel : ViewModelBase
     {
         return startedTurn.Outcome switch
         {
-            LocalModelProviderTurnOutcome.RuntimeNotReady
+            LocalModelProviderTurnOutcome.RuntimeApprovalRequired
                 => "Legacy runtime gate state unexpectedly blocked this local chat turn. Check local model runtime settings.",
-            LocalModelProviderTurnOutcome.WorkerNotReady
+            LocalModelProviderTurnOutcome.WorkerApprovalRequired
                 => "Legacy worker gate state unexpectedly blocked this local chat turn. Check local worker settings.",
-            LocalModelProviderTurnOutcome.WorkerBlocked
+            LocalModelProviderTurnOutcome.WorkerStartBlocked
                 => "Local worker start was blocked by verified worker evidence. Follow-up is available after the issue is fixed.",
             _ => "Local model turn did not start streaming. Follow-up is available after the issue is fixed."
         };
@@ -1851,7 +1851,7 @@ public sealed class ChatViewModel : ViewModelBase
     private void CloseLocalApiAfterWorkerStreamEnd()
     {
         LocalApiEnabled = false;
-        LocalApiBinding = LocalModelLocalApiBinding.None;
+        LocalApiBinding = LocalModelLocalApiBinding.Disabled;
         LocalApiStatusSummary = "Local API is closed after the worker stream terminal event.";
     }
 

@@ -285,12 +285,12 @@ public sealed class DashboardViewModel : ViewModelBase
         // permission request is selected, and it reports when nothing is selected at all.
         if (SelectedPendingPermissionRequest is not null)
         {
-            await SubmitSelectedPermissionDecisionAsync(ApprovalDecision.Allowed);
+            await SubmitSelectedPermissionDecisionAsync(ApprovalDecision.Approved);
             return;
         }
 
         await SubmitSelectedPendingActionDecisionAsync(
-            AgentInboxRequestDecision.Accepted,
+            AgentInboxRequestDecision.Approve,
             "Allowed once from the dashboard. This records a mock grant only; no runtime endpoint access is activated.");
     }
 
@@ -303,7 +303,7 @@ public sealed class DashboardViewModel : ViewModelBase
         }
 
         await SubmitSelectedPendingActionDecisionAsync(
-            AgentInboxRequestDecision.Declined,
+            AgentInboxRequestDecision.Deny,
             "Denied from the dashboard. No runtime endpoint access is activated.");
     }
 
@@ -349,7 +349,7 @@ public sealed class DashboardViewModel : ViewModelBase
         await RefreshAsync();
         // The wording follows the outcome returned by the service, not the decision that was
         // requested.
-        StatusMessage = outcome.Decision == ApprovalDecision.Allowed
+        StatusMessage = outcome.Decision == ApprovalDecision.Approved
             ? "Allowed once: " + requestId + ". The exact action may run when its authenticated session retries."
             : "Denied: " + requestId + ". The authenticated session will receive a rejection.";
     }

@@ -135,7 +135,7 @@ public sealed class RuntimeViewModel : ViewModelBase
     private bool teslaK80DiagnosticProbeGgufInferenceClaimAllowed;
     private bool teslaK80DiagnosticProbeRuntimeDeviceUseEvidenceAllowed;
     private bool teslaK80DiagnosticProbeActualGpuExecutionEvidencePresent;
-    private string activeRuntimeOffloadPreference = LocalModelRuntimeOffloadPreference.BackendDefault.ToString();
+    private string activeRuntimeOffloadPreference = LocalModelRuntimeOffloadPreference.Auto.ToString();
     private string activeRuntimeOffloadMode = LocalModelRuntimeOffloadMode.BackendDefault.ToString();
     private bool activeRuntimeOffloadGpuEligible;
     private bool activeRuntimeOffloadBlocksReadiness;
@@ -348,10 +348,10 @@ public sealed class RuntimeViewModel : ViewModelBase
     [Display(Name = "Runtime Offload Preference Choices")]
     public ObservableCollection<LocalModelRuntimeOffloadPreference> RuntimeOffloadPreferenceChoices { get; } =
     [
-        LocalModelRuntimeOffloadPreference.BackendDefault,
+        LocalModelRuntimeOffloadPreference.Auto,
         LocalModelRuntimeOffloadPreference.CpuOnly,
-        LocalModelRuntimeOffloadPreference.PreferGpu,
-        LocalModelRuntimeOffloadPreference.RequireGpu
+        LocalModelRuntimeOffloadPreference.GpuPreferred,
+        LocalModelRuntimeOffloadPreference.GpuRequired
     ];
 
     [Display(Name = "Evaluate Command")]
@@ -1961,7 +1961,7 @@ public sealed class RuntimeViewModel : ViewModelBase
         LocalModelRuntimeReadiness readiness = await EvaluateReadinessWithCurrentSelectionAsync(
             false,
             false,
-            LocalModelLocalApiBinding.None).ConfigureAwait(true);
+            LocalModelLocalApiBinding.Disabled).ConfigureAwait(true);
         Apply(readiness);
         // Worker sessions are refreshed after readiness is applied. That refresh also re-reads
         // both manifest gates, so engine status on screen follows the readiness result.
@@ -2127,7 +2127,7 @@ public sealed class RuntimeViewModel : ViewModelBase
         LocalModelRuntimeReadiness readiness = await EvaluateReadinessWithCurrentSelectionAsync(
             true,
             false,
-            LocalModelLocalApiBinding.None).ConfigureAwait(true);
+            LocalModelLocalApiBinding.Disabled).ConfigureAwait(true);
         Apply(readiness);
         await RefreshWorkerSessionsAsync().ConfigureAwait(true);
     }
@@ -2153,7 +2153,7 @@ public sealed class RuntimeViewModel : ViewModelBase
         LocalModelRuntimeReadiness readiness = await EvaluateReadinessWithCurrentSelectionAsync(
             true,
             true,
-            LocalModelLocalApiBinding.LoopbackLocalhost).ConfigureAwait(true);
+            LocalModelLocalApiBinding.Loopback127001).ConfigureAwait(true);
         Apply(readiness);
         await RefreshWorkerSessionsAsync().ConfigureAwait(true);
     }
@@ -2545,7 +2545,7 @@ public sealed class RuntimeViewModel : ViewModelBase
         // other state is shown as blocked.
         StatusMessage = readiness.GateState switch
         {
-            LocalModelRuntimeGateState.Ready => "Runtime gate passed for the active verified local model.",
+            LocalModelRuntimeGateState.ReadyForWorker => "Runtime gate passed for the active verified local model.",
             LocalModelRuntimeGateState.ApprovalRequired => "Runtime gate returned a legacy approval state; refresh verified local readiness.",
             _ => "Runtime gate is blocked."
         };

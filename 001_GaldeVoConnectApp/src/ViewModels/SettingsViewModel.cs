@@ -181,7 +181,7 @@ public sealed class SettingsViewModel : ViewModelBase
     [Display(Name = "Runtime Offload Preference Choices")]
     public ObservableCollection<LocalModelRuntimeOffloadPreference> RuntimeOffloadPreferenceChoices { get; } =
     [
-        LocalModelRuntimeOffloadPreference.Automatic,
+        LocalModelRuntimeOffloadPreference.Auto,
         LocalModelRuntimeOffloadPreference.GpuRequired,
         LocalModelRuntimeOffloadPreference.GpuPreferred,
         LocalModelRuntimeOffloadPreference.CpuOnly

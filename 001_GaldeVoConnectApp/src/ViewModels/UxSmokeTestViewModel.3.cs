@@ -114,11 +114,11 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
         // approval-required plus blocked. Any outcome other than PreparedReady or ApprovalRequired
         // counts as blocked.
         ChatGatePreparedPromptCount++;
-        if (result.Outcome == LocalChatTurnOutcome.PreparedReady)
+        if (result.Outcome == LocalChatTurnOutcome.ReadyForWorker)
         {
             ChatGateReadyPromptCount++;
         }
-        else if (result.Outcome == LocalChatTurnOutcome.ApprovalRequired)
+        else if (result.Outcome == LocalChatTurnOutcome.RuntimeApprovalRequired)
         {
             ChatGateApprovalRequiredPromptCount++;
         }
@@ -284,7 +284,7 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
         SolveliaMemoryPackageOperationResult providerPreflight = await memoryPackageService.EnsureBuiltInLocalChatProfileLoadedAsync(
             clock.UtcNow(),
             appInstanceContext.CurrentAppInstanceId).ConfigureAwait(true);
-        if (providerPreflight.Outcome != SolveliaMemoryPackageOutcome.Operated)
+        if (providerPreflight.Outcome != SolveliaMemoryPackageOutcome.Success)
         {
             PromptBundleFullModelRunStatus = "Full-model dogfood blocked before provider start: " + providerPreflight.Message;
             PromptBundleStatus = PromptBundleFullModelRunStatus;

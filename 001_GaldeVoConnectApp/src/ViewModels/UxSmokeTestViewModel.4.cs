@@ -50,7 +50,7 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
             clock.UtcNow(),
             "Dogfood model lane selected the smallest verified Llama-family GGUF so the app-owned prompt queue can return bounded local-model results.",
             cancellationToken).ConfigureAwait(true);
-        if (activation.Outcome != LocalModelLifecycleOutcome.Ready)
+        if (activation.Outcome != LocalModelLifecycleOutcome.Succeeded)
         {
             return DogfoodModelLaneSelection.CreateBlocked(
                 "Dogfood model lane activation blocked: " + activation.Message,
@@ -203,7 +203,7 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
                 // timeout fires is still recorded. A non-terminal event after the timeout throws
                 // here and goes to the timeout handler.
                 promptTimeout.Token.ThrowIfCancellationRequested();
-                if (streamEvent.Kind is LocalModelWorkerStreamEventKind.Status or LocalModelWorkerStreamEventKind.Warning)
+                if (streamEvent.Kind is LocalModelWorkerStreamEventKind.Progress or LocalModelWorkerStreamEventKind.Warning)
                 {
                     observedProgressEventCount++;
                     if (!string.IsNullOrWhiteSpace(streamEvent.Content))
@@ -214,7 +214,7 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
                     progressFindings.AddRange(streamEvent.Findings);
                 }
 
-                if (streamEvent.Kind != LocalModelWorkerStreamEventKind.TokenDelta)
+                if (streamEvent.Kind != LocalModelWorkerStreamEventKind.Token)
                 {
                     continue;
                 }
@@ -391,7 +391,7 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
             PromptAssemblyBudgetCharacters = 12000,
             UserApprovedRuntimeStart = true,
             UserApprovedLocalApi = false,
-            RequestedLocalApiBinding = LocalModelLocalApiBinding.None,
+            RequestedLocalApiBinding = LocalModelLocalApiBinding.Disabled,
             RuntimeOffloadPreference = LocalModelRuntimeOffloadPreference.Auto,
             Sampling = new LocalChatSamplingOptions
             {
@@ -421,7 +421,7 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
             UserApprovedRuntimeStart = true,
             UserApprovedWorkerStart = true,
             UserApprovedLocalApi = false,
-            RequestedLocalApiBinding = LocalModelLocalApiBinding.None,
+            RequestedLocalApiBinding = LocalModelLocalApiBinding.Disabled,
             RuntimeOffloadPreference = LocalModelRuntimeOffloadPreference.Auto,
             Sampling = new LocalChatSamplingOptions
             {

@@ -315,7 +315,7 @@ internal sealed record LocalModelCatalogIntakeHandoffExpectation(
         {
             "gguf" => LocalModelArtifactFormat.Gguf,
             "onnx" => LocalModelArtifactFormat.Onnx,
-            "safetensors" => LocalModelArtifactFormat.SafeTensors,
+            "safetensors" => LocalModelArtifactFormat.Safetensors,
             _ => LocalModelArtifactFormat.Unknown
         };
 

@@ -46,9 +46,9 @@ public sealed class SharedAccountInfrastructureStatusClient : ISharedAccountInfr
     {
         return site switch
         {
-            SharedAccountInfrastructureSite.GaldeVosCom =>
+            SharedAccountInfrastructureSite.GaldeVos =>
                 new Uri("https://galdevos.example/api/account/infrastructure.json"),
-            SharedAccountInfrastructureSite.DorteRioCom =>
+            SharedAccountInfrastructureSite.DorteRio =>
                 new Uri("https://shared-accounts.example/api/account/infrastructure"),
             _ => throw new ArgumentOutOfRangeException(nameof(site), site, "Unknown shared-account infrastructure site.")
         };

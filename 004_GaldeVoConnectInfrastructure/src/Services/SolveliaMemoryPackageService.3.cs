@@ -29,9 +29,9 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
         {
             SolveliaMemoryPackageAction.LoadSessionSelected => AuditEventType.SolveliaMemoryLoadSessionSelected,
             SolveliaMemoryPackageAction.LoadSessionDeselected => AuditEventType.SolveliaMemoryLoadSessionDeselected,
-            SolveliaMemoryPackageAction.PackageExported => AuditEventType.SolveliaMemoryPackageExported,
-            SolveliaMemoryPackageAction.PackageImported => AuditEventType.SolveliaMemoryPackageImported,
-            SolveliaMemoryPackageAction.ProfileFileUpdated => AuditEventType.SolveliaMemoryProfileFileUpdated,
+            SolveliaMemoryPackageAction.ExportProfilePackage => AuditEventType.SolveliaMemoryProfileExported,
+            SolveliaMemoryPackageAction.Import => AuditEventType.SolveliaMemoryPackageImported,
+            SolveliaMemoryPackageAction.SaveProfileFile => AuditEventType.SolveliaMemoryProfileFileChanged,
             SolveliaMemoryPackageAction.ProfileDisabled => AuditEventType.SolveliaMemoryProfileDisabled,
             _ => AuditEventType.SolveliaMemoryPackageSnapshotRecorded
         };
@@ -49,7 +49,7 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
             ["currentForAppInstance"] = (result.LoadSession?.IsCurrentForAppInstance ?? false).ToString().ToLowerInvariant(),
             ["exportCreated"] = (result.Export is not null).ToString().ToLowerInvariant(),
             ["snapshotCreated"] = (result.Snapshot is not null).ToString().ToLowerInvariant(),
-            ["userApproved"] = (result.Export?.UserApproved ?? result.Snapshot?.UserApproved ?? result.Action == SolveliaMemoryPackageAction.PackageImported && result.Outcome == SolveliaMemoryPackageOutcome.Recorded)
+            ["userApproved"] = (result.Export?.UserApproved ?? result.Snapshot?.UserApproved ?? result.Action == SolveliaMemoryPackageAction.Import && result.Outcome == SolveliaMemoryPackageOutcome.Success)
                 .ToString().ToLowerInvariant(),
             ["lastLoadedProfileSelected"] = (!string.IsNullOrWhiteSpace(result.Registry.LastLoadedProfileId)).ToString().ToLowerInvariant(),
             ["registrySha256"] = ComputeRegistrySha256(result.Registry),

@@ -34,7 +34,7 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
                     cancellationToken)
                 .ConfigureAwait(false);
 
-            if (loadResult.Outcome == SolveliaMemoryPackageOutcome.Loaded)
+            if (loadResult.Outcome == SolveliaMemoryPackageOutcome.Success)
             {
                 // The setup finding is placed before the findings from the load, so the summary
                 // reads first.
@@ -53,7 +53,7 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
 
         // Both checks are needed: a result marked Imported with no Profile has no ProfileId to
         // load, so it is treated as blocked.
-        if (importResult.Outcome != SolveliaMemoryPackageOutcome.Imported || importResult.Profile is null)
+        if (importResult.Outcome != SolveliaMemoryPackageOutcome.Success || importResult.Profile is null)
         {
             return importResult with
             {
@@ -72,7 +72,7 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
             .ConfigureAwait(false);
         // A failed load after a successful import is reported separately, so the message shows
         // that the import gate passed and the load gate blocked setup.
-        return activationResult.Outcome == SolveliaMemoryPackageOutcome.Loaded
+        return activationResult.Outcome == SolveliaMemoryPackageOutcome.Success
             ? activationResult with
             {
                 Message = "Local chat profile is ready. Enter can run after message, model, and memory readiness are ready.",

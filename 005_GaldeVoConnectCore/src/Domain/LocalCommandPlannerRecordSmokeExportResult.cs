@@ -3,7 +3,8 @@ using System.ComponentModel.DataAnnotations;
 namespace GaldeVo.Connect.Core.Domain;
 
 /// <summary>
-/// Outcome of exporting one planner record smoke evidence file.
+/// One export of planner record smoke evidence: the written file, its SHA-256 and the packet it
+/// holds. Blocked packets are written too; PacketAccepted tells them apart.
 /// </summary>
 public sealed record LocalCommandPlannerRecordSmokeExportResult
 {
@@ -19,6 +20,15 @@ public sealed record LocalCommandPlannerRecordSmokeExportResult
     [Display(Name = "Evidence SHA 256")]
     public string EvidenceSha256 { get; init; } = string.Empty;
 
-    [Display(Name = "Evidence")]
-    public LocalCommandPlannerRecordSmokeEvidence Evidence { get; init; } = new();
+    [Display(Name = "Packet Accepted")]
+    public bool PacketAccepted { get; init; }
+
+    [Display(Name = "Export Target")]
+    public LocalCommandPlannerRecordSmokeExportTarget ExportTarget { get; init; } = new();
+
+    [Display(Name = "Packet Generated UTC")]
+    public DateTimeOffset PacketGeneratedUtc { get; init; }
+
+    [Display(Name = "Packet")]
+    public LocalCommandPlannerRecordSmokeEvidence Packet { get; init; } = new();
 }

@@ -73,6 +73,7 @@ public enum LocalModelRegistryStatus
     Active,
     Tombstoned,
     RepairNeeded,
+    Recorded,
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter))]

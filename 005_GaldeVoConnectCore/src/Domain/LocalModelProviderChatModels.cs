@@ -39,5 +39,6 @@ public enum LocalModelWorkerStreamEventKind
     Blocked,
     Error,
     Progress,
+    Warning,
 }
 #pragma warning restore CS0618

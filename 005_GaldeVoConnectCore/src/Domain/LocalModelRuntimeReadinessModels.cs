@@ -43,6 +43,8 @@ public enum LocalModelRuntimeOffloadMode
     PlanningOnly = 4,
     UnknownGpuLayers = 5,
     HybridCpuGpu = 6,
+    Unavailable = 7,
+    BackendDefault = 8,
 }
 
 /// <summary>

@@ -20,13 +20,14 @@ public enum AgentInboxRequestStatus
     Denied,
     Expired,
     Connected,
+    Executed,
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter))]
 public enum AgentInboxRequestDecision
 {
     None,
-    ApproveMockGrant,
+    Approve,
     Deny,
 }
 
@@ -54,6 +55,7 @@ public enum ShareCardFormat
 {
     Markdown,
     Html,
+    ImageHeavyLocalFile,
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -88,12 +90,15 @@ public enum SolveliaMemoryPackageAction
     SaveProfileFile,
     CreateProfileSnapshot,
     RollbackProfileSnapshot,
+    LoadSessionSelected = 9,
+    LoadSessionDeselected = 10,
+    ProfileDisabled = 11,
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter))]
 public enum SolveliaMemoryPackageOutcome
 {
-    Succeeded,
+    Success,
     Blocked,
 }
 
@@ -104,6 +109,7 @@ public enum LocalChatTurnOutcome
     RuntimeApprovalRequired,
     ReadyForWorker,
     Cancelled,
+    ReadyForRuntime,
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -148,6 +154,7 @@ public enum LocalGgufSmokeTestEvidenceState
     Passed,
     Pending,
     Blocked,
+    Missing,
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter))]

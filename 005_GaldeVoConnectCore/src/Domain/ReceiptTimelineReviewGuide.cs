@@ -145,6 +145,11 @@ public sealed record ReceiptTimelineHashChainStep
 /// </summary>
 public sealed record ReceiptTimelineReviewGuide
 {
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public ReceiptTimelineReviewGuide()
+    {
+    }
+
     /// <summary>
     /// Gets the underlying release summary.
     /// </summary>

@@ -7,6 +7,9 @@ public enum ApprovalDecision
     Denied = 2,
     Revoked = 3,
     Blocked = 4,
+    NotRequired = 5,
+    Required = 6,
+    Reviewed = 7,
 }
 
 /// <summary>
