@@ -1,1 +1,0 @@
-namespace GaldeVo.Connect.Core.Domain;
