@@ -369,14 +369,14 @@ public sealed class LocalGgufSession : IDisposable
 
         // Each stop reason must agree with the final token. End of sequence takes precedence: a
         // final token that is both the end-of-sequence ID and a stop token is valid only as
-        // EndOfSequenceToken. Any other reason is rejected.
+        // EndOfSequence. Any other reason is rejected.
         bool valid = result.StopReason switch
         {
-            LlamaGenerationStopReason.RequestedTokenLimit =>
+            LlamaGenerationStopReason.MaximumTokens =>
                 !finalTokenMatchesEndOfSequence && !finalTokenMatchesStop && requestedTokenBoundReached,
-            LlamaGenerationStopReason.EndOfSequenceToken => finalTokenMatchesEndOfSequence,
+            LlamaGenerationStopReason.EndOfSequence => finalTokenMatchesEndOfSequence,
             LlamaGenerationStopReason.StopToken => !finalTokenMatchesEndOfSequence && finalTokenMatchesStop,
-            LlamaGenerationStopReason.ContextTokenLimit =>
+            LlamaGenerationStopReason.ContextCapacity =>
                 !finalTokenMatchesEndOfSequence && !finalTokenMatchesStop &&
                 !requestedTokenBoundReached && requestedContextBoundReached,
             LlamaGenerationStopReason.Cancelled =>

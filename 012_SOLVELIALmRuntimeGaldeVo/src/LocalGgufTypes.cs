@@ -561,15 +561,15 @@ public sealed class LocalGgufVerificationException : IOException
         string message,
         string? expectedSha256 = null,
         string? actualSha256 = null,
-        Exception? innerException = null,
+        Exception? cause = null,
         long? expectedByteCount = null,
-        long? actualByteCount = null)
-        : base(message, CreateSanitizedInnerException(innerException))
+        long? observedByteCount = null)
+        : base(message, CreateSanitizedInnerException(cause))
     {
         ExpectedSha256 = expectedSha256;
         ActualSha256 = actualSha256;
         ExpectedByteCount = expectedByteCount;
-        ActualByteCount = actualByteCount;
+        ActualByteCount = observedByteCount;
     }
 
     [Display(Name = "Expected Sha256")]

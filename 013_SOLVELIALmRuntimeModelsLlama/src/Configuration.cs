@@ -11,6 +11,7 @@ namespace SOLVELIA.LmRuntime.Models.Llama;
 public enum LlamaRuntimeMode
 {
     DeterministicParity,
+    Defensive,
 }
 
 /// <summary>
