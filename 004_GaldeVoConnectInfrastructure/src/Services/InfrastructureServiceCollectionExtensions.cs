@@ -29,7 +29,9 @@ public static class InfrastructureServiceCollectionExtensions
         services.AddSingleton<IFileSystem, PhysicalFileSystem>();
         services.AddSingleton<IAppDataPathProvider, LocalAppDataPathProvider>();
         services.AddSingleton<IRedactionService, DefaultRedactionService>();
-        services.AddSingleton<IAuditLog, JsonAuditLog>();
+        // The audit log is Core's JSON-file log, kept in audit-log.json under the app data root.
+        services.AddSingleton<IAuditLog>(provider =>
+            new JsonFileAuditLog(provider.GetRequiredService<IAppDataPathProvider>().GetFilePath("audit-log.json")));
         // Registered by concrete type only, with no interface, so consumers must depend on
         // JsonAgentInboxStore directly.
         services.AddSingleton<JsonAgentInboxStore>();
