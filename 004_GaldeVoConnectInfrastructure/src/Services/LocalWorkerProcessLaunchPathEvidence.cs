@@ -78,7 +78,8 @@ internal sealed record LocalWorkerProcessLaunchPathEvidence(bool IsAccepted, IRe
             findings.Add("Worker process blocked: executable file must not be a reparse point or linked file.");
         }
 
-        if (!string.Equals(Path.GetExtension(executablePath), ".exe", StringComparison.OrdinalIgnoreCase))
+        // Only Windows names its executables .exe; elsewhere the worker's apphost has no extension.
+        if (OperatingSystem.IsWindows() && !string.Equals(Path.GetExtension(executablePath), ".exe", StringComparison.OrdinalIgnoreCase))
         {
             findings.Add("Worker process blocked: executable path must reference a Windows .exe worker.");
         }
