@@ -16,6 +16,7 @@ using ReviewedFileExpectation = GaldeVo.Connect.Core.Domain.LocalGgufFileExpecta
 internal static class GgufWorkerAdapter
 {
     private const string WorkerContract = "galdevo.runtime.gguf.chat-instruct.v1";
+    private const string AdapterPrefix = "GGUF worker adapter";
     private const string BlockedPrefix = "GGUF worker adapter blocked";
     private const string FailedPrefix = "GGUF worker adapter failed";
 
@@ -133,7 +134,7 @@ internal static class GgufWorkerAdapter
                     device.DeviceKind,
                     device.CpuExecutionObserved,
                     device.GpuExecutionObserved,
-                    FailedPrefix,
+                    AdapterPrefix,
                     device.DeviceName,
                     device.BackendName,
                     device.DeviceOrdinal,
@@ -143,7 +144,7 @@ internal static class GgufWorkerAdapter
                 completion.IsAccepted,
                 completion.CompletedReadOnlyTokenCount,
                 completion.EmittedTokenEventCount,
-                FailedPrefix);
+                AdapterPrefix);
             var kind = !completion.IsAccepted
                 ? LocalModelWorkerStreamEventKind.Error
                 : result.StopReason == LlamaGenerationStopReason.Cancelled

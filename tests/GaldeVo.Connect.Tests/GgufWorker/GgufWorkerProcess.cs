@@ -8,7 +8,7 @@ namespace GaldeVo.Connect.Tests.GgufWorker;
 
 /// <summary>
 /// The built worker beside the tests, the tiny Llama written as GGUF, and a request that passes
-/// every worker gate.
+/// every worker gate. tests/tiny-gguf.cs calls WriteModel, Request and Json by name for the README.
 /// </summary>
 internal static class GgufWorkerProcess
 {
