@@ -60,15 +60,22 @@ public abstract class LocalExecutableWorkerEngineAdapterBase : ILocalModelWorker
 
     public string GetManifestPath() => ToLocalPath(pathProvider.GetRootDirectory(), boundary.EngineManifestRelativePath);
 
+    /// <summary>The manifest's file name inside an engine folder.</summary>
+    internal string ManifestFileName => manifestFileName;
+
     /// <summary>
     /// Reads the manifest afresh on every call, so a changed executable or manifest is seen at the
     /// next start or stream.
     /// </summary>
-    public LocalModelWorkerEngineManifestEvidence GetManifestEvidence()
+    public LocalModelWorkerEngineManifestEvidence GetManifestEvidence() => GetManifestEvidence(GetEngineRootDirectory(), GetManifestPath());
+
+    /// <summary>
+    /// Checks an engine folder laid out like the engine root, such as a package staged before it is
+    /// installed.
+    /// </summary>
+    internal LocalModelWorkerEngineManifestEvidence GetManifestEvidence(string root, string manifestPath)
     {
         var prefix = $"{engineLabel} worker engine manifest";
-        var root = GetEngineRootDirectory();
-        var manifestPath = GetManifestPath();
         var unverified = new LocalModelWorkerEngineManifestEvidence
         {
             EngineKind = engineKind,

@@ -1,0 +1,135 @@
+using GaldeVo.Connect.Core.Domain;
+using GaldeVo.Connect.Core.Services;
+using GaldeVo.Connect.Infrastructure.Persistence;
+using GaldeVo.Connect.Infrastructure.Serialization;
+
+namespace GaldeVo.Connect.Infrastructure.Services;
+
+/// <summary>
+/// Decides whether the active model of the local model registry may be handed to its worker: the
+/// entry must be Active, content-addressed and immutable, its stored artifact present at its
+/// recorded size, its offload plan unblocked and its worker engine verified. Nothing starts here;
+/// the gate is ReadyForWorker only with the user's runtime approval, and the local API opens only
+/// with its own approval on a named pipe or 127.0.0.1.
+/// </summary>
+public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
+{
+    private const string GgufWorkerContract = "galdevo.runtime.gguf.chat-instruct.v1";
+    private const string OnnxWorkerContract = "galdevo.runtime.onnx.portable-inference.v1";
+
+    private readonly IFileSystem fileSystem;
+    private readonly ILocalModelStoragePathService storagePaths;
+    private readonly ILocalModelWorkerEngineAvailability engineAvailability;
+    private readonly AtomicJsonFileStore<LocalModelRegistryDocument> registryStore;
+
+    public LocalModelRuntimeHostService(IFileSystem fileSystem, ILocalModelStoragePathService storagePaths, ILocalModelWorkerEngineAvailability engineAvailability)
+    {
+        this.fileSystem = fileSystem;
+        this.storagePaths = storagePaths;
+        this.engineAvailability = engineAvailability;
+        registryStore = new AtomicJsonFileStore<LocalModelRegistryDocument>(fileSystem, GaldeVoJsonContext.Default.LocalModelRegistryDocument, static () => new LocalModelRegistryDocument());
+    }
+
+    public LocalModelRuntimeBoundary GetBoundary() => new();
+
+    public async Task<LocalModelRuntimeReadiness> EvaluateReadinessAsync(
+        DateTimeOffset generatedUtc,
+        bool userApprovedRuntimeStart = false,
+        bool userApprovedLocalApi = false,
+        LocalModelLocalApiBinding requestedLocalApiBinding = LocalModelLocalApiBinding.Disabled,
+        LocalModelRuntimeOffloadPreference runtimeOffloadPreference = LocalModelRuntimeOffloadPreference.Auto,
+        LocalModelRuntimeBackendDeviceSelection? backendDeviceSelection = null,
+        CancellationToken cancellationToken = default)
+    {
+        var registry = await registryStore.ReadAsync(storagePaths.GetRegistryPath(), cancellationToken).ConfigureAwait(false);
+        var entry = registry.Entries.FirstOrDefault(item => !string.IsNullOrWhiteSpace(registry.ActiveEntryId)
+                                                            && string.Equals(item.EntryId, registry.ActiveEntryId, StringComparison.Ordinal));
+        var readiness = new LocalModelRuntimeReadiness { GeneratedUtc = generatedUtc };
+        if (entry is null)
+        {
+            return readiness with { Findings = ["Runtime blocked: no verified model is active in the local model registry."] };
+        }
+
+        var (runtimeKind, workerContract) = entry.Format switch
+        {
+            LocalModelArtifactFormat.Gguf => (LocalModelRuntimeKind.GgufChatInstruct, GgufWorkerContract),
+            LocalModelArtifactFormat.Onnx => (LocalModelRuntimeKind.OnnxPortableInference, OnnxWorkerContract),
+            LocalModelArtifactFormat.Safetensors => (LocalModelRuntimeKind.SafetensorsImportOnly, string.Empty),
+            _ => (LocalModelRuntimeKind.None, string.Empty)
+        };
+        var findings = new List<string>();
+        if (workerContract.Length == 0)
+        {
+            findings.Add($"Runtime blocked: {entry.Format} artifacts have no local worker contract; {readiness.Boundary.SafetensorsRuntimePolicy}");
+        }
+
+        findings.AddRange(LocalModelRegistryEntryTrustEvidence.ForRuntimeReadiness(entry).Findings);
+        var artifactPath = Path.Combine(storagePaths.GetModelStorageRootDirectory(), entry.StoredArtifactRelativePath.Replace('\\', Path.DirectorySeparatorChar));
+        if (!fileSystem.FileExists(artifactPath) || fileSystem.GetFileInfo(artifactPath).Length != entry.SizeBytes)
+        {
+            findings.Add("Runtime blocked: the stored artifact is missing or does not have its recorded byte count.");
+        }
+
+        var engine = workerContract.Length == 0 ? new LocalModelWorkerEngineStatus() : engineAvailability.GetStatus(workerContract);
+        if (workerContract.Length > 0 && !engine.EngineAvailable)
+        {
+            findings.Add("Runtime blocked: the verified worker engine for the active model is not available.");
+            findings.AddRange(engine.Findings);
+        }
+
+        var offload = LocalModelRuntimeOffloadPlan.FromRegistryEntry(entry)
+            .ApplyPreference(runtimeOffloadPreference)
+            .ApplyBackendDeviceSelection(backendDeviceSelection);
+        if (offload.BlocksRuntimeReadiness)
+        {
+            findings.Add("Runtime blocked: the runtime offload plan blocks readiness.");
+        }
+
+        // Every finding so far blocks; the local API and approval notes below do not.
+        var blocked = findings.Count > 0;
+        var localApiEnabled = userApprovedLocalApi && requestedLocalApiBinding != LocalModelLocalApiBinding.Disabled;
+        if (requestedLocalApiBinding != LocalModelLocalApiBinding.Disabled && !userApprovedLocalApi)
+        {
+            findings.Add("Runtime local API stays disabled: the user has not approved the local API.");
+        }
+
+        var gateState = blocked
+            ? LocalModelRuntimeGateState.Blocked
+            : userApprovedRuntimeStart ? LocalModelRuntimeGateState.ReadyForWorker : LocalModelRuntimeGateState.ApprovalRequired;
+        if (gateState == LocalModelRuntimeGateState.ApprovalRequired)
+        {
+            findings.Add("Runtime approval required: the user must approve the runtime start.");
+        }
+
+        return readiness with
+        {
+            GateState = gateState,
+            RuntimeKind = runtimeKind,
+            ActiveEntryId = entry.EntryId,
+            ModelName = entry.Name,
+            ModelFormat = entry.Format,
+            StoredArtifactRelativePath = entry.StoredArtifactRelativePath,
+            StoredArtifactSha256 = entry.Sha256,
+            StoredArtifactByteCount = entry.SizeBytes,
+            StoredLicenseSidecarRelativePath = entry.StoredLicenseSidecarRelativePath,
+            StoredLicenseSidecarSha256 = entry.StoredLicenseSidecarSha256,
+            StoredInventorySidecarRelativePath = entry.StoredInventorySidecarRelativePath,
+            StoredInventorySidecarSha256 = entry.StoredInventorySidecarSha256,
+            RuntimeArtifactExpectation = LocalModelRuntimeArtifactExpectation.FromRegistryEntry(entry),
+            RuntimeOffloadPlan = offload,
+            RuntimeEvidenceReceiptSha256 = LocalModelRuntimeEvidenceReceipt.FromRegistryEntry(entry, runtimeKind, workerContract).Sha256,
+            WorkerContract = workerContract,
+            WorkerEngineKind = engine.EngineKind,
+            WorkerEngineAvailable = engine.EngineAvailable,
+            RuntimeExecutionAllowed = gateState == LocalModelRuntimeGateState.ReadyForWorker,
+            LocalApiEnabled = localApiEnabled,
+            LocalApiBinding = localApiEnabled ? requestedLocalApiBinding : LocalModelLocalApiBinding.Disabled,
+            StreamingSupported = workerContract.Length > 0,
+            CancellationSupported = workerContract.Length > 0,
+            SamplingControlsSupported = workerContract.Length > 0,
+            ContextTrackingSupported = workerContract.Length > 0,
+            StructuredOutputValidationSupported = workerContract.Length > 0,
+            Findings = findings.Concat(offload.Findings).Distinct(StringComparer.Ordinal).ToList()
+        };
+    }
+}
