@@ -1,0 +1,377 @@
+using System.Text.Json;
+using GaldeVo.Connect.Core.Domain;
+using GaldeVo.Connect.Core.Services;
+using GaldeVo.Connect.Infrastructure.Persistence;
+using GaldeVo.Connect.Infrastructure.Serialization;
+using Json.Schema;
+
+namespace GaldeVo.Connect.Infrastructure.Services;
+
+/// <summary>
+/// Prepares one local chat turn for its worker: the runtime readiness of the active model, the
+/// model selection, the prompt assembly with the SOLVELIA profile loaded for this app instance, the
+/// viability checks and the worker turn envelope (the prompt only by its SHA-256 and length). A
+/// prepared turn is recorded in the episodic ledger by hashes and counts; records past the ledger's
+/// cap move to the memory archive. Prompt and generated text are never written.
+/// </summary>
+public sealed class LocalChatSessionService : ILocalChatSessionService
+{
+    private const string EpisodicLedgerRelativePath = "Chat\\local-chat-episodic-ledger.json";
+    private const string SemanticMemoryIndexRelativePath = "Chat\\local-chat-semantic-memory-index.json";
+    private const string MemoryArchiveRelativePath = "Chat\\local-chat-memory-archive.json";
+    private const string MemoryCompactionRelativePath = "Chat\\local-chat-memory-compaction.json";
+
+    private readonly IAppDataPathProvider pathProvider;
+    private readonly ILocalModelRuntimeHostService runtimeHost;
+    private readonly ISolveliaMemoryPackageService memoryPackages;
+    private readonly IDesktopAppInstanceContext appInstance;
+    private readonly AtomicJsonFileStore<LocalChatEpisodicLedgerDocument> ledgerStore;
+    private readonly AtomicJsonFileStore<LocalChatSemanticMemoryIndexDocument> semanticIndexStore;
+    private readonly AtomicJsonFileStore<LocalChatMemoryArchiveDocument> archiveStore;
+    private readonly AtomicJsonFileStore<LocalChatMemoryCompactionDocument> compactionStore;
+    private readonly SemaphoreSlim ledgerGate = new(1, 1);
+
+    public LocalChatSessionService(
+        IFileSystem fileSystem,
+        IAppDataPathProvider pathProvider,
+        ILocalModelRuntimeHostService runtimeHost,
+        ISolveliaMemoryPackageService memoryPackages,
+        IDesktopAppInstanceContext appInstance)
+    {
+        this.pathProvider = pathProvider;
+        this.runtimeHost = runtimeHost;
+        this.memoryPackages = memoryPackages;
+        this.appInstance = appInstance;
+        ledgerStore = new(fileSystem, GaldeVoJsonContext.Default.LocalChatEpisodicLedgerDocument, static () => new());
+        semanticIndexStore = new(fileSystem, GaldeVoJsonContext.Default.LocalChatSemanticMemoryIndexDocument, static () => new());
+        archiveStore = new(fileSystem, GaldeVoJsonContext.Default.LocalChatMemoryArchiveDocument, static () => new());
+        compactionStore = new(fileSystem, GaldeVoJsonContext.Default.LocalChatMemoryCompactionDocument, static () => new());
+    }
+
+    public LocalChatBoundary GetBoundary() => new();
+
+    public string GetEpisodicLedgerPath() => ToPath(EpisodicLedgerRelativePath);
+
+    public Task<LocalChatEpisodicLedgerDocument> LoadEpisodicLedgerAsync(CancellationToken cancellationToken = default) =>
+        ledgerStore.ReadAsync(GetEpisodicLedgerPath(), cancellationToken);
+
+    public string GetSemanticMemoryIndexPath() => ToPath(SemanticMemoryIndexRelativePath);
+
+    public Task<LocalChatSemanticMemoryIndexDocument> LoadSemanticMemoryIndexAsync(CancellationToken cancellationToken = default) =>
+        semanticIndexStore.ReadAsync(GetSemanticMemoryIndexPath(), cancellationToken);
+
+    public string GetMemoryArchivePath() => ToPath(MemoryArchiveRelativePath);
+
+    public Task<LocalChatMemoryArchiveDocument> LoadMemoryArchiveAsync(CancellationToken cancellationToken = default) =>
+        archiveStore.ReadAsync(GetMemoryArchivePath(), cancellationToken);
+
+    public string GetMemoryCompactionPath() => ToPath(MemoryCompactionRelativePath);
+
+    public Task<LocalChatMemoryCompactionDocument> LoadMemoryCompactionAsync(CancellationToken cancellationToken = default) =>
+        compactionStore.ReadAsync(GetMemoryCompactionPath(), cancellationToken);
+
+    public async Task<LocalChatTurnResult> PrepareTurnAsync(LocalChatTurnRequest request, DateTimeOffset generatedUtc, CancellationToken cancellationToken = default)
+    {
+        var boundary = GetBoundary();
+        var readiness = await runtimeHost.EvaluateReadinessAsync(
+            generatedUtc,
+            request.UserApprovedRuntimeStart,
+            request.UserApprovedLocalApi,
+            request.RequestedLocalApiBinding,
+            request.RuntimeOffloadPreference,
+            LocalModelRuntimeBackendDeviceSelection.Create(request.RuntimePreferredBackendId, request.RuntimePreferredDeviceId),
+            cancellationToken).ConfigureAwait(false);
+        var selection = LocalChatModelSelectionEvidence.Create(request.RequestedModelEntryId, readiness);
+        var context = await LoadSolveliaRuntimeContextAsync(cancellationToken).ConfigureAwait(false);
+        var prompt = request.PromptText ?? string.Empty;
+        var findings = new List<string>();
+        if (string.IsNullOrWhiteSpace(prompt))
+        {
+            findings.Add("Chat turn blocked: prompt text is required.");
+        }
+        else if (prompt.Length > Math.Min(boundary.MaximumPromptCharacters, request.PromptAssemblyBudgetCharacters))
+        {
+            findings.Add("Chat turn blocked: prompt text exceeds the prompt character limit or the prompt assembly budget.");
+        }
+
+        var schemaSha256 = string.Empty;
+        if (request.StructuredOutputRequired)
+        {
+            schemaSha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(request.StructuredOutputSchemaJson ?? string.Empty);
+            if (string.IsNullOrWhiteSpace(request.StructuredOutputSchemaJson) || request.StructuredOutputSchemaJson.Length > boundary.MaximumStructuredSchemaCharacters)
+            {
+                findings.Add("Chat turn blocked: structured output needs a schema within the schema character limit.");
+            }
+            else if (ReadSchema(request.StructuredOutputSchemaJson, out _) is { } schemaError)
+            {
+                findings.Add("Chat turn blocked: " + schemaError);
+            }
+        }
+
+        var promptSha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(prompt);
+        var assembly = new LocalChatPromptAssembly
+        {
+            AssembledPromptText = prompt,
+            AssembledPromptSha256 = promptSha256,
+            AssembledPromptCharacterCount = prompt.Length,
+            BudgetCharacters = request.PromptAssemblyBudgetCharacters,
+            SourceCount = 1,
+            IncludedSourceCount = 1,
+            LoadedSolveliaProfilePresent = context.LoadedSolveliaProfilePresent,
+            LoadedSolveliaProfileId = context.LoadedSolveliaProfileId,
+            LoadedSolveliaProfileDisplayName = context.LoadedSolveliaProfileDisplayName,
+            LoadedSolveliaLoadSessionId = context.LoadedSolveliaLoadSessionId,
+            LongTermMemoryRootId = context.LongTermMemoryRootId,
+            LongTermMemoryRootRelativePath = context.LongTermMemoryRootRelativePath,
+            SolveliaRuntimeContext = context,
+            Sources =
+            [
+                new LocalChatPromptAssemblySource
+                {
+                    Kind = LocalChatPromptAssemblySourceKind.UserPrompt,
+                    Label = "User prompt",
+                    RequiredStatus = "Required",
+                    Sha256 = promptSha256,
+                    CharacterCount = prompt.Length,
+                    Included = true
+                }
+            ]
+        };
+        var viability = LocalChatViabilityEvidence.Create(boundary, readiness, selection, assembly);
+        var outcome = request.CancellationRequestedByUser ? LocalChatTurnOutcome.Cancelled
+            : findings.Count > 0 || readiness.GateState == LocalModelRuntimeGateState.Blocked || !selection.TurnMayUseActiveModel ? LocalChatTurnOutcome.Blocked
+            : readiness.GateState == LocalModelRuntimeGateState.ApprovalRequired ? LocalChatTurnOutcome.RuntimeApprovalRequired
+            : viability.IsViableForWorker ? LocalChatTurnOutcome.ReadyForWorker
+            : LocalChatTurnOutcome.Blocked;
+        if (request.CancellationRequestedByUser)
+        {
+            findings.Add("Chat turn cancelled by the user before the worker started.");
+        }
+
+        var ready = outcome == LocalChatTurnOutcome.ReadyForWorker;
+        var estimatedPromptTokens = (prompt.Length + 3) / 4;
+        var result = new LocalChatTurnResult
+        {
+            GeneratedUtc = generatedUtc,
+            Boundary = boundary,
+            Outcome = outcome,
+            RuntimeReadiness = readiness,
+            ModelSelectionEvidence = selection,
+            ViabilityEvidence = viability,
+            WorkerTurnEnvelope = ready
+                ? new LocalChatWorkerTurnEnvelope
+                {
+                    SessionId = "chat-" + Guid.NewGuid().ToString("N"),
+                    TurnId = "turn-" + Guid.NewGuid().ToString("N"),
+                    ModelEntryId = readiness.ActiveEntryId,
+                    WorkerContract = readiness.WorkerContract,
+                    RuntimeEvidenceReceiptSha256 = readiness.RuntimeEvidenceReceiptSha256,
+                    PromptSha256 = promptSha256,
+                    PromptCharacterCount = prompt.Length,
+                    Sampling = request.Sampling,
+                    ContextTracking = new LocalChatContextTracking
+                    {
+                        ContextWindowTokens = request.ContextWindowTokens,
+                        EstimatedPromptTokens = estimatedPromptTokens,
+                        ReservedOutputTokens = request.Sampling.MaximumOutputTokens,
+                        RemainingContextTokens = Math.Max(0, request.ContextWindowTokens - estimatedPromptTokens - request.Sampling.MaximumOutputTokens)
+                    },
+                    StructuredOutputRequired = request.StructuredOutputRequired,
+                    StructuredOutputSchemaSha256 = schemaSha256,
+                    AssemblySourceCount = assembly.SourceCount,
+                    AssemblyCompactedSourceCount = assembly.CompactedSourceCount,
+                    SolveliaRuntimeContext = context
+                }
+                : null!,
+            PromptAssembly = assembly,
+            StreamingEnabled = ready && readiness.StreamingSupported,
+            CancellationEnabled = ready && readiness.CancellationSupported,
+            StructuredOutputValidationEnabled = request.StructuredOutputRequired && readiness.StructuredOutputValidationSupported,
+            EpisodicLedgerRelativePath = EpisodicLedgerRelativePath,
+            SemanticMemoryIndexRelativePath = SemanticMemoryIndexRelativePath,
+            MemoryArchiveRelativePath = MemoryArchiveRelativePath,
+            MemoryCompactionRelativePath = MemoryCompactionRelativePath,
+            Findings = findings.Concat(selection.Findings).Concat(viability.Findings).Distinct(StringComparer.Ordinal).ToList()
+        };
+        return request.PersistPreparedTurnEvidence ? await RecordAsync(result, request, schemaSha256, cancellationToken).ConfigureAwait(false) : result;
+    }
+
+    public Task<LocalStructuredOutputValidationResult> ValidateStructuredOutputAsync(
+        LocalStructuredOutputValidationRequest request,
+        DateTimeOffset generatedUtc,
+        CancellationToken cancellationToken = default)
+    {
+        var errors = new List<string>();
+        var schemaError = ReadSchema(request.SchemaJson ?? string.Empty, out var schema);
+        if (schemaError is not null)
+        {
+            errors.Add(schemaError);
+        }
+
+        try
+        {
+            using var output = JsonDocument.Parse(request.OutputJson ?? string.Empty);
+            if (schema is not null)
+            {
+                var evaluation = schema.Evaluate(output.RootElement, new EvaluationOptions { OutputFormat = OutputFormat.List });
+                errors.AddRange((evaluation.Details ?? [])
+                    .Where(detail => detail.Errors is not null)
+                    .SelectMany(detail => detail.Errors!.Select(error => $"Structured output {detail.InstanceLocation}: {error.Value}")));
+                if (!evaluation.IsValid && errors.Count == 0)
+                {
+                    errors.Add("Structured output does not match the schema.");
+                }
+            }
+        }
+        catch (JsonException exception)
+        {
+            errors.Add($"Structured output is not valid JSON: {exception.Message}");
+        }
+
+        return Task.FromResult(new LocalStructuredOutputValidationResult
+        {
+            GeneratedUtc = generatedUtc,
+            Valid = errors.Count == 0,
+            Errors = errors,
+            OutputSha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(request.OutputJson ?? string.Empty),
+            SchemaSha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(request.SchemaJson ?? string.Empty)
+        });
+    }
+
+    /// <summary>Reads a JSON schema; returns the reason when it cannot be read.</summary>
+    private static string? ReadSchema(string schemaJson, out JsonSchema? schema)
+    {
+        schema = null;
+        try
+        {
+            schema = JsonSchema.FromText(schemaJson);
+            return null;
+        }
+        catch (Exception exception) when (exception is JsonException or JsonSchemaException or ArgumentException or InvalidOperationException)
+        {
+            return $"structured output schema is not a valid JSON schema: {exception.Message}";
+        }
+    }
+
+    /// <summary>
+    /// The newest current load session of this app instance that points to an imported profile, as
+    /// the chat screen finds it; an empty context when there is none.
+    /// </summary>
+    private async Task<LocalChatSolveliaRuntimeContext> LoadSolveliaRuntimeContextAsync(CancellationToken cancellationToken)
+    {
+        var registry = await memoryPackages.LoadRegistryAsync(cancellationToken).ConfigureAwait(false);
+        var appInstanceId = appInstance.NormalizeAppInstanceId(appInstance.CurrentAppInstanceId);
+        var session = registry.LoadSessions
+            .Where(item => item.IsCurrentForAppInstance
+                           && string.Equals(appInstance.NormalizeAppInstanceId(item.AppInstanceId), appInstanceId, StringComparison.OrdinalIgnoreCase))
+            .OrderByDescending(item => item.LoadedUtc)
+            .ThenBy(item => item.LoadSessionId, StringComparer.OrdinalIgnoreCase)
+            .FirstOrDefault();
+        var profile = session is null
+            ? null
+            : registry.Profiles.FirstOrDefault(item => string.Equals(item.ProfileId, session.ProfileId, StringComparison.OrdinalIgnoreCase)
+                                                      && item.Status == SolveliaMemoryProfileStatus.Imported);
+        if (session is null || profile is null)
+        {
+            return new LocalChatSolveliaRuntimeContext();
+        }
+
+        return new LocalChatSolveliaRuntimeContext
+        {
+            LoadedSolveliaProfilePresent = true,
+            LoadedSolveliaProfileId = session.ProfileId,
+            LoadedSolveliaProfileDisplayName = profile.DisplayName,
+            LoadedSolveliaLoadSessionId = session.LoadSessionId,
+            LoadedSolveliaUaiRelativePath = session.UaiRelativePath,
+            LoadedSolveliaSessionRelativePath = session.SessionRelativePath,
+            LongTermMemoryRootId = session.LongTermMemoryRootId,
+            LongTermMemoryRootRelativePath = session.LongTermMemoryRootRelativePath,
+            LongTermMemoryMode = session.LongTermMemoryMode.ToString()
+        };
+    }
+
+    /// <summary>Appends the turn to the episodic ledger; records past its cap move to the archive.</summary>
+    private async Task<LocalChatTurnResult> RecordAsync(LocalChatTurnResult turn, LocalChatTurnRequest request, string schemaSha256, CancellationToken cancellationToken)
+    {
+        var assembly = turn.PromptAssembly!;
+        var record = new LocalChatEpisodicLedgerRecord
+        {
+            RecordId = Guid.NewGuid().ToString("N"),
+            GeneratedUtc = turn.GeneratedUtc,
+            SessionId = turn.WorkerTurnEnvelope?.SessionId ?? string.Empty,
+            TurnId = turn.WorkerTurnEnvelope?.TurnId ?? string.Empty,
+            Outcome = turn.Outcome,
+            PromptSha256 = assembly.AssembledPromptSha256,
+            RawPromptSha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(request.PromptText ?? string.Empty),
+            PromptCharacterCount = assembly.AssembledPromptCharacterCount,
+            RawPromptCharacterCount = request.PromptText?.Length ?? 0,
+            StructuredOutputRequired = request.StructuredOutputRequired,
+            StructuredOutputSchemaSha256 = schemaSha256,
+            RuntimeGateState = turn.RuntimeReadiness.GateState,
+            RuntimeKind = turn.RuntimeReadiness.RuntimeKind,
+            ModelEntryId = turn.RuntimeReadiness.ActiveEntryId,
+            RequestedModelEntryId = turn.ModelSelectionEvidence.RequestedModelEntryId,
+            ModelSelectionMatchesActiveModel = turn.ModelSelectionEvidence.SelectionMatchesActiveModel,
+            ModelName = turn.RuntimeReadiness.ModelName,
+            WorkerContract = turn.RuntimeReadiness.WorkerContract,
+            RuntimeEvidenceReceiptSha256 = turn.RuntimeReadiness.RuntimeEvidenceReceiptSha256,
+            StreamingEnabled = turn.StreamingEnabled,
+            CancellationEnabled = turn.CancellationEnabled,
+            StructuredOutputValidationEnabled = turn.StructuredOutputValidationEnabled,
+            LoadedSolveliaProfileId = assembly.LoadedSolveliaProfileId,
+            LoadedSolveliaProfileDisplayName = assembly.LoadedSolveliaProfileDisplayName,
+            LoadedSolveliaLoadSessionId = assembly.LoadedSolveliaLoadSessionId,
+            LongTermMemoryRootId = assembly.LongTermMemoryRootId,
+            LongTermMemoryRootRelativePath = assembly.LongTermMemoryRootRelativePath,
+            SourceCount = assembly.SourceCount,
+            IncludedSourceCount = assembly.IncludedSourceCount,
+            CompactedSourceCount = assembly.CompactedSourceCount,
+            Sources = assembly.Sources.Select(source => new LocalChatEpisodicLedgerSourceRecord
+            {
+                Kind = source.Kind,
+                Label = source.Label,
+                RelativePath = source.RelativePath,
+                RequiredStatus = source.RequiredStatus,
+                Sha256 = source.Sha256,
+                CharacterCount = source.CharacterCount,
+                Included = source.Included,
+                Compacted = source.Compacted
+            }).ToList()
+        };
+
+        await ledgerGate.WaitAsync(cancellationToken).ConfigureAwait(false);
+        try
+        {
+            var ledger = await LoadEpisodicLedgerAsync(cancellationToken).ConfigureAwait(false);
+            var records = ledger.Records.Append(record).ToList();
+            var overflow = records.Count - Math.Max(1, ledger.MaximumRecordCount);
+            if (overflow > 0)
+            {
+                var archive = await LoadMemoryArchiveAsync(cancellationToken).ConfigureAwait(false);
+                await WriteAsync(archiveStore, GetMemoryArchivePath(), archive with
+                {
+                    UpdatedUtc = turn.GeneratedUtc,
+                    Records = archive.Records.Concat(records.Take(overflow)).TakeLast(Math.Max(1, archive.MaximumRecordCount)).ToList()
+                }, cancellationToken).ConfigureAwait(false);
+                records = records.Skip(overflow).ToList();
+            }
+
+            await WriteAsync(ledgerStore, GetEpisodicLedgerPath(), ledger with { UpdatedUtc = turn.GeneratedUtc, Records = records }, cancellationToken).ConfigureAwait(false);
+            var archiveCount = (await LoadMemoryArchiveAsync(cancellationToken).ConfigureAwait(false)).Records.Count;
+            return turn with { EpisodicLedgerRecordCount = records.Count, MemoryArchiveRecordCount = archiveCount };
+        }
+        finally
+        {
+            ledgerGate.Release();
+        }
+    }
+
+    private static async Task WriteAsync<T>(AtomicJsonFileStore<T> store, string path, T value, CancellationToken cancellationToken)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        await store.WriteAsync(path, value, cancellationToken).ConfigureAwait(false);
+    }
+
+    private string ToPath(string relativePath) =>
+        Path.Combine(pathProvider.GetRootDirectory(), relativePath.Replace('\\', Path.DirectorySeparatorChar));
+}
