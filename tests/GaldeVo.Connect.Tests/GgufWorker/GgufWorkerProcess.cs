@@ -41,6 +41,17 @@ internal static class GgufWorkerProcess
             .Add("llama.context_length", 64u)
             .Save(path);
 
+    /// <summary>Copies the built worker (its apphost, program files and the assemblies beside it) into a folder.</summary>
+    public static void CopyBuiltWorker(string folder)
+    {
+        Directory.CreateDirectory(folder);
+        foreach (var file in Directory.GetFiles(AppContext.BaseDirectory)
+                     .Where(file => file.EndsWith(".dll", StringComparison.Ordinal) || Path.GetFileName(file).StartsWith("GaldeVo.Connect.GgufWorker", StringComparison.Ordinal)))
+        {
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        }
+    }
+
     public static string Sha256(byte[] bytes) => Convert.ToHexString(SHA256.HashData(bytes)).ToLowerInvariant();
 
     public static LocalWorkerProtocolRequest Request(string modelPath, string prompt = "user: AB")

@@ -25,12 +25,7 @@ public sealed class LocalGgufExecutableWorkerEngineAdapterTests : IDisposable
     private void InstallWorker()
     {
         var root = adapter.GetEngineRootDirectory();
-        Directory.CreateDirectory(root);
-        foreach (var file in Directory.GetFiles(AppContext.BaseDirectory)
-                     .Where(file => file.EndsWith(".dll", StringComparison.Ordinal) || Path.GetFileName(file).StartsWith("GaldeVo.Connect.GgufWorker", StringComparison.Ordinal)))
-        {
-            File.Copy(file, Path.Combine(root, Path.GetFileName(file)));
-        }
+        GgufWorkerProcess.CopyBuiltWorker(root);
 
         string Pin(string name) => GgufWorkerProcess.Sha256(File.ReadAllBytes(Path.Combine(root, name)));
         var executable = Path.GetFileName(GgufWorkerProcess.ExecutablePath);

@@ -1,0 +1,108 @@
+using System.IO.Compression;
+using GaldeVo.Connect.Core.Domain;
+using GaldeVo.Connect.Infrastructure.Services;
+
+namespace GaldeVo.Connect.Tests.Infrastructure.Runtime;
+
+public sealed class WorkerEngineRuntimeTests : IDisposable
+{
+    private readonly RuntimeComposition runtime = new();
+
+    public void Dispose() => runtime.Dispose();
+
+    [Fact]
+    public async Task PublishedWorkerPackageInstallsAndMakesTheEngineAvailable()
+    {
+        var request = runtime.PublishRequest();
+
+        var preview = await runtime.Publisher.PreviewGgufAdapterPackageAsync(request, RuntimeComposition.Now);
+        Assert.Equal(LocalGgufWorkerAdapterPackagePublishOutcome.PreviewVerified, preview.Outcome);
+        Assert.True(File.Exists(preview.OutputPackagePath));
+        Assert.False(runtime.Availability.GetStatus(RuntimeComposition.Contract).EngineAvailable);
+
+        var installed = await runtime.Publisher.InstallGgufAdapterPackageAsync(request, RuntimeComposition.Now);
+        Assert.Equal(LocalGgufWorkerAdapterPackagePublishOutcome.Installed, installed.Outcome);
+        Assert.Empty(installed.Findings);
+
+        var status = runtime.Availability.GetStatus(RuntimeComposition.Contract);
+        Assert.True(status.EngineAvailable);
+        Assert.Equal(OperatingSystem.IsWindows() ? "GaldeVo.Connect.GgufWorker.exe" : "GaldeVo.Connect.GgufWorker", status.EngineExecutableRelativePath);
+        Assert.Equal((installed.ExecutableSha256, installed.ManifestEvidenceReceiptSha256), (status.EngineExecutableSha256, status.ManifestEvidenceReceiptSha256));
+        Assert.False(status.NetworkAccessAllowed || status.ProviderApisAllowed || status.TelemetryAllowed || status.CommandExecutionAllowed);
+    }
+
+    [Fact]
+    public async Task ChatTurnOnTheActiveModelStreamsTokensFromTheWorkerProcess()
+    {
+        await runtime.Publisher.InstallGgufAdapterPackageAsync(runtime.PublishRequest(), RuntimeComposition.Now);
+        await runtime.ActivateTinyModelAsync();
+        var request = RuntimeComposition.Turn();
+
+        var started = await runtime.ProviderSdk.StartTurnAsync(request, RuntimeComposition.Now);
+        Assert.Equal(LocalModelProviderTurnOutcome.StreamingReady, started.Outcome);
+        Assert.Equal("tiny", started.ActiveEntryId);
+
+        var events = await RuntimeComposition.StreamAsync(runtime.ProviderSdk.StreamTurnAsync(started, request, RuntimeComposition.Now));
+        Assert.Equal(["C", "A"], events.Where(item => item.Kind == LocalModelWorkerStreamEventKind.Token).Select(item => item.Content));
+        Assert.Equal(LocalModelWorkerStreamEventKind.Completed, events[^1].Kind);
+
+        var session = Assert.Single((await runtime.WorkerHost.LoadSessionRegistryAsync()).Sessions);
+        Assert.Equal((started.WorkerSession!.SessionId, LocalModelWorkerSessionState.Completed, 2, false), (session.SessionId, session.State, session.TokenEventCount, session.PromptTextPersisted));
+        var ledger = Assert.Single((await runtime.Chat.LoadEpisodicLedgerAsync()).Records);
+        Assert.Equal((LocalChatTurnOutcome.ReadyForWorker, started.PromptSha256), (ledger.Outcome, ledger.PromptSha256));
+        Assert.DoesNotContain("user: AB", await File.ReadAllTextAsync(runtime.Chat.GetEpisodicLedgerPath()));
+    }
+
+    [Fact]
+    public async Task SmokeTestRunProducesAPassedPacketAndExportsIt()
+    {
+        await runtime.Publisher.InstallGgufAdapterPackageAsync(runtime.PublishRequest(), RuntimeComposition.Now);
+        await runtime.ActivateTinyModelAsync();
+
+        var run = await runtime.SmokeRunner.RunSmokeTestAsync(RuntimeComposition.Now);
+        Assert.Equal(("Completed", "Cancelled"), (run.CompletedTurn.TerminalKind, run.CancellationTurn.TerminalKind));
+        Assert.True(run.CurrentRunEvidence.IsAccepted, string.Join(" | ", run.Findings));
+        Assert.Equal(LocalGgufSmokeTestEvidenceState.Passed, run.Packet.OverallState);
+        Assert.Equal(run.CancellationTurn.WorkerSessionId, run.Packet.LatestCancelledWorkerSessionId);
+
+        var export = await runtime.SmokeEvidence.ExportEvidencePacketAsync(RuntimeComposition.Now);
+        Assert.Equal(LocalGgufSmokeTestEvidenceState.Passed, export.PacketState);
+        Assert.Equal(GgufWorker.GgufWorkerProcess.Sha256(await File.ReadAllBytesAsync(export.EvidencePath)), export.EvidenceSha256);
+        Assert.StartsWith(runtime.SmokeEvidence.GetEvidenceDirectory(), export.EvidencePath, StringComparison.Ordinal);
+    }
+
+    [Fact]
+    public async Task PackageWhoseExecutableDoesNotMatchItsManifestIsRefusedAndTheInstalledEngineKept()
+    {
+        var request = runtime.PublishRequest();
+        var installed = await runtime.Publisher.InstallGgufAdapterPackageAsync(request, RuntimeComposition.Now);
+        using (var package = ZipFile.Open(installed.OutputPackagePath, ZipArchiveMode.Update))
+        {
+            var executable = package.GetEntry(runtime.Availability.GetStatus(RuntimeComposition.Contract).EngineExecutableRelativePath)!;
+            await using var stream = executable.Open();
+            stream.Seek(0, SeekOrigin.End);
+            stream.WriteByte(0);
+        }
+
+        var refused = await runtime.Installer.InstallGgufPackageAsync(
+            new LocalWorkerEnginePackageInstallRequest { SourcePackagePath = installed.OutputPackagePath, UserApprovedInstall = true },
+            RuntimeComposition.Now);
+
+        Assert.Equal(LocalWorkerEnginePackageInstallOutcome.Blocked, refused.Outcome);
+        Assert.Contains(refused.Findings, finding => finding.Contains("does not match its pinned SHA-256", StringComparison.Ordinal));
+        var status = runtime.Availability.GetStatus(RuntimeComposition.Contract);
+        Assert.True(status.EngineAvailable);
+        Assert.Equal(installed.ExecutableSha256, status.EngineExecutableSha256);
+    }
+
+    [Fact]
+    public async Task CudaProbeDiagnosticReportsNoCudaOnThisMachine()
+    {
+        var evidence = await new LocalCudaProbeDiagnosticService().CreateEvidenceAsync();
+
+        Assert.True(evidence.IsAccepted);
+        Assert.False(evidence.DriverLoaded || evidence.ProbeSucceeded || evidence.GgufGpuInferenceClaimAllowed);
+        Assert.Equal(0, evidence.DeviceCount);
+        Assert.Contains("CUDA probe diagnostic: CUDA driver was not available; no-GPU systems remain compatible.", evidence.Findings);
+    }
+}
