@@ -105,4 +105,64 @@ public sealed class WorkerEngineRuntimeTests : IDisposable
         Assert.Equal(0, evidence.DeviceCount);
         Assert.Contains("CUDA probe diagnostic: CUDA driver was not available; no-GPU systems remain compatible.", evidence.Findings);
     }
+
+    [Fact]
+    public async Task TurnIsHeldAtEachGateBeforeTheWorkerStarts()
+    {
+        await runtime.ActivateTinyModelAsync();
+        var noEngine = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn(), RuntimeComposition.Now);
+        Assert.Equal(LocalModelProviderTurnOutcome.Blocked, noEngine.Outcome);
+        Assert.Contains("Runtime blocked: the verified worker engine for the active model is not available.", noEngine.ChatTurn.RuntimeReadiness.Findings);
+
+        await runtime.Publisher.InstallGgufAdapterPackageAsync(runtime.PublishRequest(), RuntimeComposition.Now);
+        var noRuntimeApproval = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn() with { UserApprovedRuntimeStart = false }, RuntimeComposition.Now);
+        var noWorkerApproval = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn() with { UserApprovedWorkerStart = false }, RuntimeComposition.Now);
+        var cancelled = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn() with { CancellationRequestedByUser = true }, RuntimeComposition.Now);
+
+        Assert.Equal(LocalModelProviderTurnOutcome.RuntimeApprovalRequired, noRuntimeApproval.Outcome);
+        Assert.Equal(LocalModelProviderTurnOutcome.WorkerApprovalRequired, noWorkerApproval.Outcome);
+        Assert.Equal((LocalModelProviderTurnOutcome.Blocked, LocalChatTurnOutcome.Cancelled), (cancelled.Outcome, cancelled.ChatTurn.Outcome));
+        Assert.All([noEngine, noRuntimeApproval, noWorkerApproval, cancelled], turn => Assert.Null(turn.WorkerSession));
+    }
+
+    [Fact]
+    public async Task StreamIsRefusedForARequestOtherThanTheStartedOne()
+    {
+        await runtime.Publisher.InstallGgufAdapterPackageAsync(runtime.PublishRequest(), RuntimeComposition.Now);
+        await runtime.ActivateTinyModelAsync();
+        var started = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn(), RuntimeComposition.Now);
+
+        var events = await RuntimeComposition.StreamAsync(runtime.ProviderSdk.StreamTurnAsync(started, RuntimeComposition.Turn("user: BA"), RuntimeComposition.Now));
+
+        var blocked = Assert.Single(events);
+        Assert.Equal((LocalModelWorkerStreamEventKind.Blocked, true), (blocked.Kind, blocked.Terminal));
+        Assert.Contains("Provider SDK stream blocked: stream request fingerprint does not match the started provider turn.", blocked.Findings);
+        Assert.Equal(LocalModelWorkerSessionState.Ready, Assert.Single((await runtime.WorkerHost.LoadSessionRegistryAsync()).Sessions).State);
+    }
+
+    [Fact]
+    public async Task PublishWithoutInstallApprovalLeavesTheEngineUninstalled()
+    {
+        var result = await runtime.Publisher.InstallGgufAdapterPackageAsync(runtime.PublishRequest() with { UserApprovedInstall = false }, RuntimeComposition.Now);
+
+        Assert.Equal(LocalGgufWorkerAdapterPackagePublishOutcome.Blocked, result.Outcome);
+        Assert.Contains("GGUF worker package install blocked: the user must approve the package install.", result.Findings);
+        Assert.False(runtime.Availability.GetStatus(RuntimeComposition.Contract).EngineAvailable);
+    }
+
+    [Fact]
+    public async Task StructuredOutputIsCheckedAgainstItsSchema()
+    {
+        const string schema = """{"type":"object","required":["answer"],"properties":{"answer":{"type":"string"}}}""";
+
+        var valid = await runtime.Chat.ValidateStructuredOutputAsync(new LocalStructuredOutputValidationRequest { OutputJson = """{"answer":"yes"}""", SchemaJson = schema }, RuntimeComposition.Now);
+        var invalid = await runtime.Chat.ValidateStructuredOutputAsync(new LocalStructuredOutputValidationRequest { OutputJson = """{"answer":1}""", SchemaJson = schema }, RuntimeComposition.Now);
+        var notJson = await runtime.Chat.ValidateStructuredOutputAsync(new LocalStructuredOutputValidationRequest { OutputJson = "answer", SchemaJson = schema }, RuntimeComposition.Now);
+
+        Assert.True(valid.Valid);
+        Assert.Empty(valid.Errors);
+        Assert.False(invalid.Valid);
+        Assert.Contains(invalid.Errors, error => error.Contains("/answer", StringComparison.Ordinal));
+        Assert.False(notJson.Valid);
+    }
 }
