@@ -32,9 +32,11 @@ public static class InfrastructureServiceCollectionExtensions
         // The audit log is Core's JSON-file log, kept in audit-log.json under the app data root.
         services.AddSingleton<IAuditLog>(provider =>
             new JsonFileAuditLog(provider.GetRequiredService<IAppDataPathProvider>().GetFilePath("audit-log.json")));
-        // Registered by concrete type only, with no interface, so consumers must depend on
-        // JsonAgentInboxStore directly.
-        services.AddSingleton<JsonAgentInboxStore>();
+        // The agent inbox store is Core's JSON-file inbox, kept in agent-inbox.json under the app
+        // data root; it is registered by concrete type and serves IAgentInboxService below.
+        services.AddSingleton(provider => new JsonFileAgentInboxService(
+            provider.GetRequiredService<IAppDataPathProvider>().GetFilePath("agent-inbox.json"),
+            provider.GetRequiredService<IAgentInboxScenarioCatalog>()));
         // Registered by concrete type only, like the inbox store above.
         services.AddSingleton<JsonRequestRoomStore>();
         services.AddSingleton<IAgentInboxScenarioCatalog, AgentInboxScenarioCatalog>();
@@ -67,7 +69,7 @@ public static class InfrastructureServiceCollectionExtensions
         services.AddSingleton<IDorteRioInstructionExecutionService, DorteRioInstructionExecutionService>();
         services.AddSingleton<IDorteRioActiveSessionService, DorteRioActiveSessionService>();
         services.AddSingleton<IDorteRioBackgroundSyncService, DorteRioBackgroundSyncService>();
-        services.AddSingleton<IAgentInboxService, AgentInboxService>();
+        services.AddSingleton<IAgentInboxService>(provider => provider.GetRequiredService<JsonFileAgentInboxService>());
         services.AddSingleton<IRequestRoomService, RequestRoomService>();
         services.AddSingleton<IShareCardService, ShareCardService>();
         services.AddSingleton<IHandoffReadinessService, HandoffReadinessService>();

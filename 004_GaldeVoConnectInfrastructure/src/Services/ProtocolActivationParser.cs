@@ -9,7 +9,7 @@ public sealed class ProtocolActivationParser : IProtocolActivationParser
     private const string ExpectedScheme = "galdevo-connect";
     private const string ExpectedHost = "preview";
     private const string ExpectedPath = "/request";
-    private const string DorteRioHost = "dorterio.example";
+    private const string DorteRioHost = "connect-broker.example";
     private static readonly IReadOnlySet<string> RemoteHandoffKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
     {
         "scenario",

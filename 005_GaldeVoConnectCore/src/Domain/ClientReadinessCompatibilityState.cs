@@ -6,4 +6,7 @@ namespace GaldeVo.Connect.Core.Domain;
 public enum ClientReadinessCompatibilityState
 {
     NotChecked,
+    Current,
+    UpdateAvailable,
+    Unavailable,
 }
