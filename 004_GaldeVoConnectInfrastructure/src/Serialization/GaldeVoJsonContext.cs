@@ -47,6 +47,11 @@ namespace GaldeVo.Connect.Infrastructure.Serialization;
 [JsonSerializable(typeof(RealDesktopFeatureReviewSnapshot))]
 [JsonSerializable(typeof(ReleaseEvidenceSnapshot))]
 [JsonSerializable(typeof(TalkBackRequest))]
+[JsonSerializable(typeof(SolveliaMemoryProfileRegistryDocument))]
+[JsonSerializable(typeof(SolveliaMemoryLoadSessionDocument))]
+[JsonSerializable(typeof(SolveliaMemoryProfileSnapshotRecord))]
+[JsonSerializable(typeof(SolveliaWikiDocsBackupManifest))]
+[JsonSerializable(typeof(SolveliaTalismanDesktopAlignmentSnapshot))]
 [JsonSerializable(typeof(TrayStatusSnapshot))]
 [JsonSerializable(typeof(WindowsBuildRemediationSnapshot))]
 public sealed partial class GaldeVoJsonContext : JsonSerializerContext;

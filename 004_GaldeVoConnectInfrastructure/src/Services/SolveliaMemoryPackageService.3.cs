@@ -62,15 +62,16 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
         };
         SolveliaSnapshotProvenanceEvidence.FromSnapshot(result.Snapshot).AddAuditDetails(metadata);
         DisabledAuthority.AddAuditDetails(metadata);
+        metadata["deviceDisplayName"] = "GaldeVo Connect";
+        metadata["followUpGuidance"] = "No memory file contents, credentials, prompts, or absolute paths persisted in this audit event.";
 
         await auditLog.AppendAsync(
                 AuditEvent.Create(
                     eventType,
-                    deviceDisplayName: "GaldeVo Connect",
-                    timestampUtc: result.GeneratedUtc,
-                    outcome: "Recorded local SOLVELIA memory package operation.",
-                    followUpGuidance: "No memory file contents, credentials, prompts, or absolute paths persisted in this audit event.",
-                    metadata: metadata),
+                    "GaldeVo Connect",
+                    utcTimestamp: result.GeneratedUtc,
+                    scopeSummary: "Recorded local SOLVELIA memory package operation.",
+                    details: metadata),
                 cancellationToken)
             .ConfigureAwait(false);
     }
