@@ -651,7 +651,7 @@ public sealed class LocalActionQueueViewModel : ViewModelBase
 
     /// <summary>
     /// Same reset as LoadSample, but it selects "list-windows-001". That id must equal the
-    /// RequestId inside CreateListWindowsPlanJson so the requested action is found in the plan.
+    /// ActionId inside CreateListWindowsPlanJson so the requested action is found in the plan.
     /// </summary>
     public void LoadListWindowsSample()
     {
@@ -1292,23 +1292,23 @@ public sealed class LocalActionQueueViewModel : ViewModelBase
     {
         var plan = new
         {
-            SchemaVersion = "1.1",
-            LocalOnly = "personal-local-workspace",
-            SubmissionMode = "manual-file-inbox",
-            OwnerControlled = true,
-            GeneratedUtc = generatedUtc.ToString("O"),
+            PlanVersion = "1.1",
+            WorkspaceLabel = "personal-local-workspace",
+            QueueMode = "manual-file-inbox",
+            ReviewedByOperator = true,
+            CreatedUtc = generatedUtc.ToString("O"),
             Actions = new object[]
             {
                 new
                 {
                     // Must equal the RequestedActionId set in LoadListWindowsSample.
-                    RequestId = "list-windows-001",
-                    Action = "list_windows",
-                    Intent = "Observe the display-safe visible-window count for owner-local dispatch evidence.",
-                    RequestedTools = new { },
+                    ActionId = "list-windows-001",
+                    ActionType = "list_windows",
+                    Reason = "Observe the display-safe visible-window count for owner-local dispatch evidence.",
+                    Parameters = new { },
                 },
             },
-            Notes = new[]
+            NonClaims = new[]
             {
                 "This local plan is not Microsoft approval.",
                 "This local plan is not runtime safety certification.",
