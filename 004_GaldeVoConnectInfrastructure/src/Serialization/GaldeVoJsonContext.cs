@@ -11,7 +11,6 @@ namespace GaldeVo.Connect.Infrastructure.Serialization;
 [JsonSourceGenerationOptions(JsonSerializerDefaults.Web, WriteIndented = true)]
 [JsonSerializable(typeof(AppSettings))]
 [JsonSerializable(typeof(ChatControlActionPlan))]
-[JsonSerializable(typeof(ChatControlMacroPlanRequest))]
 [JsonSerializable(typeof(PermissionManifestDocument))]
 [JsonSerializable(typeof(DevicePairingSession))]
 [JsonSerializable(typeof(DiagnosticBundleExportDocument))]

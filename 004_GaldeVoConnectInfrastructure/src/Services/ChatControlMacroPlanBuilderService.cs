@@ -156,7 +156,7 @@ public sealed class ChatControlMacroPlanBuilderService : IChatControlMacroPlanBu
         {
             request = string.IsNullOrWhiteSpace(requestJson)
                 ? null
-                : JsonSerializer.Deserialize(requestJson, GaldeVoJsonContext.Default.ChatControlMacroPlanRequest);
+                : JsonSerializer.Deserialize<ChatControlMacroPlanRequest>(requestJson, LocalActionQueueService.PlanReadOptions);
         }
         catch (JsonException)
         {

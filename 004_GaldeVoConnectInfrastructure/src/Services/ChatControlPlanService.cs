@@ -2,7 +2,6 @@ using System.Text.Json;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
 using GaldeVo.Connect.Infrastructure.Redaction;
-using GaldeVo.Connect.Infrastructure.Serialization;
 
 namespace GaldeVo.Connect.Infrastructure.Services;
 
@@ -100,7 +99,7 @@ public sealed class ChatControlPlanService : IChatControlPlanService
 
         try
         {
-            return JsonSerializer.Deserialize(planJson, GaldeVoJsonContext.Default.ChatControlActionPlan);
+            return JsonSerializer.Deserialize<ChatControlActionPlan>(planJson, LocalActionQueueService.PlanReadOptions);
         }
         catch (JsonException)
         {

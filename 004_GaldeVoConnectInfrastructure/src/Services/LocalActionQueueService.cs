@@ -34,6 +34,13 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
         "list_windows"
     ];
 
+    /// <summary>
+    /// Plans and requests pasted by people and agents are read through reflection, which keeps the
+    /// records' initial values for members the JSON leaves out; the source-generated reader would
+    /// set them to null.
+    /// </summary>
+    internal static readonly JsonSerializerOptions PlanReadOptions = new(JsonSerializerDefaults.Web);
+
     private readonly ICommandExecutionGrantConsumptionService grantConsumptionService;
 
     public LocalActionQueueService(ICommandExecutionGrantConsumptionService grantConsumptionService)
@@ -133,7 +140,7 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
 
         try
         {
-            return JsonSerializer.Deserialize(planJson, GaldeVoJsonContext.Default.LocalActionQueuePlan);
+            return JsonSerializer.Deserialize<LocalActionQueuePlan>(planJson, PlanReadOptions);
         }
         catch (JsonException)
         {
