@@ -10,6 +10,7 @@ namespace GaldeVo.Connect.Infrastructure.Serialization;
 /// </summary>
 [JsonSourceGenerationOptions(JsonSerializerDefaults.Web, WriteIndented = true)]
 [JsonSerializable(typeof(AppSettings))]
+[JsonSerializable(typeof(ChatControlActionPlan))]
 [JsonSerializable(typeof(PermissionManifestDocument))]
 [JsonSerializable(typeof(DevicePairingSession))]
 [JsonSerializable(typeof(DiagnosticBundleExportDocument))]
@@ -35,6 +36,10 @@ namespace GaldeVo.Connect.Infrastructure.Serialization;
 [JsonSerializable(typeof(HandoffReadinessSnapshot))]
 [JsonSerializable(typeof(List<AgentInboxRequest>))]
 [JsonSerializable(typeof(List<RequestRoomSnapshot>))]
+[JsonSerializable(typeof(LocalActionQueuePlan))]
+[JsonSerializable(typeof(LocalCommandDispatchExecutionEvidence))]
+[JsonSerializable(typeof(LocalCommandPlannerRecordSmokeEvidence))]
+[JsonSerializable(typeof(LocalFileContextRegistryDocument))]
 [JsonSerializable(typeof(LocalModelInventorySidecarDocument))]
 [JsonSerializable(typeof(LocalModelLicenseSidecarDocument))]
 [JsonSerializable(typeof(LocalModelRegistryDatabaseSnapshot))]
