@@ -112,7 +112,7 @@ namespace GaldeVo.Connect.Infrastructure.Services
             // Directories and files are classified in separate loops, so the case-insensitive sort
             // by relative path gives the list a stable order independent of listing order.
             IEnumerable<LocalModelIntakeCandidate> collection = discoveredCandidates.OrderBy(candidate => candidate.RelativePath, StringComparer.OrdinalIgnoreCase);
-            result.Candidates = new ReadOnlyFileList<LocalModelIntakeCandidate>(new List<LocalModelIntakeCandidate>(collection));
+            result = result with { Candidates = new ReadOnlyFileList<LocalModelIntakeCandidate>(new List<LocalModelIntakeCandidate>(collection)) };
             return result;
         }
         private async Task<LocalModelIntakeCandidateProcessingOutcome> ProcessIntakeFileCandidateAsync(LocalModelIntakeCandidate candidate, IReadOnlyDictionary<string, LocalModelRegistryEntry> entries, LocalModelIntakeCandidateSource source, CancellationToken cancellationToken, DateTimeOffset generatedUtc)
@@ -165,7 +165,7 @@ namespace GaldeVo.Connect.Infrastructure.Services
                 // de-duplication, so repeated intake of the same file does not pile up identical
                 // lines.
                 findings.AddRange(entry.Findings.Concat(localModelStoredSnapshotEvidenceHealth.Findings).Concat(new SingleItemList<string>("Intake candidate already had a matching immutable stored snapshot; verifier processing was skipped.")).Distinct(StringComparer.Ordinal));
-                localModelRegistryEntry.Findings = new ReadOnlyFileList<string>(findings);
+                localModelRegistryEntry = localModelRegistryEntry with { Findings = new ReadOnlyFileList<string>(findings) };
                 return LocalModelIntakeCandidateProcessingOutcome.AlreadyStored(localModelRegistryEntry);
             }
             IReadOnlyList<string> structuredMetadataConflictFindings = localModelSourceSidecarMatchEvidence.CreateConflictFindings();
