@@ -938,8 +938,8 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
 
     /// <summary>
     /// A top-level intake file: sidecars are metadata, pending writes wait, blocked or unknown
-    /// types are refused; a model artifact is hashed (twice-stable when required), needs both
-    /// sidecars, and a GGUF must pass the runtime compatibility check.
+    /// types are refused; a model artifact is hashed (twice-stable when required), a GGUF must pass
+    /// the runtime compatibility check, and both sidecars must be present.
     /// </summary>
     private async Task<LocalModelIntakeCandidate> ClassifyFileAsync(string boundaryPath, string path, CancellationToken cancellationToken)
     {
@@ -994,16 +994,16 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
             return Decide(LocalModelIntakeDecision.PendingWrite, "Model intake waiting: file changed while it was hashed.");
         }
 
-        var missing = Boundary.RequiredProcessingSidecars.Where(suffix => !fileSystem.FileExists(path + suffix)).ToList();
-        if (missing.Count > 0)
+        var inspection = ggufInspector.Inspect(path);
+        if (!inspection.IsAccepted)
         {
-            return Decide(LocalModelIntakeDecision.NeedsSidecar, "Model intake needs sidecars: " + string.Join(", ", missing.Select(suffix => name + suffix)) + ".");
+            return Decide(LocalModelIntakeDecision.Blocked, [.. inspection.Findings]);
         }
 
-        var inspection = ggufInspector.Inspect(path);
-        return inspection.IsAccepted
-            ? Decide(LocalModelIntakeDecision.ReadyForVerification, "Ready for verification: artifact hashed and required sidecars are present.")
-            : Decide(LocalModelIntakeDecision.Blocked, [.. inspection.Findings]);
+        var missing = Boundary.RequiredProcessingSidecars.Where(suffix => !fileSystem.FileExists(path + suffix)).ToList();
+        return missing.Count > 0
+            ? Decide(LocalModelIntakeDecision.NeedsSidecar, "Model intake needs sidecars: " + string.Join(", ", missing.Select(suffix => name + suffix)) + ".")
+            : Decide(LocalModelIntakeDecision.ReadyForVerification, "Ready for verification: artifact hashed and required sidecars are present.");
     }
 
     /// <summary>
