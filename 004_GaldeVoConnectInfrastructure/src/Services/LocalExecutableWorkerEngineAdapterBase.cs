@@ -30,7 +30,7 @@ public abstract class LocalExecutableWorkerEngineAdapterBase : ILocalModelWorker
     /// <summary>
     /// engineKind is the manifest's EngineKind, engineLabel starts every finding, and
     /// manifestFileName is the manifest's name inside the engine root. Without a model storage
-    /// path service, models resolve under the app-data "Models" folder.
+    /// path service, models resolve under the default content store (app-data "Models\Store\sha256").
     /// </summary>
     protected LocalExecutableWorkerEngineAdapterBase(
         IFileSystem fileSystem,
@@ -230,7 +230,7 @@ public abstract class LocalExecutableWorkerEngineAdapterBase : ILocalModelWorker
     /// <summary>
     /// Streams a ready session through the worker process. The manifest is verified again and must
     /// still match the evidence pinned at start; the model and its associated artifacts resolve
-    /// under the model storage root.
+    /// under the content store, where the intake's stored relative paths point.
     /// </summary>
     public async IAsyncEnumerable<LocalModelWorkerStreamEvent> StreamAsync(
         LocalModelWorkerSessionStartResult session,
@@ -291,7 +291,7 @@ public abstract class LocalExecutableWorkerEngineAdapterBase : ILocalModelWorker
     private LocalWorkerProtocolRequest CreateWorkerRequest(LocalModelWorkerSessionStartResult session, LocalModelWorkerSessionRequest request)
     {
         var envelope = request.PreparedTurn.WorkerTurnEnvelope ?? new LocalChatWorkerTurnEnvelope();
-        var modelRoot = modelStoragePaths?.GetModelStorageRootDirectory() ?? Path.Combine(pathProvider.GetRootDirectory(), "Models");
+        var modelRoot = modelStoragePaths?.GetContentStoreDirectory() ?? Path.Combine(pathProvider.GetRootDirectory(), "Models", "Store", "sha256");
         var primary = request.RuntimeArtifactExpectation.PrimaryArtifact;
         var associated = request.RuntimeArtifactExpectation.AssociatedArtifacts.Select(artifact => new LocalWorkerProtocolAssociatedArtifact
         {

@@ -1,16 +1,15 @@
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
 using GaldeVo.Connect.Infrastructure.Persistence;
-using GaldeVo.Connect.Infrastructure.Serialization;
 
 namespace GaldeVo.Connect.Infrastructure.Services;
 
 /// <summary>
 /// Decides whether the active model of the local model registry may be handed to its worker: the
-/// entry must be Active, content-addressed and immutable, its stored artifact present at its
-/// recorded size, its offload plan unblocked and its worker engine verified. Nothing starts here;
-/// the gate is ReadyForWorker only with the user's runtime approval, and the local API opens only
-/// with its own approval on a named pipe or 127.0.0.1.
+/// policy engine's runtime readiness decision for the entry, its stored snapshot still matching
+/// the registry on disk, an unblocked offload plan and a verified worker engine. Nothing starts
+/// here; the gate is ReadyForWorker only with the user's runtime approval, and the local API opens
+/// only with its own approval on a named pipe or 127.0.0.1.
 /// </summary>
 public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
 {
@@ -18,16 +17,20 @@ public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
     private const string OnnxWorkerContract = "galdevo.runtime.onnx.portable-inference.v1";
 
     private readonly IFileSystem fileSystem;
-    private readonly ILocalModelStoragePathService storagePaths;
+    private readonly ILocalModelIntakeService intake;
+    private readonly ILocalModelPolicyEngine policyEngine;
     private readonly ILocalModelWorkerEngineAvailability engineAvailability;
-    private readonly AtomicJsonFileStore<LocalModelRegistryDocument> registryStore;
 
-    public LocalModelRuntimeHostService(IFileSystem fileSystem, ILocalModelStoragePathService storagePaths, ILocalModelWorkerEngineAvailability engineAvailability)
+    public LocalModelRuntimeHostService(
+        IFileSystem fileSystem,
+        ILocalModelIntakeService intake,
+        ILocalModelPolicyEngine policyEngine,
+        ILocalModelWorkerEngineAvailability engineAvailability)
     {
         this.fileSystem = fileSystem;
-        this.storagePaths = storagePaths;
+        this.intake = intake;
+        this.policyEngine = policyEngine;
         this.engineAvailability = engineAvailability;
-        registryStore = new AtomicJsonFileStore<LocalModelRegistryDocument>(fileSystem, GaldeVoJsonContext.Default.LocalModelRegistryDocument, static () => new LocalModelRegistryDocument());
     }
 
     public LocalModelRuntimeBoundary GetBoundary() => new();
@@ -41,7 +44,7 @@ public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
         LocalModelRuntimeBackendDeviceSelection? backendDeviceSelection = null,
         CancellationToken cancellationToken = default)
     {
-        var registry = await registryStore.ReadAsync(storagePaths.GetRegistryPath(), cancellationToken).ConfigureAwait(false);
+        var registry = await intake.LoadRegistryAsync(cancellationToken).ConfigureAwait(false);
         var entry = registry.Entries.FirstOrDefault(item => !string.IsNullOrWhiteSpace(registry.ActiveEntryId)
                                                             && string.Equals(item.EntryId, registry.ActiveEntryId, StringComparison.Ordinal));
         var readiness = new LocalModelRuntimeReadiness { GeneratedUtc = generatedUtc };
@@ -57,17 +60,15 @@ public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
             LocalModelArtifactFormat.Safetensors => (LocalModelRuntimeKind.SafetensorsImportOnly, string.Empty),
             _ => (LocalModelRuntimeKind.None, string.Empty)
         };
-        var findings = new List<string>();
-        if (workerContract.Length == 0)
+        var findings = policyEngine.EvaluateRuntimeReadinessEntry(entry, runtimeKind, workerContract, readiness.Boundary).Findings.ToList();
+        var snapshot = await LocalModelStoredSnapshotRuntimeReadinessEvidence.FromEntry(entry).ValidateAsync(
+            intake.GetContentStoreDirectory(),
+            fileSystem,
+            (path, token) => LocalModelSidecarEvidence.ComputeSha256Async(fileSystem, path, token),
+            cancellationToken).ConfigureAwait(false);
+        if (!snapshot.IsHealthy)
         {
-            findings.Add($"Runtime blocked: {entry.Format} artifacts have no local worker contract; {readiness.Boundary.SafetensorsRuntimePolicy}");
-        }
-
-        findings.AddRange(LocalModelRegistryEntryTrustEvidence.ForRuntimeReadiness(entry).Findings);
-        var artifactPath = Path.Combine(storagePaths.GetModelStorageRootDirectory(), entry.StoredArtifactRelativePath.Replace('\\', Path.DirectorySeparatorChar));
-        if (!fileSystem.FileExists(artifactPath) || fileSystem.GetFileInfo(artifactPath).Length != entry.SizeBytes)
-        {
-            findings.Add("Runtime blocked: the stored artifact is missing or does not have its recorded byte count.");
+            findings.AddRange(snapshot.Findings);
         }
 
         var engine = workerContract.Length == 0 ? new LocalModelWorkerEngineStatus() : engineAvailability.GetStatus(workerContract);

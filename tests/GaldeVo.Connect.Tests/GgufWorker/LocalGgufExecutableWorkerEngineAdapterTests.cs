@@ -43,7 +43,7 @@ public sealed class LocalGgufExecutableWorkerEngineAdapterTests : IDisposable
     /// <summary>A prepared chat turn on the tiny model, stored as the intake stores it (a Windows relative path).</summary>
     private LocalModelWorkerSessionRequest SessionRequest()
     {
-        var store = Path.Combine(appData.PathProvider.GetRootDirectory(), "Models", "Store");
+        var store = Path.Combine(appData.PathProvider.GetRootDirectory(), "Models", "Store", "sha256", "tiny");
         Directory.CreateDirectory(store);
         var model = File.ReadAllBytes(GgufWorkerProcess.WriteModel(Path.Combine(store, "tiny.gguf")));
         const string prompt = "user: AB";
@@ -71,7 +71,7 @@ public sealed class LocalGgufExecutableWorkerEngineAdapterTests : IDisposable
                 PrimaryArtifact = new LocalModelRuntimePrimaryArtifactExpectation
                 {
                     FileName = "tiny.gguf",
-                    StoredRelativePath = "Store\\tiny.gguf",
+                    StoredRelativePath = "tiny\\tiny.gguf",
                     Sha256 = GgufWorkerProcess.Sha256(model),
                     ByteCount = model.Length,
                 },

@@ -1,20 +1,16 @@
-using System.Reflection;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
-using GaldeVo.Connect.Infrastructure.Persistence;
-using GaldeVo.Connect.Infrastructure.Serialization;
 using GaldeVo.Connect.Infrastructure.Services;
 using GaldeVo.Connect.Infrastructure.Settings;
+using GaldeVo.Connect.Tests.Core;
 using GaldeVo.Connect.Tests.GgufWorker;
 
 namespace GaldeVo.Connect.Tests.Infrastructure.Runtime;
 
 /// <summary>
 /// The worker engine, runtime, chat and smoke-test services composed as the infrastructure
-/// registration composes them, over a temp app-data folder. The model registry and the SOLVELIA
-/// profile registry belong to services of issues still open (model intake, memory packages): the
-/// model registry file is written here as the intake writes it, and the memory package service is
-/// a stand-in that answers LoadRegistryAsync only.
+/// registration composes them, over a temp app-data folder, with the model intake and SOLVELIA
+/// memory package services that they read.
 /// </summary>
 internal sealed class RuntimeComposition : IDisposable
 {
@@ -32,9 +28,12 @@ internal sealed class RuntimeComposition : IDisposable
         Availability = new LocalModelWorkerEngineAvailabilityService(GgufAdapter, onnxAdapter);
         Installer = new LocalWorkerEnginePackageInstaller(GgufAdapter, onnxAdapter);
         Publisher = new LocalGgufWorkerAdapterPackagePublisher(paths, GgufAdapter, new LocalWorkerEnginePackageBuilder(GgufAdapter, onnxAdapter), Installer);
-        RuntimeHost = new LocalModelRuntimeHostService(fileSystem, StoragePaths, Availability);
-        var memory = DispatchProxy.Create<ISolveliaMemoryPackageService, MemoryRegistryStandIn>();
-        Chat = new LocalChatSessionService(fileSystem, paths, RuntimeHost, memory, new DesktopAppInstanceContext());
+        var policy = new LocalModelPolicyEngine();
+        Intake = new LocalModelIntakeService(fileSystem, paths, StoragePaths, new LocalModelVerifierService(fileSystem), policy, new LocalModelRegistryDatabaseService(fileSystem, paths, StoragePaths));
+        RuntimeHost = new LocalModelRuntimeHostService(fileSystem, Intake, policy, Availability);
+        var appInstance = new DesktopAppInstanceContext();
+        Memory = new SolveliaMemoryPackageService(paths, fileSystem, appInstance, AppData.AuditLog);
+        Chat = new LocalChatSessionService(fileSystem, paths, RuntimeHost, Memory, appInstance);
         WorkerHost = new LocalModelWorkerHostManager(fileSystem, paths, GgufAdapter, onnxAdapter);
         ProviderSdk = new LocalModelProviderSdk(Chat, WorkerHost);
         SmokeEvidence = new LocalGgufSmokeTestEvidenceService(fileSystem, paths, RuntimeHost, Availability, WorkerHost, new DesktopAppRuntimeIdentityEvidenceService());
@@ -47,6 +46,9 @@ internal sealed class RuntimeComposition : IDisposable
     public LocalModelWorkerEngineAvailabilityService Availability { get; }
     public LocalWorkerEnginePackageInstaller Installer { get; }
     public LocalGgufWorkerAdapterPackagePublisher Publisher { get; }
+    public TempFolder Sources { get; } = new();
+    public LocalModelIntakeService Intake { get; }
+    public SolveliaMemoryPackageService Memory { get; }
     public LocalModelRuntimeHostService RuntimeHost { get; }
     public LocalChatSessionService Chat { get; }
     public LocalModelWorkerHostManager WorkerHost { get; }
@@ -74,41 +76,37 @@ internal sealed class RuntimeComposition : IDisposable
         };
     }
 
-    /// <summary>Stores the tiny GGUF Llama in the content store and records it as the active registry entry.</summary>
+    /// <summary>
+    /// Takes the tiny GGUF Llama through the model intake (owner sidecars, staging, verified
+    /// content-addressed storage), activates it and loads the built-in local chat profile, as the
+    /// Models and Chat screens do before a turn.
+    /// </summary>
     public async Task ActivateTinyModelAsync()
     {
-        var store = StoragePaths.GetContentStoreDirectory();
-        Directory.CreateDirectory(store);
-        var model = File.ReadAllBytes(GgufWorkerProcess.WriteModel(Path.Combine(store, "tiny.gguf")));
-        var sidecarSha256 = GgufWorkerProcess.Sha256("sidecar"u8.ToArray());
-        var registry = new LocalModelRegistryDocument
+        var folder = Path.Combine(Sources.Path, "tiny");
+        Directory.CreateDirectory(folder);
+        GgufWorkerProcess.WriteModel(Path.Combine(folder, "tiny.gguf"));
+        await Intake.WriteFolderSidecarsAsync(new LocalModelFolderSidecarWriteRequest
         {
-            ActivationAllowed = true,
-            ActiveEntryId = "tiny",
-            Entries =
-            [
-                new LocalModelRegistryEntry
-                {
-                    EntryId = "tiny",
-                    Name = "Tiny Llama",
-                    Format = LocalModelArtifactFormat.Gguf,
-                    SizeBytes = model.Length,
-                    Sha256 = GgufWorkerProcess.Sha256(model),
-                    Status = LocalModelRegistryStatus.Active,
-                    StoredArtifactRelativePath = "Store\\sha256\\tiny.gguf",
-                    StoredLicenseSidecarRelativePath = "Store\\sha256\\tiny.license.json",
-                    StoredLicenseSidecarSha256 = sidecarSha256,
-                    StoredInventorySidecarRelativePath = "Store\\sha256\\tiny.inventory.json",
-                    StoredInventorySidecarSha256 = sidecarSha256,
-                    ContentAddressed = true,
-                    ImmutableSnapshot = true,
-                    ActivationAllowed = true
-                }
-            ]
-        };
-        Directory.CreateDirectory(Path.GetDirectoryName(StoragePaths.GetRegistryPath())!);
-        await new AtomicJsonFileStore<LocalModelRegistryDocument>(AppData.FileSystem, GaldeVoJsonContext.Default.LocalModelRegistryDocument, static () => new())
-            .WriteAsync(StoragePaths.GetRegistryPath(), registry);
+            SourceFolderPath = folder,
+            ArtifactFileName = "tiny.gguf",
+            LicenseId = "MIT",
+            Revision = "r1",
+            HardwareFit = "compatible",
+            LocalUseAllowed = true,
+            UserApprovedWrite = true
+        }, Now);
+        await Intake.StageFolderToIntakeAsync(new LocalModelFolderIntakeStageRequest
+        {
+            SourceFolderPath = folder,
+            IntakePackageName = "tiny",
+            ArtifactFileName = "tiny.gguf",
+            UserApprovedStage = true
+        }, Now);
+        await Intake.ProcessIntakeAsync(Now);
+        var entry = Assert.Single((await Intake.LoadRegistryAsync()).Entries);
+        Assert.True((await Intake.ActivateAsync(entry.EntryId, Now)).Outcome == LocalModelLifecycleOutcome.Succeeded, string.Join(" | ", entry.Findings));
+        await Memory.EnsureBuiltInLocalChatProfileLoadedAsync(Now);
     }
 
     /// <summary>A chat turn on the active model with the user's runtime and worker approval.</summary>
@@ -131,37 +129,9 @@ internal sealed class RuntimeComposition : IDisposable
         return events;
     }
 
-    public void Dispose() => AppData.Dispose();
-
-    /// <summary>
-    /// Stands in for the SOLVELIA memory package service (issue 16) with a registry whose current
-    /// load session, for the default app instance, points to the imported profile p1.
-    /// </summary>
-    public class MemoryRegistryStandIn : DispatchProxy
+    public void Dispose()
     {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) =>
-            targetMethod?.Name == nameof(ISolveliaMemoryPackageService.LoadRegistryAsync)
-                ? Task.FromResult(new SolveliaMemoryProfileRegistryDocument
-                {
-                    Profiles = [new SolveliaMemoryProfileEntry { ProfileId = "p1", DisplayName = "Profile One" }],
-                    LoadSessions =
-                    [
-                        new SolveliaMemoryLoadSession
-                        {
-                            LoadSessionId = "load-1",
-                            AppInstanceId = DesktopAppInstanceContext.DefaultAppInstanceId,
-                            IsCurrentForAppInstance = true,
-                            ProfileId = "p1",
-                            UaiRelativePath = "Memories/Profiles/p1/.uai",
-                            SessionRelativePath = "Memories/Sessions/load-1.json",
-                            LongTermMemoryRootId = "root-1",
-                            LongTermMemoryRootRelativePath = "Profiles/p1",
-                            LongTermMemoryMode = SolveliaLongTermMemoryMode.Isolated,
-                            LoadedUtc = Now,
-                            RuntimeExecutionAllowed = false
-                        }
-                    ]
-                })
-                : throw new NotSupportedException(targetMethod?.Name);
+        Sources.Dispose();
+        AppData.Dispose();
     }
 }

@@ -40,7 +40,7 @@ public sealed class WorkerEngineRuntimeTests : IDisposable
 
         var started = await runtime.ProviderSdk.StartTurnAsync(request, RuntimeComposition.Now);
         Assert.Equal(LocalModelProviderTurnOutcome.StreamingReady, started.Outcome);
-        Assert.Equal("tiny", started.ActiveEntryId);
+        Assert.Equal((await runtime.Intake.LoadRegistryAsync()).ActiveEntryId, started.ActiveEntryId);
 
         var events = await RuntimeComposition.StreamAsync(runtime.ProviderSdk.StreamTurnAsync(started, request, RuntimeComposition.Now));
         Assert.Equal(["C", "A"], events.Where(item => item.Kind == LocalModelWorkerStreamEventKind.Token).Select(item => item.Content));
