@@ -182,7 +182,7 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
                     AssemblyCompactedSourceCount = assembly.CompactedSourceCount,
                     SolveliaRuntimeContext = context
                 }
-                : null!,
+                : new LocalChatWorkerTurnEnvelope(),
             PromptAssembly = assembly,
             StreamingEnabled = ready && readiness.StreamingSupported,
             CancellationEnabled = ready && readiness.CancellationSupported,
@@ -298,8 +298,8 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
         {
             RecordId = Guid.NewGuid().ToString("N"),
             GeneratedUtc = turn.GeneratedUtc,
-            SessionId = turn.WorkerTurnEnvelope?.SessionId ?? string.Empty,
-            TurnId = turn.WorkerTurnEnvelope?.TurnId ?? string.Empty,
+            SessionId = turn.WorkerTurnEnvelope.SessionId,
+            TurnId = turn.WorkerTurnEnvelope.TurnId,
             Outcome = turn.Outcome,
             PromptSha256 = assembly.AssembledPromptSha256,
             RawPromptSha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(request.PromptText ?? string.Empty),

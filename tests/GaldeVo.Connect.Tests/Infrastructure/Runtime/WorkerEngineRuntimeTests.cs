@@ -126,6 +126,22 @@ public sealed class WorkerEngineRuntimeTests : IDisposable
     }
 
     [Fact]
+    public async Task StoredModelChangedOnDiskBlocksTheRuntimeGate()
+    {
+        await runtime.Publisher.InstallGgufAdapterPackageAsync(runtime.PublishRequest(), RuntimeComposition.Now);
+        await runtime.ActivateTinyModelAsync();
+        Assert.Equal(LocalModelRuntimeGateState.ReadyForWorker, (await runtime.RuntimeHost.EvaluateReadinessAsync(RuntimeComposition.Now, userApprovedRuntimeStart: true)).GateState);
+        var entry = Assert.Single((await runtime.Intake.LoadRegistryAsync()).Entries);
+        await File.AppendAllTextAsync(Path.Combine(runtime.Intake.GetContentStoreDirectory(), entry.StoredArtifactRelativePath.Replace('\\', Path.DirectorySeparatorChar)), "changed");
+
+        var readiness = await runtime.RuntimeHost.EvaluateReadinessAsync(RuntimeComposition.Now, userApprovedRuntimeStart: true);
+
+        Assert.Equal(LocalModelRuntimeGateState.Blocked, readiness.GateState);
+        Assert.False(readiness.RuntimeExecutionAllowed);
+        Assert.Contains(readiness.Findings, finding => finding.Contains("SHA-256", StringComparison.Ordinal));
+    }
+
+    [Fact]
     public async Task StreamIsRefusedForARequestOtherThanTheStartedOne()
     {
         await runtime.Publisher.InstallGgufAdapterPackageAsync(runtime.PublishRequest(), RuntimeComposition.Now);
