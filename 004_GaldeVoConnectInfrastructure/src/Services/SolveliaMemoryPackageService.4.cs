@@ -22,7 +22,7 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
 
         if (SelectBuiltInLocalChatProfile(registry) is { } existingProfile)
         {
-            // A registered built-in profile is reused first; if its load does not report Loaded,
+            // A registered built-in profile is reused first; if its load does not report Success,
             // the method falls through and generates and imports a fresh package instead of
             // returning the failure.
             var loadResult = await LoadProfileAsync(
@@ -51,7 +51,7 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
         var importResult = await ImportPackageAsync(packagePath, generatedUtc, cancellationToken)
             .ConfigureAwait(false);
 
-        // Both checks are needed: a result marked Imported with no Profile has no ProfileId to
+        // Both checks are needed: a result marked Success with no Profile has no ProfileId to
         // load, so it is treated as blocked.
         if (importResult.Outcome != SolveliaMemoryPackageOutcome.Success || importResult.Profile is null)
         {

@@ -235,17 +235,8 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
             Profiles = [.. registry.Profiles.Where(item => !string.Equals(item.ProfileId, profileId, StringComparison.OrdinalIgnoreCase)), profile]
         };
         await registryStore.WriteAsync(GetRegistryPath(), registry, cancellationToken).ConfigureAwait(false);
-        return await RecordAsync(new SolveliaMemoryPackageOperationResult
-        {
-            GeneratedUtc = generatedUtc,
-            Action = action,
-            Outcome = SolveliaMemoryPackageOutcome.Success,
-            Message = $"Imported SOLVELIA profile {profile.DisplayName}. Load it before chat uses its memory.",
-            Candidate = candidate,
-            Profile = profile,
-            Registry = registry,
-            Findings = validation.Findings
-        }, cancellationToken).ConfigureAwait(false);
+        return await RecordAsync(Succeeded(action, generatedUtc, registry, profile, $"Imported SOLVELIA profile {profile.DisplayName}. Load it before chat uses its memory.", validation.Findings)
+            with { Candidate = candidate }, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -332,19 +323,12 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
             LoadSessions = [.. repair.Sessions, session]
         };
         await registryStore.WriteAsync(GetRegistryPath(), registry, cancellationToken).ConfigureAwait(false);
-        return await RecordAsync(new SolveliaMemoryPackageOperationResult
-        {
-            GeneratedUtc = generatedUtc,
-            Action = action,
-            Outcome = SolveliaMemoryPackageOutcome.Success,
-            Message = $"Loaded SOLVELIA profile {profile.DisplayName} for app instance {resolvedAppInstanceId} with {memoryRoot.Mode} long-term memory. Runtime remains disabled.",
-            Profile = profile with { ActivatedUtc = generatedUtc },
-            LoadSession = session,
-            Registry = registry,
-            Findings = repair.RetiredDuplicateCurrentSessionCount == 0
+        return await RecordAsync(Succeeded(action, generatedUtc, registry, profile with { ActivatedUtc = generatedUtc },
+            $"Loaded SOLVELIA profile {profile.DisplayName} for app instance {resolvedAppInstanceId} with {memoryRoot.Mode} long-term memory. Runtime remains disabled.",
+            repair.RetiredDuplicateCurrentSessionCount == 0
                 ? safety.Findings
-                : [.. safety.Findings, $"Retired {repair.RetiredDuplicateCurrentSessionCount} earlier current load session(s) for this app instance."]
-        }, cancellationToken).ConfigureAwait(false);
+                : [.. safety.Findings, $"Retired {repair.RetiredDuplicateCurrentSessionCount} earlier current load session(s) for this app instance."])
+            with { LoadSession = session }, cancellationToken).ConfigureAwait(false);
     }
 
     public Task<SolveliaMemoryPackageOperationResult> EnsureBuiltInLocalChatProfileLoadedAsync(
@@ -516,17 +500,8 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
         await WriteTextAsync(resolvedFile.FilePath, content ?? string.Empty, cancellationToken).ConfigureAwait(false);
         await UpdateManifestFileEntryAsync(profile.ProfileId, resolvedFile, cancellationToken).ConfigureAwait(false);
         var saved = await InspectProfileFileAsync(profile.ProfileId, resolvedFile, index, cancellationToken).ConfigureAwait(false);
-        return await RecordAsync(new SolveliaMemoryPackageOperationResult
-        {
-            GeneratedUtc = generatedUtc,
-            Action = action,
-            Outcome = SolveliaMemoryPackageOutcome.Success,
-            Message = $"Saved {saved.RelativePath} in profile {profile.DisplayName}.",
-            Profile = profile,
-            File = saved,
-            Registry = registry,
-            Findings = saved.Findings
-        }, cancellationToken).ConfigureAwait(false);
+        return await RecordAsync(Succeeded(action, generatedUtc, registry, profile, $"Saved {saved.RelativePath} in profile {profile.DisplayName}.", saved.Findings)
+            with { File = saved }, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<SolveliaMemoryPackageOperationResult> CreateProfileSnapshotAsync(
@@ -566,17 +541,8 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
             Findings = ["Snapshot holds the profile's local memory files for an approved rollback."]
         };
         await snapshotStore.WriteAsync(Path.ChangeExtension(archivePath, ".json"), snapshot, cancellationToken).ConfigureAwait(false);
-        return await RecordAsync(new SolveliaMemoryPackageOperationResult
-        {
-            GeneratedUtc = generatedUtc,
-            Action = action,
-            Outcome = SolveliaMemoryPackageOutcome.Success,
-            Message = $"Created snapshot {snapshotId} of profile {profile.DisplayName}.",
-            Profile = profile,
-            Snapshot = snapshot,
-            Registry = registry,
-            Findings = snapshot.Findings
-        }, cancellationToken).ConfigureAwait(false);
+        return await RecordAsync(Succeeded(action, generatedUtc, registry, profile, $"Created snapshot {snapshotId} of profile {profile.DisplayName}.", snapshot.Findings)
+            with { Snapshot = snapshot }, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<IReadOnlyList<SolveliaMemoryProfileSnapshotRecord>> ListProfileSnapshotsAsync(
@@ -637,17 +603,8 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
             Profiles = registry.Profiles.Select(item => item == profile ? item with { FileCount = validation.Entries.Count, UncompressedBytes = validation.UncompressedBytes } : item).ToList()
         };
         await registryStore.WriteAsync(GetRegistryPath(), registry, cancellationToken).ConfigureAwait(false);
-        return await RecordAsync(new SolveliaMemoryPackageOperationResult
-        {
-            GeneratedUtc = generatedUtc,
-            Action = action,
-            Outcome = SolveliaMemoryPackageOutcome.Success,
-            Message = $"Restored profile {profile.DisplayName} from snapshot {snapshot.SnapshotId}.",
-            Profile = profile,
-            Snapshot = snapshot,
-            Registry = registry,
-            Findings = validation.Findings
-        }, cancellationToken).ConfigureAwait(false);
+        return await RecordAsync(Succeeded(action, generatedUtc, registry, profile, $"Restored profile {profile.DisplayName} from snapshot {snapshot.SnapshotId}.", validation.Findings)
+            with { Snapshot = snapshot }, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -844,17 +801,8 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
     {
         registry = registry with { UpdatedUtc = export.GeneratedUtc, Exports = [.. registry.Exports, export] };
         await registryStore.WriteAsync(GetRegistryPath(), registry, cancellationToken).ConfigureAwait(false);
-        return await RecordAsync(new SolveliaMemoryPackageOperationResult
-        {
-            GeneratedUtc = export.GeneratedUtc,
-            Action = action,
-            Outcome = SolveliaMemoryPackageOutcome.Success,
-            Message = message,
-            Profile = profile,
-            Export = export,
-            Registry = registry,
-            Findings = export.Findings
-        }, cancellationToken).ConfigureAwait(false);
+        return await RecordAsync(Succeeded(action, export.GeneratedUtc, registry, profile, message, export.Findings)
+            with { Export = export }, cancellationToken).ConfigureAwait(false);
     }
 
     private static SolveliaMemoryProfileEntry? FindImportedProfile(SolveliaMemoryProfileRegistryDocument registry, string? profileId) =>
@@ -862,6 +810,26 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
             profile.Status == SolveliaMemoryProfileStatus.Imported &&
             IsPortableIdentifier(profile.ProfileId) &&
             string.Equals(profile.ProfileId, profileId, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>
+    /// A completed operation on a profile; the caller adds what the operation produced.
+    /// </summary>
+    private static SolveliaMemoryPackageOperationResult Succeeded(
+        SolveliaMemoryPackageAction action,
+        DateTimeOffset generatedUtc,
+        SolveliaMemoryProfileRegistryDocument registry,
+        SolveliaMemoryProfileEntry? profile,
+        string message,
+        IReadOnlyList<string> findings) => new()
+    {
+        GeneratedUtc = generatedUtc,
+        Action = action,
+        Outcome = SolveliaMemoryPackageOutcome.Success,
+        Message = message,
+        Profile = profile,
+        Registry = registry,
+        Findings = findings
+    };
 
     private static SolveliaMemoryPackageOperationResult Blocked(
         SolveliaMemoryPackageAction action,
