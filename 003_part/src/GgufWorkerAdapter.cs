@@ -15,7 +15,7 @@ using ReviewedFileExpectation = GaldeVo.Connect.Core.Domain.LocalGgufFileExpecta
 /// </summary>
 internal static class GgufWorkerAdapter
 {
-    private const string WorkerContract = "galdevo.runtime.gguf.chat-instruct.v1";
+    private const string WorkerContract = LocalModelWorkerHandoffIntegrityEvidence.GgufChatInstructWorkerContract;
     private const string AdapterPrefix = "GGUF worker adapter";
     private const string BlockedPrefix = "GGUF worker adapter blocked";
     private const string FailedPrefix = "GGUF worker adapter failed";
@@ -237,9 +237,6 @@ internal static class GgufWorkerAdapter
         // before the model is mapped.
         var preflight = LocalGgufManagedRuntimeAdapterPreflightEvidence.Create(runtimeOffload, LocalModelRuntimeAdapterDeviceObservation.CpuDeviceKind, BlockedPrefix);
         findings.AddRange(preflight.Findings);
-        var distinct = findings.Distinct(StringComparer.Ordinal).ToList();
-        findings.Clear();
-        findings.AddRange(distinct);
         selectedAdapter = preflight.AdapterObservation;
         return handoff.Handoff;
     }

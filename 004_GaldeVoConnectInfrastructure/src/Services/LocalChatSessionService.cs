@@ -343,33 +343,27 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
         try
         {
             var ledger = await LoadEpisodicLedgerAsync(cancellationToken).ConfigureAwait(false);
+            var archive = await LoadMemoryArchiveAsync(cancellationToken).ConfigureAwait(false);
             var records = ledger.Records.Append(record).ToList();
             var overflow = records.Count - Math.Max(1, ledger.MaximumRecordCount);
             if (overflow > 0)
             {
-                var archive = await LoadMemoryArchiveAsync(cancellationToken).ConfigureAwait(false);
-                await WriteAsync(archiveStore, GetMemoryArchivePath(), archive with
+                archive = archive with
                 {
                     UpdatedUtc = turn.GeneratedUtc,
                     Records = archive.Records.Concat(records.Take(overflow)).TakeLast(Math.Max(1, archive.MaximumRecordCount)).ToList()
-                }, cancellationToken).ConfigureAwait(false);
+                };
+                await archiveStore.WriteAsync(GetMemoryArchivePath(), archive, cancellationToken).ConfigureAwait(false);
                 records = records.Skip(overflow).ToList();
             }
 
-            await WriteAsync(ledgerStore, GetEpisodicLedgerPath(), ledger with { UpdatedUtc = turn.GeneratedUtc, Records = records }, cancellationToken).ConfigureAwait(false);
-            var archiveCount = (await LoadMemoryArchiveAsync(cancellationToken).ConfigureAwait(false)).Records.Count;
-            return turn with { EpisodicLedgerRecordCount = records.Count, MemoryArchiveRecordCount = archiveCount };
+            await ledgerStore.WriteAsync(GetEpisodicLedgerPath(), ledger with { UpdatedUtc = turn.GeneratedUtc, Records = records }, cancellationToken).ConfigureAwait(false);
+            return turn with { EpisodicLedgerRecordCount = records.Count, MemoryArchiveRecordCount = archive.Records.Count };
         }
         finally
         {
             ledgerGate.Release();
         }
-    }
-
-    private static async Task WriteAsync<T>(AtomicJsonFileStore<T> store, string path, T value, CancellationToken cancellationToken)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        await store.WriteAsync(path, value, cancellationToken).ConfigureAwait(false);
     }
 
     private string ToPath(string relativePath) =>

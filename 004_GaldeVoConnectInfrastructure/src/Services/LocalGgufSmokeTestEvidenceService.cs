@@ -15,7 +15,7 @@ namespace GaldeVo.Connect.Infrastructure.Services;
 /// </summary>
 public sealed class LocalGgufSmokeTestEvidenceService : ILocalGgufSmokeTestEvidenceService
 {
-    private const string WorkerContract = "galdevo.runtime.gguf.chat-instruct.v1";
+    private const string WorkerContract = LocalModelWorkerHandoffIntegrityEvidence.GgufChatInstructWorkerContract;
     private const string FindingPrefix = "GGUF smoke evidence";
 
     private readonly IFileSystem fileSystem;

@@ -13,9 +13,6 @@ namespace GaldeVo.Connect.Infrastructure.Services;
 /// </summary>
 public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
 {
-    private const string GgufWorkerContract = "galdevo.runtime.gguf.chat-instruct.v1";
-    private const string OnnxWorkerContract = "galdevo.runtime.onnx.portable-inference.v1";
-
     private readonly IFileSystem fileSystem;
     private readonly ILocalModelIntakeService intake;
     private readonly ILocalModelPolicyEngine policyEngine;
@@ -55,8 +52,8 @@ public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
 
         var (runtimeKind, workerContract) = entry.Format switch
         {
-            LocalModelArtifactFormat.Gguf => (LocalModelRuntimeKind.GgufChatInstruct, GgufWorkerContract),
-            LocalModelArtifactFormat.Onnx => (LocalModelRuntimeKind.OnnxPortableInference, OnnxWorkerContract),
+            LocalModelArtifactFormat.Gguf => (LocalModelRuntimeKind.GgufChatInstruct, LocalModelWorkerHandoffIntegrityEvidence.GgufChatInstructWorkerContract),
+            LocalModelArtifactFormat.Onnx => (LocalModelRuntimeKind.OnnxPortableInference, LocalModelWorkerHandoffIntegrityEvidence.OnnxPortableInferenceWorkerContract),
             LocalModelArtifactFormat.Safetensors => (LocalModelRuntimeKind.SafetensorsImportOnly, string.Empty),
             _ => (LocalModelRuntimeKind.None, string.Empty)
         };

@@ -161,10 +161,9 @@ public sealed class LocalModelWorkerHostManager : ILocalModelWorkerHostManager
         try
         {
             var path = GetSessionRegistryPath();
-            var registry = await LoadSessionRegistryAsync(CancellationToken.None).ConfigureAwait(false);
+            var registry = await registryStore.ReadAsync(path, CancellationToken.None).ConfigureAwait(false);
             var existing = registry.Sessions.FirstOrDefault(record => string.Equals(record.SessionId, sessionId, StringComparison.Ordinal));
             var sessions = registry.Sessions.Where(record => !ReferenceEquals(record, existing)).Append(update(existing)).ToList();
-            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
             await registryStore.WriteAsync(path, registry with { UpdatedUtc = generatedUtc, Sessions = sessions }, CancellationToken.None).ConfigureAwait(false);
         }
         finally
