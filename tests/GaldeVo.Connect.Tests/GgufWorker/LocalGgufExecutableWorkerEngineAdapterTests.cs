@@ -40,12 +40,9 @@ public sealed class LocalGgufExecutableWorkerEngineAdapterTests : IDisposable
         }, GgufWorkerProcess.Json));
     }
 
-    /// <summary>A prepared chat turn on the tiny model, stored as the intake stores it (a Windows relative path).</summary>
-    private LocalModelWorkerSessionRequest SessionRequest()
+    /// <summary>A prepared chat turn with the user's approval of the worker start.</summary>
+    private static LocalModelWorkerSessionRequest SessionRequest()
     {
-        var store = Path.Combine(appData.PathProvider.GetRootDirectory(), "Models", "Store", "sha256", "tiny");
-        Directory.CreateDirectory(store);
-        var model = File.ReadAllBytes(GgufWorkerProcess.WriteModel(Path.Combine(store, "tiny.gguf")));
         const string prompt = "user: AB";
         return new LocalModelWorkerSessionRequest
         {
@@ -66,42 +63,7 @@ public sealed class LocalGgufExecutableWorkerEngineAdapterTests : IDisposable
                     SolveliaRuntimeContext = GgufWorkerProcess.SolveliaContext,
                 },
             },
-            RuntimeArtifactExpectation = new LocalModelRuntimeArtifactExpectation
-            {
-                PrimaryArtifact = new LocalModelRuntimePrimaryArtifactExpectation
-                {
-                    FileName = "tiny.gguf",
-                    StoredRelativePath = "tiny\\tiny.gguf",
-                    Sha256 = GgufWorkerProcess.Sha256(model),
-                    ByteCount = model.Length,
-                },
-            },
         };
-    }
-
-    [Fact]
-    public async Task AdapterStartsAndStreamsASessionThroughTheBuiltWorker()
-    {
-        InstallWorker();
-        var request = SessionRequest();
-
-        Assert.True(adapter.IsAvailable);
-        var session = await adapter.StartAsync(request, Now);
-        Assert.Equal(LocalModelWorkerSessionState.Ready, session.State);
-        Assert.Empty(session.Findings);
-
-        var events = new List<LocalModelWorkerStreamEvent>();
-        await foreach (var item in adapter.StreamAsync(session, request, Now))
-        {
-            events.Add(item);
-        }
-
-        Assert.Equal(["C", "A"], events.Where(item => item.Kind == LocalModelWorkerStreamEventKind.Token).Select(item => item.Content));
-        Assert.All(events, item => Assert.Equal(("session-1", Now), (item.SessionId, item.GeneratedUtc)));
-        var terminal = events[^1];
-        Assert.Equal((LocalModelWorkerStreamEventKind.Completed, true), (terminal.Kind, terminal.Terminal));
-        Assert.Equal(2, terminal.GeneratedOutputEvidence!.GeneratedTokenCount);
-        Assert.True(terminal.RuntimeAdapterDeviceObservation.CpuExecutionObserved);
     }
 
     [Fact]
@@ -110,6 +72,7 @@ public sealed class LocalGgufExecutableWorkerEngineAdapterTests : IDisposable
         InstallWorker();
         var request = SessionRequest();
         var session = await adapter.StartAsync(request, Now);
+        Assert.Equal(LocalModelWorkerSessionState.Ready, session.State);
         File.AppendAllText(Path.Combine(adapter.GetEngineRootDirectory(), Path.GetFileName(GgufWorkerProcess.ExecutablePath)), "tampered");
 
         Assert.False(adapter.IsAvailable);
@@ -117,11 +80,7 @@ public sealed class LocalGgufExecutableWorkerEngineAdapterTests : IDisposable
         Assert.Equal(LocalModelWorkerSessionState.Blocked, blockedStart.State);
         Assert.Contains(blockedStart.Findings, finding => finding.Contains("does not match its pinned SHA-256", StringComparison.Ordinal));
 
-        var events = new List<LocalModelWorkerStreamEvent>();
-        await foreach (var item in adapter.StreamAsync(session, request, Now))
-        {
-            events.Add(item);
-        }
+        var events = await adapter.StreamAsync(session, request, Now).ToListAsync();
 
         var blocked = Assert.Single(events);
         Assert.Equal(LocalModelWorkerStreamEventKind.Blocked, blocked.Kind);

@@ -23,11 +23,7 @@ public sealed class LocalWorkerProcessRunnerTests
             },
         };
 
-        var events = new List<LocalModelWorkerStreamEvent>();
-        await foreach (var item in new LocalWorkerProcessRunner(new PhysicalFileSystem()).RunAsync(request, DateTimeOffset.UnixEpoch))
-        {
-            events.Add(item);
-        }
+        var events = await new LocalWorkerProcessRunner(new PhysicalFileSystem()).RunAsync(request, DateTimeOffset.UnixEpoch).ToListAsync();
 
         var blocked = Assert.Single(events);
         Assert.Equal((LocalModelWorkerStreamEventKind.Blocked, true, "session-1"), (blocked.Kind, blocked.Terminal, blocked.SessionId));

@@ -118,17 +118,6 @@ internal sealed class RuntimeComposition : IDisposable
         Sampling = new LocalChatSamplingOptions { MaximumOutputTokens = 4 }
     };
 
-    public static async Task<List<LocalModelWorkerStreamEvent>> StreamAsync(IAsyncEnumerable<LocalModelWorkerStreamEvent> stream)
-    {
-        var events = new List<LocalModelWorkerStreamEvent>();
-        await foreach (var item in stream)
-        {
-            events.Add(item);
-        }
-
-        return events;
-    }
-
     public void Dispose()
     {
         Sources.Dispose();

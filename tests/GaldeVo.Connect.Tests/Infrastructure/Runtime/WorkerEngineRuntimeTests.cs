@@ -40,14 +40,18 @@ public sealed class WorkerEngineRuntimeTests : IDisposable
 
         var started = await runtime.ProviderSdk.StartTurnAsync(request, RuntimeComposition.Now);
         Assert.Equal(LocalModelProviderTurnOutcome.StreamingReady, started.Outcome);
+        Assert.Empty(started.WorkerSession!.Findings);
         Assert.Equal((await runtime.Intake.LoadRegistryAsync()).ActiveEntryId, started.ActiveEntryId);
 
-        var events = await RuntimeComposition.StreamAsync(runtime.ProviderSdk.StreamTurnAsync(started, request, RuntimeComposition.Now));
+        var events = await runtime.ProviderSdk.StreamTurnAsync(started, request, RuntimeComposition.Now).ToListAsync();
         Assert.Equal(["C", "A"], events.Where(item => item.Kind == LocalModelWorkerStreamEventKind.Token).Select(item => item.Content));
-        Assert.Equal(LocalModelWorkerStreamEventKind.Completed, events[^1].Kind);
+        Assert.All(events, item => Assert.Equal((started.WorkerSession.SessionId, RuntimeComposition.Now), (item.SessionId, item.GeneratedUtc)));
+        var terminal = events[^1];
+        Assert.Equal((LocalModelWorkerStreamEventKind.Completed, true, 2), (terminal.Kind, terminal.Terminal, terminal.GeneratedOutputEvidence!.GeneratedTokenCount));
+        Assert.True(terminal.RuntimeAdapterDeviceObservation.CpuExecutionObserved);
 
         var session = Assert.Single((await runtime.WorkerHost.LoadSessionRegistryAsync()).Sessions);
-        Assert.Equal((started.WorkerSession!.SessionId, LocalModelWorkerSessionState.Completed, 2, false), (session.SessionId, session.State, session.TokenEventCount, session.PromptTextPersisted));
+        Assert.Equal((started.WorkerSession.SessionId, LocalModelWorkerSessionState.Completed, 2, false), (session.SessionId, session.State, session.TokenEventCount, session.PromptTextPersisted));
         var ledger = Assert.Single((await runtime.Chat.LoadEpisodicLedgerAsync()).Records);
         Assert.Equal((LocalChatTurnOutcome.ReadyForWorker, started.PromptSha256), (ledger.Outcome, ledger.PromptSha256));
         Assert.DoesNotContain("user: AB", await File.ReadAllTextAsync(runtime.Chat.GetEpisodicLedgerPath()));
@@ -148,7 +152,7 @@ public sealed class WorkerEngineRuntimeTests : IDisposable
         await runtime.ActivateTinyModelAsync();
         var started = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn(), RuntimeComposition.Now);
 
-        var events = await RuntimeComposition.StreamAsync(runtime.ProviderSdk.StreamTurnAsync(started, RuntimeComposition.Turn("user: BA"), RuntimeComposition.Now));
+        var events = await runtime.ProviderSdk.StreamTurnAsync(started, RuntimeComposition.Turn("user: BA"), RuntimeComposition.Now).ToListAsync();
 
         var blocked = Assert.Single(events);
         Assert.Equal((LocalModelWorkerStreamEventKind.Blocked, true), (blocked.Kind, blocked.Terminal));
