@@ -145,23 +145,13 @@ public sealed class ChatControlMacroPlanBuilderService : IChatControlMacroPlanBu
             MacroName = recipe.MacroName,
             PlanJson = planJson,
             GeneratedUtc = generatedUtc,
-            PlanSha256 = LocalActionQueueService.ComputeSha256(planJson)
+            PlanSha256 = LocalModelProviderPromptEvidence.ComputeSha256(planJson)
         };
     }
 
     public ChatControlMacroPlanBuildResult BuildPlanFromJson(string requestJson, DateTimeOffset generatedUtc)
     {
-        ChatControlMacroPlanRequest? request = null;
-        try
-        {
-            request = string.IsNullOrWhiteSpace(requestJson)
-                ? null
-                : JsonSerializer.Deserialize<ChatControlMacroPlanRequest>(requestJson, LocalActionQueueService.PlanReadOptions);
-        }
-        catch (JsonException)
-        {
-        }
-
+        var request = LocalActionQueueService.TryParsePastedJson<ChatControlMacroPlanRequest>(requestJson);
         return request is null
             ? Refused(string.Empty, generatedUtc, "Macro request JSON is missing or is not a macro plan request.")
             : BuildPlan(request, generatedUtc);

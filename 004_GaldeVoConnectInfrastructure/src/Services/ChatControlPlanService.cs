@@ -1,4 +1,3 @@
-using System.Text.Json;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
 using GaldeVo.Connect.Infrastructure.Redaction;
@@ -35,7 +34,7 @@ public sealed class ChatControlPlanService : IChatControlPlanService
         var errors = new List<string>();
         var warnings = new List<string>();
         var redactionHits = new List<string>();
-        var plan = TryParsePlan(planJson);
+        var plan = LocalActionQueueService.TryParsePastedJson<ChatControlActionPlan>(planJson);
         if (plan is null)
         {
             errors.Add("Plan JSON is missing or is not a chat-control action plan.");
@@ -87,25 +86,8 @@ public sealed class ChatControlPlanService : IChatControlPlanService
     {
         GeneratedUtc = generatedUtc,
         ValidationResult = ValidatePlan(planJson, generatedUtc),
-        PlanSha256 = LocalActionQueueService.ComputeSha256(planJson)
+        PlanSha256 = LocalModelProviderPromptEvidence.ComputeSha256(planJson)
     };
-
-    private static ChatControlActionPlan? TryParsePlan(string planJson)
-    {
-        if (string.IsNullOrWhiteSpace(planJson))
-        {
-            return null;
-        }
-
-        try
-        {
-            return JsonSerializer.Deserialize<ChatControlActionPlan>(planJson, LocalActionQueueService.PlanReadOptions);
-        }
-        catch (JsonException)
-        {
-            return null;
-        }
-    }
 
     /// <summary>
     /// Checks one action's identity, type and reason, then the inputs its type needs against the

@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
@@ -39,7 +37,7 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
     /// records' initial values for members the JSON leaves out; the source-generated reader would
     /// set them to null.
     /// </summary>
-    internal static readonly JsonSerializerOptions PlanReadOptions = new(JsonSerializerDefaults.Web);
+    private static readonly JsonSerializerOptions PlanReadOptions = new(JsonSerializerDefaults.Web);
 
     private readonly ICommandExecutionGrantConsumptionService grantConsumptionService;
 
@@ -90,7 +88,7 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
     public LocalActionQueueReceipt BuildReceipt(string planJson, DateTimeOffset generatedUtc) => new()
     {
         GeneratedUtc = generatedUtc,
-        PlanSha256 = ComputeSha256(planJson),
+        PlanSha256 = LocalModelProviderPromptEvidence.ComputeSha256(planJson),
         ValidationResult = ValidatePlan(planJson, generatedUtc)
     };
 
@@ -117,7 +115,7 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
         return new LocalActionQueueReceipt
         {
             GeneratedUtc = generatedUtc,
-            PlanSha256 = ComputeSha256(planJson),
+            PlanSha256 = LocalModelProviderPromptEvidence.ComputeSha256(planJson),
             ValidationResult = validation,
             GrantBindingEvidence = LocalActionQueueGrantBindingEvidence.Create(
                 validation,
@@ -128,31 +126,26 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
     }
 
     /// <summary>
-    /// Reads a plan in the record's own property names, in any letter case. Text that is not such
-    /// a plan gives null.
+    /// Reads pasted JSON (a plan or a macro request) in the record's own property names, in any
+    /// letter case. Text that is not such a record gives null.
     /// </summary>
-    internal static LocalActionQueuePlan? TryParsePlan(string planJson)
+    internal static T? TryParsePastedJson<T>(string json)
+        where T : class
     {
-        if (string.IsNullOrWhiteSpace(planJson))
+        if (string.IsNullOrWhiteSpace(json))
         {
             return null;
         }
 
         try
         {
-            return JsonSerializer.Deserialize<LocalActionQueuePlan>(planJson, PlanReadOptions);
+            return JsonSerializer.Deserialize<T>(json, PlanReadOptions);
         }
         catch (JsonException)
         {
             return null;
         }
     }
-
-    /// <summary>
-    /// Lower-case hex SHA-256 of the plan text exactly as given, so any edit changes the hash.
-    /// </summary>
-    internal static string ComputeSha256(string text) =>
-        Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text ?? string.Empty))).ToLowerInvariant();
 
     private static LocalActionQueueValidationResult Validate(
         string planJson,
@@ -162,7 +155,7 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
         var errors = new List<string>();
         var warnings = new List<string>();
         var redactionHits = new List<string>();
-        plan = TryParsePlan(planJson);
+        plan = TryParsePastedJson<LocalActionQueuePlan>(planJson);
         if (plan is null)
         {
             errors.Add("Plan JSON is missing or is not a local action queue plan.");

@@ -35,7 +35,7 @@ public sealed class LocalActionRehearsalService : ILocalActionRehearsalService
     public LocalActionRehearsalGuide GetGuide(DateTimeOffset generatedUtc)
     {
         var descriptor = queueService.GetDescriptor(generatedUtc);
-        var samplePlan = LocalActionQueueService.TryParsePlan(queueService.GetSamplePlanJson(generatedUtc));
+        var samplePlan = LocalActionQueueService.TryParsePastedJson<LocalActionQueuePlan>(queueService.GetSamplePlanJson(generatedUtc));
         return new LocalActionRehearsalGuide
         {
             ReleaseSummary = new LocalActionRehearsalReleaseSummary

@@ -25,9 +25,9 @@ public sealed class LocalCommandDispatchExecutionService : ILocalCommandDispatch
         DateTimeOffset generatedUtc,
         CancellationToken cancellationToken = default)
     {
-        var planSha256 = LocalActionQueueService.ComputeSha256(planJson);
+        var planSha256 = LocalModelProviderPromptEvidence.ComputeSha256(planJson);
         var actionId = requestedActionId?.Trim() ?? string.Empty;
-        var matches = (LocalActionQueueService.TryParsePlan(planJson)?.Actions ?? [])
+        var matches = (LocalActionQueueService.TryParsePastedJson<LocalActionQueuePlan>(planJson)?.Actions ?? [])
             .Where(action => string.Equals(action.ActionId?.Trim(), actionId, StringComparison.Ordinal))
             .ToArray();
         // Located means the id names exactly one action, as action selection required.
