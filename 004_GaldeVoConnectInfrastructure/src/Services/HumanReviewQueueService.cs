@@ -32,14 +32,9 @@ public sealed class HumanReviewQueueService : IHumanReviewQueueService
 
     public async Task<IReadOnlyList<HumanReviewQueueItem>> ListAsync(CancellationToken cancellationToken = default)
     {
-        // The same folder the talk-back queue writes to; it does not exist until the first block.
+        // The same folder the talk-back queue writes to; before the first block it lists no files.
         var directory = Path.Combine(pathProvider.GetRootDirectory(), "uai-review-queue");
         var items = new List<HumanReviewQueueItem>();
-        if (!fileSystem.DirectoryExists(directory))
-        {
-            return new ReadOnlyFileList<HumanReviewQueueItem>(items);
-        }
-
         foreach (var path in fileSystem.ListFiles(directory, "*.json"))
         {
             items.Add(HumanReviewQueueItem.FromTalkBackRequest(await store.ReadAsync(path, cancellationToken).ConfigureAwait(false)));

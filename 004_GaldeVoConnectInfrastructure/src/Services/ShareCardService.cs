@@ -166,10 +166,8 @@ public sealed class ShareCardService : IShareCardService
             : await inboxService.GetByRequestIdAsync(requestId, cancellationToken).ConfigureAwait(false);
         var roomOpened = request is not null
             && (await requestRoomService.ListAsync(cancellationToken).ConfigureAwait(false)).Any(room => room.RequestId == request.RequestId);
-        var shareCardDirectory = Path.Combine(pathProvider.GetRootDirectory(), ShareCardDirectoryName);
         var shareCardMade = request is not null
-            && fileSystem.DirectoryExists(shareCardDirectory)
-            && fileSystem.ListFiles(shareCardDirectory, $"galdevo-share-card-{request.RequestId}-*.*").Count > 0;
+            && fileSystem.ListFiles(Path.Combine(pathProvider.GetRootDirectory(), ShareCardDirectoryName), $"galdevo-share-card-{request.RequestId}-*.*").Count > 0;
         return new FirstRunDemoSnapshot
         {
             DemoId = "first-run-demo",
