@@ -39,7 +39,7 @@ public static class UpdateFeedServer
             return Results.Json(new
             {
                 version = latest.Version.ToString(),
-                phase = app.Configuration["Phase"] ?? "preview",
+                phase = "preview",
                 releaseName = $"GaldeVo Connect {latest.Version}",
                 installerArtifactPath = "/galdevo-connect/desktop/" + Path.GetFileName(latest.Path),
                 installerSha256 = Convert.ToHexString(SHA256.HashData(installer)).ToLowerInvariant()
