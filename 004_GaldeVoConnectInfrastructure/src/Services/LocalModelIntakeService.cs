@@ -1013,7 +1013,7 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
     private async Task<IReadOnlyList<LocalModelIntakeCandidate>> ClassifyDirectoryAsync(string boundaryPath, string path, CancellationToken cancellationToken)
     {
         var review = ReviewPackage(path, string.Empty, LocalModelFolderIntakeAction.Stage);
-        var blocking = review.Kinds.Where(kind => kind is not (LocalModelIntakePackageFindingKind.MissingRequiredSidecars or LocalModelIntakePackageFindingKind.RejectedSidecarContent or LocalModelIntakePackageFindingKind.RuntimeCompatibilityBlocked)).ToList();
+        var blocking = review.Kinds.Where(kind => kind is not (LocalModelIntakePackageFindingKind.MissingRequiredSidecars or LocalModelIntakePackageFindingKind.RuntimeCompatibilityBlocked)).ToList();
         if (blocking.Count == 0 && review.SelectedArtifactName.Length > 0)
         {
             return [await ClassifyFileAsync(boundaryPath, Path.Combine(path, review.SelectedArtifactName), cancellationToken).ConfigureAwait(false)];
@@ -1034,8 +1034,9 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
     }
 
     /// <summary>
-    /// Reads one folder's file names (and, for a selected artifact, its sidecars' contents and GGUF
-    /// metadata) and lists every refusal reason. Throws when the folder cannot be listed.
+    /// Reads one folder's file names (and, for a selected artifact, its GGUF metadata and, outside
+    /// the intake scan, its sidecars' contents) and lists every refusal reason. A folder that cannot
+    /// be listed throws during discovery and is a finding otherwise.
     /// </summary>
     private PackageReview ReviewPackage(string folder, string requestedArtifactName, LocalModelFolderIntakeAction action)
     {
