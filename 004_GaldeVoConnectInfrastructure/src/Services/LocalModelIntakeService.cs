@@ -1173,11 +1173,11 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
                 using var document = JsonDocument.Parse(fileSystem.ReadAllTextAsync(path).GetAwaiter().GetResult());
                 if (isLicense)
                 {
-                    LocalModelSidecarContentPolicy.ValidateLicense(document.RootElement, findings, new LocalModelLicenseSidecarFindingText("license sidecar must include licenseId, license, or spdxId.", "license sidecar must explicitly allow local use.", "license sidecar does not allow local use."), "license sidecar", string.Empty);
+                    LocalModelSidecarContentPolicy.ValidateLicense(document.RootElement, findings, LocalModelLicenseSidecarFindingText.ForIntake(string.Empty), "license sidecar", string.Empty);
                 }
                 else
                 {
-                    LocalModelSidecarContentPolicy.ValidateInventory(document.RootElement, format, findings, new LocalModelInventorySidecarFindingText("inventory sidecar must declare an accepted model format.", declared => $"inventory sidecar declares unsupported model format {declared}.", "inventory sidecar format does not match the artifact.", "inventory sidecar must pin a revision.", "inventory sidecar must declare compatible hardware fit.", "inventory sidecar declares a runtime, network, provider API, telemetry, command, Python, or conversion requirement.", declared => $"inventory sidecar source type is blocked from direct local model intake: {declared}."), "inventory sidecar", string.Empty);
+                    LocalModelSidecarContentPolicy.ValidateInventory(document.RootElement, format, findings, LocalModelInventorySidecarFindingText.ForIntake(string.Empty), "inventory sidecar", string.Empty);
                 }
             }
             catch (Exception exception) when (exception is JsonException or IOException or UnauthorizedAccessException)

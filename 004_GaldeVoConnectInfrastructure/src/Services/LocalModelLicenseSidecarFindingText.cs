@@ -7,4 +7,13 @@ namespace GaldeVo.Connect.Infrastructure.Services;
 internal sealed record LocalModelLicenseSidecarFindingText(
     string MissingLicenseId,
     string LocalUseNotDeclared,
-    string LocalUseNotAllowed);
+    string LocalUseNotAllowed)
+{
+    /// <summary>
+    /// The intake wording (verifier and folder review) after the caller's prefix.
+    /// </summary>
+    public static LocalModelLicenseSidecarFindingText ForIntake(string prefix) => new(
+        prefix + "license sidecar must include licenseId, license, or spdxId.",
+        prefix + "license sidecar must explicitly allow local use.",
+        prefix + "license sidecar does not allow local use.");
+}

@@ -41,10 +41,7 @@ public sealed class LocalModelVerifierService : ILocalModelVerifier
                 licenseId = LocalModelSidecarContentPolicy.ValidateLicense(
                     license.RootElement,
                     findings,
-                    new LocalModelLicenseSidecarFindingText(
-                        Prefix + "license sidecar must include licenseId, license, or spdxId.",
-                        Prefix + "license sidecar must explicitly allow local use.",
-                        Prefix + "license sidecar does not allow local use."),
+                    LocalModelLicenseSidecarFindingText.ForIntake(Prefix),
                     "license sidecar",
                     Prefix);
             }
@@ -58,14 +55,7 @@ public sealed class LocalModelVerifierService : ILocalModelVerifier
                     inventoryDocument.RootElement,
                     candidate.Format,
                     findings,
-                    new LocalModelInventorySidecarFindingText(
-                        Prefix + "inventory sidecar must declare an accepted model format.",
-                        format => $"{Prefix}inventory sidecar declares unsupported model format {format}.",
-                        Prefix + "inventory sidecar format does not match the artifact.",
-                        Prefix + "inventory sidecar must pin a revision.",
-                        Prefix + "inventory sidecar must declare compatible hardware fit.",
-                        Prefix + "inventory sidecar declares a runtime, network, provider API, telemetry, command, Python, or conversion requirement.",
-                        sourceType => $"{Prefix}inventory sidecar source type is blocked from direct local model intake: {sourceType}."),
+                    LocalModelInventorySidecarFindingText.ForIntake(Prefix),
                     "inventory sidecar",
                     Prefix);
             }
