@@ -2,7 +2,6 @@ using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text.Json;
-using System.Text.Json.Serialization.Metadata;
 using System.Text.RegularExpressions;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
@@ -387,12 +386,11 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
         }
 
         var source = await ReadSourceEvidenceAsync(artifactPath, artifactName, cancellationToken).ConfigureAwait(false);
-        await WriteJsonAsync(
+        await new AtomicJsonFileStore<LocalModelLicenseSidecarDocument>(fileSystem, GaldeVoJsonContext.Default.LocalModelLicenseSidecarDocument, () => new()).WriteAsync(
             licensePath,
             new LocalModelLicenseSidecarDocument { LicenseId = request.LicenseId.Trim(), LocalUseAllowed = request.LocalUseAllowed, Source = "owner-declared" },
-            GaldeVoJsonContext.Default.LocalModelLicenseSidecarDocument,
             cancellationToken).ConfigureAwait(false);
-        await WriteJsonAsync(
+        await new AtomicJsonFileStore<LocalModelInventorySidecarDocument>(fileSystem, GaldeVoJsonContext.Default.LocalModelInventorySidecarDocument, () => new()).WriteAsync(
             inventoryPath,
             new LocalModelInventorySidecarDocument
             {
@@ -403,7 +401,6 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
                 SourceType = "local-folder",
                 SizeBytes = source.SizeBytes
             },
-            GaldeVoJsonContext.Default.LocalModelInventorySidecarDocument,
             cancellationToken).ConfigureAwait(false);
         return result with
         {
@@ -1354,12 +1351,6 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
         await using var source = fileSystem.OpenRead(sourcePath);
         await using var target = fileSystem.OpenCreate(targetPath);
         await source.CopyToAsync(target, cancellationToken).ConfigureAwait(false);
-    }
-
-    private async Task WriteJsonAsync<T>(string path, T value, JsonTypeInfo<T> typeInfo, CancellationToken cancellationToken)
-    {
-        await using var stream = fileSystem.OpenCreate(path);
-        await JsonSerializer.SerializeAsync(stream, value, typeInfo, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
