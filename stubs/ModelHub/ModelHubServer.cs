@@ -29,7 +29,7 @@ public static class ModelHubServer
                 .Where(model => string.IsNullOrEmpty(filter) || model.Tags.Contains(filter, StringComparer.OrdinalIgnoreCase))
                 .OrderByDescending(model => downloads.GetValueOrDefault(model.Id))
                 .Take(Math.Clamp(limit ?? 20, 1, 100))
-                .Select(model => new { id = model.Id, modelId = model.Id, downloads = downloads.GetValueOrDefault(model.Id), tags = model.Tags })));
+                .Select(model => new { id = model.Id, modelId = model.Id, downloads = downloads.GetValueOrDefault(model.Id) })));
 
         app.MapGet("/api/models/{owner}/{name}", (string owner, string name) =>
         {
@@ -42,9 +42,7 @@ public static class ModelHubServer
             var files = model.Files.Select(file => new { rfilename = file.Path, size = file.Size, lfs = new { sha256 = file.Sha256, size = file.Size } }).ToList();
             return Results.Json(new
             {
-                id = model.Id,
                 sha = Revision(model),
-                downloads = downloads.GetValueOrDefault(model.Id),
                 tags = model.Tags,
                 cardData = new { license = model.License },
                 siblings = files
