@@ -2,7 +2,6 @@ using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text.Json;
-using System.Text.Json.Serialization.Metadata;
 using System.Text.RegularExpressions;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
@@ -387,12 +386,11 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
         }
 
         var source = await ReadSourceEvidenceAsync(artifactPath, artifactName, cancellationToken).ConfigureAwait(false);
-        await WriteJsonAsync(
+        await new AtomicJsonFileStore<LocalModelLicenseSidecarDocument>(fileSystem, GaldeVoJsonContext.Default.LocalModelLicenseSidecarDocument, () => new()).WriteAsync(
             licensePath,
             new LocalModelLicenseSidecarDocument { LicenseId = request.LicenseId.Trim(), LocalUseAllowed = request.LocalUseAllowed, Source = "owner-declared" },
-            GaldeVoJsonContext.Default.LocalModelLicenseSidecarDocument,
             cancellationToken).ConfigureAwait(false);
-        await WriteJsonAsync(
+        await new AtomicJsonFileStore<LocalModelInventorySidecarDocument>(fileSystem, GaldeVoJsonContext.Default.LocalModelInventorySidecarDocument, () => new()).WriteAsync(
             inventoryPath,
             new LocalModelInventorySidecarDocument
             {
@@ -403,7 +401,6 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
                 SourceType = "local-folder",
                 SizeBytes = source.SizeBytes
             },
-            GaldeVoJsonContext.Default.LocalModelInventorySidecarDocument,
             cancellationToken).ConfigureAwait(false);
         return result with
         {
@@ -1013,7 +1010,7 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
     private async Task<IReadOnlyList<LocalModelIntakeCandidate>> ClassifyDirectoryAsync(string boundaryPath, string path, CancellationToken cancellationToken)
     {
         var review = ReviewPackage(path, string.Empty, LocalModelFolderIntakeAction.Stage);
-        var blocking = review.Kinds.Where(kind => kind is not (LocalModelIntakePackageFindingKind.MissingRequiredSidecars or LocalModelIntakePackageFindingKind.RejectedSidecarContent or LocalModelIntakePackageFindingKind.RuntimeCompatibilityBlocked)).ToList();
+        var blocking = review.Kinds.Where(kind => kind is not (LocalModelIntakePackageFindingKind.MissingRequiredSidecars or LocalModelIntakePackageFindingKind.RuntimeCompatibilityBlocked)).ToList();
         if (blocking.Count == 0 && review.SelectedArtifactName.Length > 0)
         {
             return [await ClassifyFileAsync(boundaryPath, Path.Combine(path, review.SelectedArtifactName), cancellationToken).ConfigureAwait(false)];
@@ -1034,8 +1031,9 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
     }
 
     /// <summary>
-    /// Reads one folder's file names (and, for a selected artifact, its sidecars' contents and GGUF
-    /// metadata) and lists every refusal reason. Throws when the folder cannot be listed.
+    /// Reads one folder's file names (and, for a selected artifact, its GGUF metadata and, outside
+    /// the intake scan, its sidecars' contents) and lists every refusal reason. A folder that cannot
+    /// be listed throws during discovery and is a finding otherwise.
     /// </summary>
     private PackageReview ReviewPackage(string folder, string requestedArtifactName, LocalModelFolderIntakeAction action)
     {
@@ -1172,11 +1170,11 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
                 using var document = JsonDocument.Parse(fileSystem.ReadAllTextAsync(path).GetAwaiter().GetResult());
                 if (isLicense)
                 {
-                    LocalModelSidecarContentPolicy.ValidateLicense(document.RootElement, findings, new LocalModelLicenseSidecarFindingText("license sidecar must include licenseId, license, or spdxId.", "license sidecar must explicitly allow local use.", "license sidecar does not allow local use."), "license sidecar", string.Empty);
+                    LocalModelSidecarContentPolicy.ValidateLicense(document.RootElement, findings, LocalModelLicenseSidecarFindingText.ForIntake(string.Empty), "license sidecar", string.Empty);
                 }
                 else
                 {
-                    LocalModelSidecarContentPolicy.ValidateInventory(document.RootElement, format, findings, new LocalModelInventorySidecarFindingText("inventory sidecar must declare an accepted model format.", declared => $"inventory sidecar declares unsupported model format {declared}.", "inventory sidecar format does not match the artifact.", "inventory sidecar must pin a revision.", "inventory sidecar must declare compatible hardware fit.", "inventory sidecar declares a runtime, network, provider API, telemetry, command, Python, or conversion requirement.", declared => $"inventory sidecar source type is blocked from direct local model intake: {declared}."), "inventory sidecar", string.Empty);
+                    LocalModelSidecarContentPolicy.ValidateInventory(document.RootElement, format, findings, LocalModelInventorySidecarFindingText.ForIntake(string.Empty), "inventory sidecar", string.Empty);
                 }
             }
             catch (Exception exception) when (exception is JsonException or IOException or UnauthorizedAccessException)
@@ -1353,12 +1351,6 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
         await using var source = fileSystem.OpenRead(sourcePath);
         await using var target = fileSystem.OpenCreate(targetPath);
         await source.CopyToAsync(target, cancellationToken).ConfigureAwait(false);
-    }
-
-    private async Task WriteJsonAsync<T>(string path, T value, JsonTypeInfo<T> typeInfo, CancellationToken cancellationToken)
-    {
-        await using var stream = fileSystem.OpenCreate(path);
-        await JsonSerializer.SerializeAsync(stream, value, typeInfo, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
