@@ -1,11 +1,6 @@
 namespace GaldeVo.Connect.Core.Services;
 
 /// <summary>
-/// What one sync did with one memory record: "inserted", "updated", "unchanged" or "skipped".
+/// What one memory store sync did with one record; VectorMemoryStoreSyncResult lists them.
 /// </summary>
-public sealed record VectorMemoryStoreSyncItemResult(
-    string MemoryType,
-    string MemoryId,
-    string Action,
-    string Sha256,
-    string Reason);
+public sealed record VectorMemoryStoreSyncItemResult;
