@@ -83,19 +83,13 @@ public sealed class LocalCommandPlannerRecordSmokeService : ILocalCommandPlanner
             cancellationToken).ConfigureAwait(false);
         return new LocalCommandPlannerRecordSmokeExportResult
         {
-            GeneratedUtc = generatedUtc,
             EvidencePath = path,
-            EvidenceFileName = fileName,
             EvidenceSha256 = sha256,
             PacketAccepted = packet.IsAccepted,
             ExportTarget = new LocalCommandPlannerRecordSmokeExportTarget
             {
-                SearchDirectory = directory,
-                FilePattern = "local-command-planner-record-smoke-*.json",
-                EvidenceFileName = fileName,
-                EvidencePath = path
+                FilePattern = "local-command-planner-record-smoke-*.json"
             },
-            PacketGeneratedUtc = packet.GeneratedUtc,
             Packet = packet
         };
     }

@@ -10,9 +10,6 @@ public sealed record LocalActionRehearsalReleaseSummary
     [Display(Name = "Desktop Release Version")]
     public string DesktopReleaseVersion { get; init; } = string.Empty;
 
-    [Display(Name = "Website Release Version")]
-    public string WebsiteReleaseVersion { get; init; } = string.Empty;
-
     [Display(Name = "Release Name")]
     public string ReleaseName { get; init; } = string.Empty;
 

@@ -8,14 +8,8 @@ namespace GaldeVo.Connect.Core.Domain;
 /// </summary>
 public sealed record LocalCommandPlannerRecordSmokeExportResult
 {
-    [Display(Name = "Generated UTC")]
-    public DateTimeOffset GeneratedUtc { get; init; }
-
     [Display(Name = "Evidence Path")]
     public string EvidencePath { get; init; } = string.Empty;
-
-    [Display(Name = "Evidence File Name")]
-    public string EvidenceFileName { get; init; } = string.Empty;
 
     [Display(Name = "Evidence SHA 256")]
     public string EvidenceSha256 { get; init; } = string.Empty;
@@ -25,9 +19,6 @@ public sealed record LocalCommandPlannerRecordSmokeExportResult
 
     [Display(Name = "Export Target")]
     public LocalCommandPlannerRecordSmokeExportTarget ExportTarget { get; init; } = new();
-
-    [Display(Name = "Packet Generated UTC")]
-    public DateTimeOffset PacketGeneratedUtc { get; init; }
 
     [Display(Name = "Packet")]
     public LocalCommandPlannerRecordSmokeEvidence Packet { get; init; } = new();
