@@ -258,23 +258,24 @@ public static class KQuantizedCpuKernels
         MatVec(matrix, rowCount, columnCount, activations, output, Q6KBlockByteCount, DotQ6K);
     }
 
-    private static void MatVec(
+    internal static void MatVec(
         ReadOnlySpan<byte> matrix,
         int rowCount,
         int columnCount,
         ReadOnlySpan<float> activations,
         Span<float> output,
         int blockByteCount,
-        KBlockDot dot)
+        KBlockDot dot,
+        int blockElementCount = BlockElementCount)
     {
-        // K-quant rows must be a whole number of 256-element blocks, and zero columns are
-        // rejected.
-        MatrixKernelGuard.ValidateGeometry(rowCount, columnCount, columnMultiple: BlockElementCount);
+        // Rows must be a whole number of blocks (256 elements for the K-quants), and zero columns
+        // are rejected.
+        MatrixKernelGuard.ValidateGeometry(rowCount, columnCount, columnMultiple: blockElementCount);
         MatrixKernelGuard.RequireInputAndOutput(
             activations.Length, columnCount, nameof(activations),
             output.Length, rowCount, nameof(output));
 
-        int blocksPerRow = columnCount / BlockElementCount;
+        int blocksPerRow = columnCount / blockElementCount;
         // For example, 4096 Q4_K columns give 16 blocks, or 2304 bytes per row.
         int rowByteCount = checked(blocksPerRow * blockByteCount);
         int requiredMatrixBytes = checked(rowCount * rowByteCount);
@@ -292,14 +293,14 @@ public static class KQuantizedCpuKernels
                 // rather than an exception.
                 sum += checked(dot(
                     rowBytes.Slice(blockIndex * blockByteCount, blockByteCount),
-                    activations.Slice(blockIndex * BlockElementCount, BlockElementCount)));
+                    activations.Slice(blockIndex * blockElementCount, blockElementCount)));
             }
 
             output[row] = sum;
         }
     }
 
-    private delegate float KBlockDot(ReadOnlySpan<byte> block, ReadOnlySpan<float> activations);
+    internal delegate float KBlockDot(ReadOnlySpan<byte> block, ReadOnlySpan<float> activations);
 
     private static void DecodeQ4KScaleMinimum(
         ReadOnlySpan<byte> packed,

@@ -65,7 +65,7 @@ public static class QuantizedCpuKernels
         int columnCount,
         ReadOnlySpan<float> activations,
         Span<float> output) =>
-        MatVec(matrix, rowCount, columnCount, activations, output, QuantizationFormatLayout.Q8_0BlockByteCount, DotQ8_0);
+        KQuantizedCpuKernels.MatVec(matrix, rowCount, columnCount, activations, output, QuantizationFormatLayout.Q8_0BlockByteCount, DotQ8_0, Q8_0BlockElements);
 
     public static void MatVecQ4_0(
         ReadOnlySpan<byte> matrix,
@@ -73,45 +73,7 @@ public static class QuantizedCpuKernels
         int columnCount,
         ReadOnlySpan<float> activations,
         Span<float> output) =>
-        MatVec(matrix, rowCount, columnCount, activations, output, QuantizationFormatLayout.Q4_0BlockByteCount, DotQ4_0);
-
-    private delegate float BlockDot(ReadOnlySpan<byte> block, ReadOnlySpan<float> activations);
-
-    private static void MatVec(
-        ReadOnlySpan<byte> matrix,
-        int rowCount,
-        int columnCount,
-        ReadOnlySpan<float> activations,
-        Span<float> output,
-        int blockByteCount,
-        BlockDot dot)
-    {
-        // Both formats hold 32 values a block, so rows must be whole blocks and the storage must
-        // match the geometry exactly.
-        const int blockElements = QuantizationFormatLayout.Q8_0BlockValueCount;
-        MatrixKernelGuard.ValidateGeometry(rowCount, columnCount, columnMultiple: blockElements);
-        MatrixKernelGuard.RequireInputAndOutput(
-            activations.Length, columnCount, nameof(activations),
-            output.Length, rowCount, nameof(output));
-
-        int blocksPerRow = columnCount / blockElements;
-        int rowByteCount = checked(blocksPerRow * blockByteCount);
-        MatrixKernelGuard.RequireStorageExactly(matrix.Length, checked((long)rowCount * rowByteCount), nameof(matrix), "Matrix byte storage");
-
-        for (int row = 0; row < rowCount; row++)
-        {
-            ReadOnlySpan<byte> rowBytes = matrix.Slice(checked(row * rowByteCount), rowByteCount);
-            float sum = 0;
-            for (int blockIndex = 0; blockIndex < blocksPerRow; blockIndex++)
-            {
-                sum += dot(
-                    rowBytes.Slice(blockIndex * blockByteCount, blockByteCount),
-                    activations.Slice(blockIndex * blockElements, blockElements));
-            }
-
-            output[row] = sum;
-        }
-    }
+        KQuantizedCpuKernels.MatVec(matrix, rowCount, columnCount, activations, output, QuantizationFormatLayout.Q4_0BlockByteCount, DotQ4_0, Q4_0BlockElements);
 
     private static float ReadQ8_0Scale(ReadOnlySpan<byte> block)
     {
