@@ -90,8 +90,8 @@ public sealed record LocalChatViabilityEvidence
             findings.Add("Required For GPU-Required Viability: GPU-required handoff must not allow CPU fallback.");
         }
 
-        // These two checks together mean an enabled API needs Disabled, NamedPipe or LoopbackOnly,
-        // and a disabled API needs Disabled.
+        // These two checks together mean an enabled API needs Disabled, NamedPipe or
+        // Loopback127001, and a disabled API needs Disabled.
         if (readiness.LocalApiEnabled && !IsAcceptedLocalApiBinding(readiness.LocalApiBinding))
         {
             findings.Add("Required For Local API Viability: local API binding must stay disabled, named-pipe, or loopback-only after explicit readiness approval.");
