@@ -6,10 +6,6 @@ namespace SOLVELIA.LmRuntime.Kernels.Cpu;
 
 public sealed class ReferenceMatrixRowLayout
 {
-    [Display(Name = "Storage Type")] public GgmlTensorType StorageType { get; init; }
-
-    [Display(Name = "Row Byte Count")] public int RowByteCount { get; init; }
-
     [Display(Name = "Required Byte Count")] public long RequiredByteCount { get; init; }
 }
 
@@ -24,11 +20,6 @@ public static class ReferenceMatrixRowDispatcher
         int blockElements = TensorTypeTraitsCatalog.Get(storageType).BlockElementCount;
         MatrixKernelGuard.ValidateGeometry(rowCount, columnCount, columnMultiple: blockElements);
         int rowByteCount = checked((int)TensorTypeTraitsCatalog.ComputeByteLength(storageType, (ulong)columnCount));
-        return new ReferenceMatrixRowLayout
-        {
-            StorageType = storageType,
-            RowByteCount = rowByteCount,
-            RequiredByteCount = checked((long)rowCount * rowByteCount)
-        };
+        return new ReferenceMatrixRowLayout { RequiredByteCount = checked((long)rowCount * rowByteCount) };
     }
 }
