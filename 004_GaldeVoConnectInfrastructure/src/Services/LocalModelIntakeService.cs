@@ -272,10 +272,7 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
             cancellationToken).ConfigureAwait(false);
         LocalModelFolderIntakeStageResult Blocked(IReadOnlyList<string> findings) => new()
         {
-            GeneratedUtc = generatedUtc,
             Outcome = LocalModelFolderIntakeStageOutcome.Blocked,
-            SourceFolderName = review.SourceFolderName,
-            IntakePackageRelativePath = review.IntakePackageRelativePath,
             Findings = findings
         };
 
@@ -319,16 +316,12 @@ public sealed partial class LocalModelIntakeService : ILocalModelIntakeService
         if (!receipt.Accepted)
         {
             fileSystem.DeleteDirectory(packageDirectory, recursive: true);
-            return Blocked(receipt.Findings) with { StageEvidenceReceipt = receipt };
+            return Blocked(receipt.Findings);
         }
 
         return new LocalModelFolderIntakeStageResult
         {
-            GeneratedUtc = generatedUtc,
             Outcome = LocalModelFolderIntakeStageOutcome.Staged,
-            SourceFolderName = review.SourceFolderName,
-            IntakePackageRelativePath = review.IntakePackageRelativePath,
-            StageEvidenceReceipt = receipt,
             Findings = [.. receipt.Findings, "Staged into app-local intake; process intake to verify and store it."]
         };
     }
