@@ -14,25 +14,6 @@ namespace GaldeVo.Connect.Infrastructure.Services;
 public sealed class LocalActionQueueService : ILocalActionQueueService
 {
     /// <summary>
-    /// The action types of the local dispatch lane, the same set that dispatch eligibility supports.
-    /// </summary>
-    private static readonly string[] AllowedActions =
-    [
-        "observe",
-        "screenshot",
-        "move",
-        "click",
-        "double_click",
-        "type",
-        "hotkey",
-        "open_app",
-        "open_url",
-        "wait",
-        "focus_window",
-        "list_windows"
-    ];
-
-    /// <summary>
     /// Plans and requests pasted by people and agents are read through reflection, which keeps the
     /// records' initial values for members the JSON leaves out; the source-generated reader would
     /// set them to null.
@@ -49,7 +30,7 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
 
     public LocalActionQueueDescriptor GetDescriptor(DateTimeOffset generatedUtc) => new();
 
-    public IReadOnlyList<string> GetAllowedActions() => [.. AllowedActions];
+    public IReadOnlyList<string> GetAllowedActions() => [.. LocalCommandDispatchEligibilityEvidence.SupportedActionTypes];
 
     /// <summary>
     /// The sample holds the "type-001" action that the queue screen selects after loading it, and
@@ -182,7 +163,7 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
                     errors.Add($"{label}: action id '{actionId}' appears more than once.");
                 }
 
-                if (!AllowedActions.Contains(actionType, StringComparer.OrdinalIgnoreCase))
+                if (!LocalCommandDispatchEligibilityEvidence.SupportedActionTypes.Contains(actionType))
                 {
                     errors.Add($"{label}: action type '{actionType}' is not in the local action allowlist.");
                 }
@@ -212,7 +193,7 @@ public sealed class LocalActionQueueService : ILocalActionQueueService
             Warnings = warnings,
             RedactionHits = redactionHits,
             GeneratedUtc = generatedUtc,
-            AllowedActions = [.. AllowedActions],
+            AllowedActions = [.. LocalCommandDispatchEligibilityEvidence.SupportedActionTypes],
             ArbitraryShellExecutionAllowed = false,
             PublicSiteCommandDispatchEnabled = false
         };

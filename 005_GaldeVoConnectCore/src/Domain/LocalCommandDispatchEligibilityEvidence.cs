@@ -12,7 +12,7 @@ public sealed record LocalCommandDispatchEligibilityEvidence
     /// Matched case-insensitively, but only after trimming, so " Click " is supported while
     /// "double-click" is not.
     /// </summary>
-    private static readonly HashSet<string> SupportedActionTypes = new(StringComparer.OrdinalIgnoreCase)
+    public static readonly HashSet<string> SupportedActionTypes = new(StringComparer.OrdinalIgnoreCase)
     {
         "observe",
         "screenshot",
