@@ -1,4 +1,5 @@
 using System;
+using Enum = System.Enum;
 using Google.Protobuf.WellKnownTypes;
 using GaldeVoCoreDomain = GaldeVo.Connect.Core.Domain;
 using GaldeVoContracts = GaldeVo.Connect.Ipc.Contracts;
