@@ -1,0 +1,1 @@
+await GaldeVo.Connect.Agent.AgentHost.Build(args).RunAsync();
