@@ -71,4 +71,8 @@ namespace GaldeVo.Connect.Infrastructure.Serialization;
 [JsonSerializable(typeof(SolveliaTalismanDesktopAlignmentSnapshot))]
 [JsonSerializable(typeof(TrayStatusSnapshot))]
 [JsonSerializable(typeof(WindowsBuildRemediationSnapshot))]
+[JsonSerializable(typeof(DesktopFeatureReviewEvidenceSnapshot))]
+[JsonSerializable(typeof(RealDesktopFeatureReviewGateDecision))]
+[JsonSerializable(typeof(RealScreenshotEvidenceImportSummary))]
+[JsonSerializable(typeof(List<RealScreenshotEvidenceIndexEntry>))]
 public sealed partial class GaldeVoJsonContext : JsonSerializerContext;

@@ -152,10 +152,10 @@ public sealed class DiagnosticsBundleService : IDiagnosticsBundleService
             AuditEventType.DiagnosticsExported,
             "GaldeVo Connect Diagnostics",
             createdUtc,
-            reason: "Redacted before diagnostics bundle export.",
-            relatedRequestId: bundleId,
-            metadata: new Dictionary<string, string>
+            requestId: bundleId,
+            details: new Dictionary<string, string>
             {
+                ["reason"] = "Redacted before diagnostics bundle export.",
                 ["bundleId"] = bundleId,
                 ["fileName"] = fileName,
                 ["includesSecrets"] = "false",

@@ -40,8 +40,7 @@ public sealed class RealDesktopFeatureReviewService : IRealDesktopFeatureReviewS
                 AuditEventType.RealDesktopFeatureReviewSnapshotGenerated,
                 "GaldeVo Connect Real Desktop Feature Review",
                 generatedUtc,
-                resultingState: snapshot.SnapshotId,
-                explanation: "Capture plan only; no command execution, screenshot capture, network access, credential access, or protected-anchor mutation."),
+                scopeSummary: "Capture plan only; no command execution, screenshot capture, network access, credential access, or protected-anchor mutation."),
             cancellationToken).ConfigureAwait(false);
         return snapshot;
     }
@@ -82,8 +81,8 @@ public sealed class RealDesktopFeatureReviewService : IRealDesktopFeatureReviewS
                 AuditEventType.RealDesktopFeatureReviewCapturePlanWritten,
                 "GaldeVo Connect Real Desktop Feature Review",
                 generatedUtc,
-                resultingState: CapturePlanFileName,
-                explanation: "App-local capture plan JSON only; no screenshots, no command execution, no hub sync, no MySQL, no wp-admin, no telemetry."),
+                scopeSummary: "App-local capture plan JSON only; no screenshots, no command execution, no hub sync, no MySQL, no wp-admin, no telemetry.",
+                details: new Dictionary<string, string> { ["resultingState"] = CapturePlanFileName }),
             cancellationToken).ConfigureAwait(false);
         return snapshot;
     }
@@ -111,7 +110,7 @@ public sealed class RealDesktopFeatureReviewService : IRealDesktopFeatureReviewS
     /// test passes --no-build, so it relies on the Release build before it. Several items share one
     /// evidence target, so results from more than one command land in the same report.
     /// </summary>
-    private static IReadOnlyList<RealDesktopFeatureReviewCommandPlanItem> CommandPlan()
+    internal static IReadOnlyList<RealDesktopFeatureReviewCommandPlanItem> CommandPlan()
         =>
         [
             Command("dotnet-info", "dotnet --info", ".", "reports/REAL_DESKTOP_FEATURE_REVIEW_COMMAND_LOG.json"),
@@ -153,7 +152,7 @@ public sealed class RealDesktopFeatureReviewService : IRealDesktopFeatureReviewS
     /// ReviewExport, Diagnostics and InstallerReadiness each back more than one surface, so
     /// SurfaceId is the distinguishing key.
     /// </summary>
-    private static IReadOnlyList<RealDesktopFeatureReviewSurface> RequiredSurfaces()
+    internal static IReadOnlyList<RealDesktopFeatureReviewSurface> RequiredSurfaces()
         =>
         [
             Surface("dashboard", "Dashboard", "Dashboard", "DashboardPage", "01-dashboard.png", "Displays local scaffold status without runtime endpoint access."),

@@ -1,0 +1,56 @@
+using GaldeVo.Connect.Core.Domain;
+using GaldeVo.Connect.Core.Services;
+
+namespace GaldeVo.Connect.Infrastructure.Services;
+
+/// <summary>
+/// The plan an operator follows on a Windows validation machine: the commands and scripts to run,
+/// the tests that only run there and the static searches that prove no blocked capability crept in.
+/// The app runs none of it.
+/// </summary>
+public sealed class WindowsValidationPlanService : IWindowsValidationPlanService
+{
+    private readonly IUtcClock clock;
+
+    public WindowsValidationPlanService(IUtcClock clock)
+    {
+        this.clock = clock;
+    }
+
+    public Task<WindowsValidationPlan> GetPlanAsync(CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        return Task.FromResult(new WindowsValidationPlan
+        {
+            GeneratedUtc = clock.UtcNow(),
+            Commands =
+            [
+                Command("restore", "Restore", @"dotnet restore .\GaldeVo.Connect.sln", "Restores every project's packages.", "Restore completes with no errors."),
+                Command("build", "Build", @"dotnet build .\GaldeVo.Connect.sln -c Release --no-restore", "Compiles the WinUI app and every library.", "Build succeeded with 0 errors."),
+                Command("test", "Test", @"dotnet test .\GaldeVo.Connect.sln -c Release --no-build", "Runs every test, Windows-only ones included.", "All tests pass."),
+                Command("format", "Format verify", @"dotnet format .\GaldeVo.Connect.sln --verify-no-changes", "Checks the code style.", "No changes needed.", isRequired: false)
+            ],
+            Scripts =
+            [
+                new() { ScriptPath = @".\scripts\Test-SafetyBoundary.ps1", Purpose = "Confirms every runtime capability stays disabled." },
+                new() { ScriptPath = @".\scripts\Test-WinUiNavigationMatrix.ps1", Purpose = "Opens each critical route.", WritesArtifacts = true, ArtifactLocation = @"reports\winui-navigation" }
+            ],
+            WindowsOnlyTests =
+            [
+                new() { TestName = "WinUI navigation smoke", HasManualFallback = true, Reason = "WinUI 3 windows open only on Windows." },
+                new() { TestName = "Credential Manager secret store", HasManualFallback = true, Reason = "Windows Credential Manager exists only on Windows." },
+                new() { TestName = "Installed app inventory", HasManualFallback = true, Reason = "The inventory reads the Windows registry." }
+            ],
+            StaticSearchCommands =
+            [
+                @"Select-String -Path .\src\**\*.cs -Pattern 'HttpListener|TcpListener'",
+                @"Select-String -Path .\src\**\*.cs -Pattern 'Process.Start'"
+            ],
+            SafetyBoundarySummary = "The plan is shown only; the app runs no command, script or test from it.",
+            ExternalBlockerPolicy = "A failure caused outside this repository (SDK, workload, signing certificate) is recorded as an external blocker with its exact output, never marked passed."
+        });
+    }
+
+    private static WindowsValidationCommand Command(string key, string name, string commandLine, string purpose, string expected, bool isRequired = true) =>
+        new() { CommandKey = key, DisplayName = name, CommandLine = commandLine, Purpose = purpose, ExpectedOutputSummary = expected, IsRequired = isRequired };
+}
