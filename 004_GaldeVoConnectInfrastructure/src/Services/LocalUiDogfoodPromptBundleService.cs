@@ -78,7 +78,7 @@ public sealed partial class LocalUiDogfoodPromptBundleService : ILocalUiDogfoodP
                 queuePosition: i + 1,
                 promptId: promptId,
                 nextPromptId: nextPromptId,
-                resultReportFileName: resultReportFileName,
+                reportFileName: resultReportFileName,
                 route: currentRoute,
                 template: template));
         }
@@ -128,11 +128,11 @@ public sealed partial class LocalUiDogfoodPromptBundleService : ILocalUiDogfoodP
         // feedback goes in through TruncateForPrompt with a limit of 360.
         var template = new DogfoodPromptTemplate(
             Key: "owner-feedback-intake",
-            DisplayName: "Owner feedback intake",
-            AreaName: "Owner feedback intake",
-            PromptText: "Process owner feedback as a dogfood prompt seed: \"" + TruncateForPrompt(normalizedFeedback, 360) + "\". Inspect the selected app route, reproduce the confusion or blocker, and report functionality, clarity, easy-to-find, easy-to-understand, and easy-to-do issues.",
-            ExpectedResult: "The owner feedback is converted into a rerunnable GaldeVo Connect AI prompt result with five score lanes, observed and missing UI evidence, and fix recommendations.",
-            IsPromptRunnerKind: true,
+            Persona: "Owner feedback intake",
+            ExperienceArea: "Owner feedback intake",
+            Task: "Process owner feedback as a dogfood prompt seed: \"" + TruncateForPrompt(normalizedFeedback, 360) + "\". Inspect the selected app route, reproduce the confusion or blocker, and report functionality, clarity, easy-to-find, easy-to-understand, and easy-to-do issues.",
+            ExpectedAction: "The owner feedback is converted into a rerunnable GaldeVo Connect AI prompt result with five score lanes, observed and missing UI evidence, and fix recommendations.",
+            RequiresPlainLanguage: true,
             PreferredRouteKey: route.RouteKey);
         var promptId = CreatePromptId(1, route.RouteKey, template.Key);
         // A single-prompt queue: position 1, linked straight to "END".
@@ -162,7 +162,7 @@ public sealed partial class LocalUiDogfoodPromptBundleService : ILocalUiDogfoodP
         // not registered is skipped, not treated as a failure.
         foreach (var rule in OwnerFeedbackRouteRules)
         {
-            if (rule.Keywords.Any(keyword => ownerFeedback.Contains(keyword, StringComparison.OrdinalIgnoreCase)))
+            if (rule.Terms.Any(keyword => ownerFeedback.Contains(keyword, StringComparison.OrdinalIgnoreCase)))
             {
                 var preferred = routes.FirstOrDefault(route => string.Equals(route.RouteKey, rule.RouteKey, StringComparison.OrdinalIgnoreCase));
                 if (preferred is not null)
