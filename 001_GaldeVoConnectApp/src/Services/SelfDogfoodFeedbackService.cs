@@ -59,8 +59,8 @@ public sealed class SelfDogfoodFeedbackService : ISelfDogfoodFeedbackService
                 feedbackId: string.Empty,
                 parentProcessId: Environment.ProcessId,
                 processPath: GetCurrentProcessPath(),
-                feedbackPath: string.Empty,
-                blockedReason: "Self-dogfood feedback requires a UTC timestamp.");
+                childFeedbackPath: string.Empty,
+                finding: "Self-dogfood feedback requires a UTC timestamp.");
         }
 
         var feedbackId = CreateFeedbackId(generatedUtc);

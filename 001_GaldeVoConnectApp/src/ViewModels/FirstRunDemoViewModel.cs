@@ -119,8 +119,11 @@ public sealed class FirstRunDemoViewModel : ViewModelBase
             "GaldeVo Connect Guided Demo",
             now,
             CurrentRequest.RequestId,
-            reason: "Guided shareable request room demo created a local mock request.",
-            evidenceGap: "Demo state stays local; no endpoint action executed."));
+            details: new Dictionary<string, string>
+            {
+                ["reason"] = "Guided shareable request room demo created a local mock request.",
+                ["evidenceGap"] = "Demo state stays local; no endpoint action executed.",
+            }));
         var explanation = await shareCardService.GenerateExplanationAsync(CurrentRequest.RequestId, now);
         ExplanationCopy = explanation.ExplanationText;
         // The snapshot is refreshed last so it covers the room, audit entry and explanation made

@@ -59,8 +59,11 @@ public sealed class HandoffReadinessViewModel : ViewModelBase
             AuditEventType.HandoffReadinessSnapshotProduced,
             "GaldeVo Connect Handoff Readiness",
             now,
-            publicSiteHandoffStatus: snapshot.PublicSiteHandoffStatus,
-            detail: "Local-only readiness snapshot; no network or runtime check executed."));
+            details: new Dictionary<string, string>
+            {
+                ["publicSiteHandoffStatus"] = snapshot.PublicSiteHandoffStatus,
+                ["detail"] = "Local-only readiness snapshot; no network or runtime check executed.",
+            }));
         StatusMessage = "Snapshot refreshed locally. It does not prove Windows validation, signing, or public installer readiness.";
     }
 }

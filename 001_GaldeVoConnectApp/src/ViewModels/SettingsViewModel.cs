@@ -2231,13 +2231,13 @@ public sealed class SettingsViewModel : ViewModelBase
             AuditEventType.CapabilityChanged,
             "GaldeVo Connect Settings",
             result.GeneratedUtc,
-            outcome: result.IsAccepted ? ApprovalDecision.Approved : ApprovalDecision.Blocked,
-            summary: result.IsAccepted
+            decision: result.IsAccepted ? ApprovalDecision.Approved : ApprovalDecision.Blocked,
+            scopeSummary: result.IsAccepted
                 ? "Mailgun account email setup browser handoff opened through Connect."
                 : "Mailgun account email setup browser handoff did not open.",
-            boundary: "No sensitive data persisted.",
             details: new Dictionary<string, string>
             {
+                ["boundary"] = "No sensitive data persisted.",
                 ["setting"] = "accountEmailMailgunBrowserSetup",
                 ["provider"] = result.Request.Provider,
                 ["setupUrl"] = result.Request.SetupUrl,
@@ -2261,17 +2261,17 @@ public sealed class SettingsViewModel : ViewModelBase
             AuditEventType.CapabilityChanged,
             "GaldeVo Connect Settings",
             clock.UtcNow(),
-            outcome: result.Succeeded
+            decision: result.Succeeded
                 ? removal ? ApprovalDecision.Revoked : ApprovalDecision.Approved
                 : ApprovalDecision.Blocked,
-            summary: result.Succeeded
+            scopeSummary: result.Succeeded
                 ? removal
                     ? "MemoryEndpoints workspace key removed from secure current-user credential storage."
                     : "MemoryEndpoints workspace key stored in secure current-user credential storage."
                 : "MemoryEndpoints secure credential operation did not complete.",
-            boundary: "No sensitive data persisted.",
             details: new Dictionary<string, string>
             {
+                ["boundary"] = "No sensitive data persisted.",
                 ["setting"] = "memoryEndpointsWorkspaceCredential",
                 ["operation"] = operation,
                 ["operationSucceeded"] = result.Succeeded.ToString().ToLowerInvariant(),
@@ -2312,14 +2312,13 @@ public sealed class SettingsViewModel : ViewModelBase
             AuditEventType.CapabilityChanged,
             "GaldeVo Connect Settings",
             clock.UtcNow(),
-            outcome: currentSettings.AiDesktopControlEnabled
+            decision: currentSettings.AiDesktopControlEnabled
                 ? ApprovalDecision.Approved
                 : ApprovalDecision.Revoked,
-            summary: currentSettings.AiDesktopControlEnabled
+            scopeSummary: currentSettings.AiDesktopControlEnabled
                 ? "Local AI desktop control preference enabled for allowlisted, operator-reviewable desktop actions."
                 : "Local AI desktop control preference disabled for this desktop app.",
-            boundary: "No sensitive data persisted.",
-            details: localControlPreferenceEvidence.CreateAiDesktopControlAuditDetails()));
+            details: new Dictionary<string, string>(localControlPreferenceEvidence.CreateAiDesktopControlAuditDetails()) { ["boundary"] = "No sensitive data persisted." }));
     }
 
     private Task AppendCommandExecutionCapabilityPreferenceAuditAsync(
@@ -2337,14 +2336,13 @@ public sealed class SettingsViewModel : ViewModelBase
             AuditEventType.CapabilityChanged,
             "GaldeVo Connect Settings",
             clock.UtcNow(),
-            outcome: currentSettings.CommandExecutionCapabilityEnabled
+            decision: currentSettings.CommandExecutionCapabilityEnabled
                 ? ApprovalDecision.Approved
                 : ApprovalDecision.Revoked,
-            summary: currentSettings.CommandExecutionCapabilityEnabled
+            scopeSummary: currentSettings.CommandExecutionCapabilityEnabled
                 ? "Local command execution capability preference enabled for owner-scoped .solvelia load sessions and selected wiki roots."
                 : "Local command execution capability preference disabled and scoped gate state cleared.",
-            boundary: "No sensitive data persisted.",
-            details: localControlPreferenceEvidence.CreateCommandExecutionCapabilityAuditDetails()));
+            details: new Dictionary<string, string>(localControlPreferenceEvidence.CreateCommandExecutionCapabilityAuditDetails()) { ["boundary"] = "No sensitive data persisted." }));
     }
 
     private Task AppendTrustedAutoApprovalAuditAsync(
@@ -2372,12 +2370,11 @@ public sealed class SettingsViewModel : ViewModelBase
             AuditEventType.CapabilityChanged,
             "GaldeVo Connect Settings",
             clock.UtcNow(),
-            outcome: policy.IsActive ? ApprovalDecision.Approved : ApprovalDecision.Revoked,
-            summary: policy.IsActive
+            decision: policy.IsActive ? ApprovalDecision.Approved : ApprovalDecision.Revoked,
+            scopeSummary: policy.IsActive
                 ? "Trusted-machine auto approval enabled for owner-selected local apps and categories with risk warnings."
                 : "Trusted-machine auto approval inactive or disabled.",
-            boundary: "No sensitive data persisted.",
-            details: localControlPreferenceEvidence.CreateTrustedAutoApprovalAuditDetails()));
+            details: new Dictionary<string, string>(localControlPreferenceEvidence.CreateTrustedAutoApprovalAuditDetails()) { ["boundary"] = "No sensitive data persisted." }));
     }
 
     private Task AppendCommandExecutionGateAuditAsync(DateTimeOffset generatedUtc, bool enabled)
@@ -2386,13 +2383,13 @@ public sealed class SettingsViewModel : ViewModelBase
             AuditEventType.CapabilityChanged,
             "GaldeVo Connect Settings",
             generatedUtc,
-            outcome: enabled ? ApprovalDecision.Approved : ApprovalDecision.Revoked,
-            summary: enabled
+            decision: enabled ? ApprovalDecision.Approved : ApprovalDecision.Revoked,
+            scopeSummary: enabled
                 ? $"Command execution gate evidence scoped to .solvelia load session {CommandExecutionGateLoadSessionId} and wiki root {CommandExecutionGateWikiRootId}."
                 : "Command execution gate evidence disabled and scoped identifiers cleared.",
-            boundary: "No sensitive data persisted.",
             details: new Dictionary<string, string>
             {
+                ["boundary"] = "No sensitive data persisted.",
                 ["setting"] = "commandExecutionGate",
                 ["gateEnabled"] = enabled.ToString(),
                 ["commandExecutionStatus"] = CommandExecutionStatus,

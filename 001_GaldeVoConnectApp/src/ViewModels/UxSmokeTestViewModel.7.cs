@@ -8,7 +8,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using GaldeVo.Connect.App.Services.LocalUiDogfood;
 using GaldeVo.Connect.Core.Domain;
-using Microsoft.UI.Xaml;
 using ISettingsService = GaldeVo.Connect.App.Services.ISettingsService;
 
 namespace GaldeVo.Connect.App.ViewModels;
@@ -538,14 +537,4 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
 
         return builder.ToString();
     }
-
-    /// <summary>
-    /// This record pairs a queued prompt with its chat outcome, the prompt hash and a single
-    /// finding string.
-    /// </summary>
-    private sealed record DogfoodChatGatePromptResult(
-        LocalUiDogfoodPromptQueueItem Prompt,
-        LocalChatTurnOutcome Outcome,
-        string PromptSha256,
-        string Finding);
 }
