@@ -1,5 +1,6 @@
 using GaldeVo.Connect.Infrastructure.Persistence;
 using GaldeVo.Connect.Infrastructure.Services;
+using GaldeVo.Connect.Ipc.Services;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GaldeVo.Connect.Tests.Infrastructure;
@@ -12,6 +13,7 @@ public sealed class RegistrationTests
         using var appData = new TempAppData();
         var services = new ServiceCollection();
         services.AddGaldeVoInfrastructure();
+        services.AddGaldeVoIpc();
         services.AddSingleton<IAppDataPathProvider>(appData.PathProvider);
         await using var provider = services.BuildServiceProvider(new ServiceProviderOptions { ValidateOnBuild = true });
 
