@@ -40,6 +40,13 @@ public sealed class GovernanceScreenTests
         await queue.CreateDemoAgentRequestAsync();
         var demo = Assert.Single(queue.PendingInboxRequests);
         Assert.Same(demo, queue.SelectedInboxRequest);
+        // Selecting a request loads its room without waiting, and that load resets the comfort check: let it land first.
+        while (queue.ComfortChecks.Count == 0)
+        {
+            await Task.Delay(10);
+        }
+
+        await Task.Delay(50);
 
         await queue.ApproveSelectedInboxRequestAsync();
         Assert.Equal(AgentInboxRequestStatus.Pending, (await app.Get<IAgentInboxService>().ListAllAsync()).Single().Status);
