@@ -45,7 +45,8 @@ public sealed class DesktopFeatureReviewEvidenceService : IDesktopFeatureReviewE
         var observations = screenshotObservations?.ToList() ?? [];
         var requiredPages = RealDesktopFeatureReviewService.RequiredSurfaces().Select(surface => surface.DisplayName).ToList();
         var required = commands.Where(command => command.RequiredToClose).ToList();
-        var commandsPassed = required.Count > 0 && required.All(command => command.Status == "passed" && command.ExitCode == 0);
+        var passedCount = required.Count(command => command.Status == "passed" && command.ExitCode == 0);
+        var commandsPassed = required.Count > 0 && passedCount == required.Count;
         var missingPages = requiredPages
             .Where(page => !observations.Any(observation => observation.PageName == page
                 && observation.IsRealScreenshot && !observation.IsPlaceholder && !string.IsNullOrWhiteSpace(observation.Sha256)))
@@ -63,7 +64,7 @@ public sealed class DesktopFeatureReviewEvidenceService : IDesktopFeatureReviewE
             RealScreenshotsAccepted = screenshotsAccepted,
             WinUiManualSmokeClosed = screenshotsAccepted,
             WindowsValidationClosed = commandsPassed && screenshotsAccepted,
-            StatusSummary = $"{required.Count(command => command.Status == "passed" && command.ExitCode == 0)} of {required.Count} required command(s) passed; {requiredPages.Count - missingPages.Count} of {requiredPages.Count} required page(s) have real screenshots.",
+            StatusSummary = $"{passedCount} of {required.Count} required command(s) passed; {requiredPages.Count - missingPages.Count} of {requiredPages.Count} required page(s) have real screenshots.",
             NextSafeAction = commandsPassed && screenshotsAccepted
                 ? "Keep installer signing and clean-machine validation as separate gates before any public download."
                 : "Run the Windows evidence runner outside the app and capture the missing pages: " + string.Join(", ", missingPages.Take(5)) + (missingPages.Count > 5 ? ", ..." : ".")

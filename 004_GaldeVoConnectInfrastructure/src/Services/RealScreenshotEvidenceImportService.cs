@@ -48,7 +48,8 @@ public sealed class RealScreenshotEvidenceImportService : IRealScreenshotEvidenc
         var summary = EmptySummary(generatedUtc);
         var issues = new List<RealScreenshotEvidenceImportIssue>();
         var entries = new List<RealScreenshotEvidenceIndexEntry>();
-        if (!fileSystem.FileExists(summary.IndexFilePath))
+        var indexFilePresent = fileSystem.FileExists(summary.IndexFilePath);
+        if (!indexFilePresent)
         {
             issues.Add(Issue("index-missing", "indexFile", $"{summary.IndexFileName} is not staged.", $"Stage the index under {summary.ImportDirectory}."));
         }
@@ -123,7 +124,7 @@ public sealed class RealScreenshotEvidenceImportService : IRealScreenshotEvidenc
         var accepted = issues.Count == 0;
         summary = summary with
         {
-            IndexFilePresent = fileSystem.FileExists(summary.IndexFilePath),
+            IndexFilePresent = indexFilePresent,
             ScreenshotRecordCount = entries.Count,
             ValidatedScreenshotCount = validatedPages.Count,
             MissingScreenshotCount = missing + missingPages.Count(surface => !entries.Any(entry => entry.PageKey == surface.SurfaceId)),

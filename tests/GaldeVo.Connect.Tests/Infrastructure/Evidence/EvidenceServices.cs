@@ -19,31 +19,29 @@ internal sealed class EvidenceServices : IDisposable
         var files = AppData.FileSystem;
         var audit = AppData.AuditLog;
         var clock = AppData.Clock;
-        Settings = new JsonSettingsStore(paths, files);
-        Permissions = new PermissionManifestService(new JsonPermissionManifestStore(paths, files), Settings, audit, clock);
-        Inbox = new JsonFileAgentInboxService(paths.GetFilePath("agent-inbox.json"), Catalog);
-        Rooms = new RequestRoomService(new JsonRequestRoomStore(paths, files), Inbox, Catalog, audit);
-        ShareCards = new ShareCardService(Rooms, Inbox, paths, files, audit);
+        var settings = new JsonSettingsStore(paths, files);
+        var catalog = new AgentInboxScenarioCatalog();
+        Permissions = new PermissionManifestService(new JsonPermissionManifestStore(paths, files), settings, audit, clock);
+        Inbox = new JsonFileAgentInboxService(paths.GetFilePath("agent-inbox.json"), catalog);
+        var rooms = new RequestRoomService(new JsonRequestRoomStore(paths, files), Inbox, catalog, audit);
+        ShareCards = new ShareCardService(rooms, Inbox, paths, files, audit);
         var tray = new TrayStatusService(Inbox, Permissions, clock);
-        var handoff = new HandoffReadinessService(Inbox, Rooms, tray, Catalog);
+        var handoff = new HandoffReadinessService(Inbox, rooms, tray, catalog);
         var remediation = new WindowsBuildRemediationService(new UiShellCatalogService(), paths, files, audit);
         ReleaseEvidence = new ReleaseEvidenceService(
             handoff, remediation, new WindowsValidationPlanService(clock), new SolveliaTalismanClientBoundaryService(paths, files, audit), paths, files, audit);
-        Readiness = new OperationalReadinessService(paths, files, audit, Settings, new FeatureFlagService(), clock);
+        Readiness = new OperationalReadinessService(paths, files, audit, settings, new FeatureFlagService(), clock);
         ReviewQueue = new HumanReviewQueueService(paths, files, clock);
         Scenarios = new ScaffoldScenarioService(Permissions, new GovernanceAnchorGuard(new JsonTalkBackQueue(paths, files), audit, clock), paths, audit, clock);
         Snapshots = new DiagnosticsSnapshotService(clock, new FeatureFlagService(), Permissions, audit);
         Bundles = new DiagnosticsBundleService(
-            Snapshots, audit, new DefaultRedactionService(), Inbox, Rooms, ShareCards, handoff, ReleaseEvidence, remediation, tray, paths, files, clock);
+            Snapshots, audit, new DefaultRedactionService(), Inbox, rooms, ShareCards, handoff, ReleaseEvidence, remediation, tray, paths, files, clock);
         ScreenshotImport = new RealScreenshotEvidenceImportService(paths, files, new DefaultRedactionService(), audit);
     }
 
     public TempAppData AppData { get; } = new();
-    public AgentInboxScenarioCatalog Catalog { get; } = new();
-    public JsonSettingsStore Settings { get; }
     public PermissionManifestService Permissions { get; }
     public JsonFileAgentInboxService Inbox { get; }
-    public RequestRoomService Rooms { get; }
     public ShareCardService ShareCards { get; }
     public ReleaseEvidenceService ReleaseEvidence { get; }
     public OperationalReadinessService Readiness { get; }
