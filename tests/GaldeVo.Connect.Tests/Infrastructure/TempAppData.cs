@@ -17,20 +17,7 @@ internal sealed class TempAppData : IDisposable
 
     public TempAppData()
     {
-        lock (EnvironmentGate)
-        {
-            var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder.Path);
-            try
-            {
-                PathProvider = new LocalAppDataPathProvider();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
-            }
-        }
-
+        PathProvider = UnderDataHome(folder.Path, () => new LocalAppDataPathProvider());
         if (!PathProvider.GetRootDirectory().StartsWith(folder.Path, StringComparison.Ordinal))
         {
             throw new InvalidOperationException("The app data root did not follow XDG_DATA_HOME: " + PathProvider.GetRootDirectory());
@@ -48,4 +35,22 @@ internal sealed class TempAppData : IDisposable
     public IAuditLog AuditLog { get; }
 
     public void Dispose() => folder.Dispose();
+
+    /// <summary>Runs create while XDG_DATA_HOME points at dataHome, one caller at a time.</summary>
+    internal static T UnderDataHome<T>(string dataHome, Func<T> create)
+    {
+        lock (EnvironmentGate)
+        {
+            var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            try
+            {
+                return create();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
+            }
+        }
+    }
 }

@@ -26,20 +26,7 @@ public sealed class AgentLinkTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         agent = AgentHost.Build(["--PipeName=" + pipeName]);
-        lock (TempAppData.EnvironmentGate)
-        {
-            var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome.Path);
-            try
-            {
-                agent.Services.GetRequiredService<IAppDataPathProvider>();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
-            }
-        }
-
+        TempAppData.UnderDataHome(dataHome.Path, agent.Services.GetRequiredService<IAppDataPathProvider>);
         await agent.StartAsync();
     }
 
