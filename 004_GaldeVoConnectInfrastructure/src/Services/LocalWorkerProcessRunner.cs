@@ -156,6 +156,12 @@ public sealed class LocalWorkerProcessRunner : ILocalWorkerProcessRunner
 
     private static async Task<(string? Line, bool Cancelled)> ReadLineAsync(Process process, CancellationToken cancellationToken)
     {
+        // A line already buffered would be returned without looking at the token.
+        if (cancellationToken.IsCancellationRequested)
+        {
+            return (null, true);
+        }
+
         try
         {
             return (await process.StandardOutput.ReadLineAsync(cancellationToken).ConfigureAwait(false), false);
