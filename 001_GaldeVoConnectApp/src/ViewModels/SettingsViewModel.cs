@@ -2235,9 +2235,9 @@ public sealed class SettingsViewModel : ViewModelBase
             scopeSummary: result.IsAccepted
                 ? "Mailgun account email setup browser handoff opened through Connect."
                 : "Mailgun account email setup browser handoff did not open.",
+            redactionStatus: "No sensitive data persisted.",
             details: new Dictionary<string, string>
             {
-                ["boundary"] = "No sensitive data persisted.",
                 ["setting"] = "accountEmailMailgunBrowserSetup",
                 ["provider"] = result.Request.Provider,
                 ["setupUrl"] = result.Request.SetupUrl,
@@ -2269,9 +2269,9 @@ public sealed class SettingsViewModel : ViewModelBase
                     ? "MemoryEndpoints workspace key removed from secure current-user credential storage."
                     : "MemoryEndpoints workspace key stored in secure current-user credential storage."
                 : "MemoryEndpoints secure credential operation did not complete.",
+            redactionStatus: "No sensitive data persisted.",
             details: new Dictionary<string, string>
             {
-                ["boundary"] = "No sensitive data persisted.",
                 ["setting"] = "memoryEndpointsWorkspaceCredential",
                 ["operation"] = operation,
                 ["operationSucceeded"] = result.Succeeded.ToString().ToLowerInvariant(),
@@ -2318,7 +2318,8 @@ public sealed class SettingsViewModel : ViewModelBase
             scopeSummary: currentSettings.AiDesktopControlEnabled
                 ? "Local AI desktop control preference enabled for allowlisted, operator-reviewable desktop actions."
                 : "Local AI desktop control preference disabled for this desktop app.",
-            details: new Dictionary<string, string>(localControlPreferenceEvidence.CreateAiDesktopControlAuditDetails()) { ["boundary"] = "No sensitive data persisted." }));
+            redactionStatus: "No sensitive data persisted.",
+            details: localControlPreferenceEvidence.CreateAiDesktopControlAuditDetails()));
     }
 
     private Task AppendCommandExecutionCapabilityPreferenceAuditAsync(
@@ -2342,7 +2343,8 @@ public sealed class SettingsViewModel : ViewModelBase
             scopeSummary: currentSettings.CommandExecutionCapabilityEnabled
                 ? "Local command execution capability preference enabled for owner-scoped .solvelia load sessions and selected wiki roots."
                 : "Local command execution capability preference disabled and scoped gate state cleared.",
-            details: new Dictionary<string, string>(localControlPreferenceEvidence.CreateCommandExecutionCapabilityAuditDetails()) { ["boundary"] = "No sensitive data persisted." }));
+            redactionStatus: "No sensitive data persisted.",
+            details: localControlPreferenceEvidence.CreateCommandExecutionCapabilityAuditDetails()));
     }
 
     private Task AppendTrustedAutoApprovalAuditAsync(
@@ -2374,7 +2376,8 @@ public sealed class SettingsViewModel : ViewModelBase
             scopeSummary: policy.IsActive
                 ? "Trusted-machine auto approval enabled for owner-selected local apps and categories with risk warnings."
                 : "Trusted-machine auto approval inactive or disabled.",
-            details: new Dictionary<string, string>(localControlPreferenceEvidence.CreateTrustedAutoApprovalAuditDetails()) { ["boundary"] = "No sensitive data persisted." }));
+            redactionStatus: "No sensitive data persisted.",
+            details: localControlPreferenceEvidence.CreateTrustedAutoApprovalAuditDetails()));
     }
 
     private Task AppendCommandExecutionGateAuditAsync(DateTimeOffset generatedUtc, bool enabled)
@@ -2387,9 +2390,9 @@ public sealed class SettingsViewModel : ViewModelBase
             scopeSummary: enabled
                 ? $"Command execution gate evidence scoped to .solvelia load session {CommandExecutionGateLoadSessionId} and wiki root {CommandExecutionGateWikiRootId}."
                 : "Command execution gate evidence disabled and scoped identifiers cleared.",
+            redactionStatus: "No sensitive data persisted.",
             details: new Dictionary<string, string>
             {
-                ["boundary"] = "No sensitive data persisted.",
                 ["setting"] = "commandExecutionGate",
                 ["gateEnabled"] = enabled.ToString(),
                 ["commandExecutionStatus"] = CommandExecutionStatus,
