@@ -51,7 +51,7 @@ public sealed class ProtocolActivationService
                 now,
                 decision: ApprovalDecision.Blocked,
                 scopeSummary: activation.RejectionReason), cancellationToken).ConfigureAwait(false);
-            return new ProtocolActivationResult { Activation = activation };
+            return new ProtocolActivationResult();
         }
 
         var handoff = activation.Request.DorteRioHandoff;
@@ -82,6 +82,6 @@ public sealed class ProtocolActivationService
             await dorteRioSessionService.StartSessionAsync(handoff, request, settings, now, cancellationToken).ConfigureAwait(false);
         }
 
-        return new ProtocolActivationResult { Activation = activation, Request = request };
+        return new ProtocolActivationResult { Request = request };
     }
 }
