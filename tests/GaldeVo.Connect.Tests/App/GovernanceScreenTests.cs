@@ -96,14 +96,8 @@ public sealed class GovernanceScreenTests
     {
         using var dataHome = new TempFolder();
         var pipeName = "GaldeVo.Connect.Agent.Test." + Guid.NewGuid().ToString("N");
-        var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         var agent = AgentHost.Build(["--PipeName=" + pipeName]);
-        lock (TempAppData.EnvironmentGate)
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome.Path);
-            agent.Services.GetRequiredService<IAppDataPathProvider>();
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
-        }
+        TempAppData.UnderDataHome(dataHome.Path, agent.Services.GetRequiredService<IAppDataPathProvider>);
 
         await using (agent)
         {

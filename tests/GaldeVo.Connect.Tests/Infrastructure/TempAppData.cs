@@ -12,7 +12,7 @@ namespace GaldeVo.Connect.Tests.Infrastructure;
 /// </summary>
 internal sealed class TempAppData : IDisposable
 {
-    internal static readonly object EnvironmentGate = new();
+    private static readonly object EnvironmentGate = new();
     private readonly TempFolder folder = new();
 
     public TempAppData()
