@@ -4,6 +4,7 @@ using GaldeVo.Connect.Core.Services;
 using GaldeVo.Connect.Tests.Core;
 using GaldeVo.Connect.Tests.GgufWorker;
 using GaldeVo.Connect.Tests.Infrastructure.Memory;
+using GaldeVo.Connect.Tests.Infrastructure.Runtime;
 
 namespace GaldeVo.Connect.Tests.App;
 
@@ -234,43 +235,12 @@ public sealed class CoreScreenTests : IAsyncLifetime
     private async Task InstallWorkerAsync()
     {
         var publisher = app.Get<ILocalGgufWorkerAdapterPackagePublisher>();
-        var installed = await publisher.InstallGgufAdapterPackageAsync(
-            new LocalGgufWorkerAdapterPackagePublishRequest
-            {
-                AdapterOutputDirectory = CopyWorker(),
-                OutputPackagePath = publisher.CreateDefaultOutputPackagePath(DateTimeOffset.UtcNow),
-                LicenseId = "galdevo-managed-gguf-worker",
-                Revision = "test",
-                UserApprovedBuild = true,
-                UserApprovedInstall = true
-            },
-            DateTimeOffset.UtcNow);
+        var installed = await publisher.InstallGgufAdapterPackageAsync(RuntimeComposition.PublishRequest(app.PathProvider, publisher, DateTimeOffset.UtcNow), DateTimeOffset.UtcNow);
         Assert.Equal(LocalGgufWorkerAdapterPackagePublishOutcome.Installed, installed.Outcome);
     }
 
-    /// <summary>The tiny GGUF Llama through the model intake, activated, with the built-in chat profile loaded.</summary>
-    private async Task<string> ActivateTinyModelAsync()
-    {
-        var intake = app.Get<ILocalModelIntakeService>();
-        var now = DateTimeOffset.UtcNow;
-        var folder = sources.Path;
-        GgufWorkerProcess.WriteModel(Path.Combine(folder, "tiny.gguf"));
-        await intake.WriteFolderSidecarsAsync(new LocalModelFolderSidecarWriteRequest
-        {
-            SourceFolderPath = folder,
-            ArtifactFileName = "tiny.gguf",
-            LicenseId = "MIT",
-            Revision = "r1",
-            HardwareFit = "compatible",
-            LocalUseAllowed = true,
-            UserApprovedWrite = true
-        }, now);
-        await intake.StageFolderToIntakeAsync(new LocalModelFolderIntakeStageRequest { SourceFolderPath = folder, IntakePackageName = "tiny", ArtifactFileName = "tiny.gguf", UserApprovedStage = true }, now);
-        var entry = Assert.Single((await intake.ProcessIntakeAsync(now)).Registry.Entries);
-        Assert.Equal(LocalModelLifecycleOutcome.Succeeded, (await intake.ActivateAsync(entry.EntryId, now)).Outcome);
-        await app.Get<ISolveliaMemoryPackageService>().EnsureBuiltInLocalChatProfileLoadedAsync(now);
-        return entry.EntryId;
-    }
+    private Task<string> ActivateTinyModelAsync() => RuntimeComposition.ActivateTinyModelAsync(
+        app.Get<ILocalModelIntakeService>(), app.Get<ISolveliaMemoryPackageService>(), sources.Path, DateTimeOffset.UtcNow);
 
     /// <summary>A .solvelia package in the published format, written through the memory tests' writer into this app's intake.</summary>
     private static string WritePackage(string intakeDirectory, string profileId)

@@ -1,5 +1,6 @@
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
+using GaldeVo.Connect.Infrastructure.Persistence;
 using GaldeVo.Connect.Infrastructure.Services;
 using GaldeVo.Connect.Infrastructure.Settings;
 using GaldeVo.Connect.Tests.Core;
@@ -57,9 +58,11 @@ internal sealed class RuntimeComposition : IDisposable
     public LocalGgufSmokeTestRunnerService SmokeRunner { get; }
 
     /// <summary>A publish request for the built worker copied into its own adapter folder.</summary>
-    public LocalGgufWorkerAdapterPackagePublishRequest PublishRequest()
+    public LocalGgufWorkerAdapterPackagePublishRequest PublishRequest() => PublishRequest(AppData.PathProvider, Publisher, Now);
+
+    public static LocalGgufWorkerAdapterPackagePublishRequest PublishRequest(IAppDataPathProvider paths, ILocalGgufWorkerAdapterPackagePublisher publisher, DateTimeOffset now)
     {
-        var folder = Path.Combine(AppData.PathProvider.GetRootDirectory(), "Adapter");
+        var folder = Path.Combine(paths.GetRootDirectory(), "Adapter");
         if (!Directory.Exists(folder))
         {
             GgufWorkerProcess.CopyBuiltWorker(folder);
@@ -68,7 +71,7 @@ internal sealed class RuntimeComposition : IDisposable
         return new LocalGgufWorkerAdapterPackagePublishRequest
         {
             AdapterOutputDirectory = folder,
-            OutputPackagePath = Publisher.CreateDefaultOutputPackagePath(Now),
+            OutputPackagePath = publisher.CreateDefaultOutputPackagePath(now),
             LicenseId = "galdevo-managed-gguf-worker",
             Revision = "test",
             UserApprovedBuild = true,
@@ -81,12 +84,14 @@ internal sealed class RuntimeComposition : IDisposable
     /// content-addressed storage), activates it and loads the built-in local chat profile, as the
     /// Models and Chat screens do before a turn.
     /// </summary>
-    public async Task ActivateTinyModelAsync()
+    public Task<string> ActivateTinyModelAsync() => ActivateTinyModelAsync(Intake, Memory, Sources.Path, Now);
+
+    public static async Task<string> ActivateTinyModelAsync(ILocalModelIntakeService intake, ISolveliaMemoryPackageService memory, string sources, DateTimeOffset now)
     {
-        var folder = Path.Combine(Sources.Path, "tiny");
+        var folder = Path.Combine(sources, "tiny");
         Directory.CreateDirectory(folder);
         GgufWorkerProcess.WriteModel(Path.Combine(folder, "tiny.gguf"));
-        await Intake.WriteFolderSidecarsAsync(new LocalModelFolderSidecarWriteRequest
+        await intake.WriteFolderSidecarsAsync(new LocalModelFolderSidecarWriteRequest
         {
             SourceFolderPath = folder,
             ArtifactFileName = "tiny.gguf",
@@ -95,18 +100,19 @@ internal sealed class RuntimeComposition : IDisposable
             HardwareFit = "compatible",
             LocalUseAllowed = true,
             UserApprovedWrite = true
-        }, Now);
-        await Intake.StageFolderToIntakeAsync(new LocalModelFolderIntakeStageRequest
+        }, now);
+        await intake.StageFolderToIntakeAsync(new LocalModelFolderIntakeStageRequest
         {
             SourceFolderPath = folder,
             IntakePackageName = "tiny",
             ArtifactFileName = "tiny.gguf",
             UserApprovedStage = true
-        }, Now);
-        await Intake.ProcessIntakeAsync(Now);
-        var entry = Assert.Single((await Intake.LoadRegistryAsync()).Entries);
-        Assert.True((await Intake.ActivateAsync(entry.EntryId, Now)).Outcome == LocalModelLifecycleOutcome.Succeeded, string.Join(" | ", entry.Findings));
-        await Memory.EnsureBuiltInLocalChatProfileLoadedAsync(Now);
+        }, now);
+        await intake.ProcessIntakeAsync(now);
+        var entry = Assert.Single((await intake.LoadRegistryAsync()).Entries);
+        Assert.True((await intake.ActivateAsync(entry.EntryId, now)).Outcome == LocalModelLifecycleOutcome.Succeeded, string.Join(" | ", entry.Findings));
+        await memory.EnsureBuiltInLocalChatProfileLoadedAsync(now);
+        return entry.EntryId;
     }
 
     /// <summary>A chat turn on the active model with the user's runtime and worker approval.</summary>
