@@ -8,7 +8,7 @@ namespace GaldeVo.Connect.Core.Services;
 
 /// <summary>
 /// Builds a display-safe diagnostics snapshot from counts only: feature flags, pending permission
-/// requests, approved grants and audit events. No request, grant or event content is copied.
+/// requests, active grants and audit events. No request, grant or event content is copied.
 /// </summary>
 public sealed class DiagnosticsSnapshotService : IDiagnosticsSnapshotService
 {
@@ -43,7 +43,7 @@ public sealed class DiagnosticsSnapshotService : IDiagnosticsSnapshotService
             AgentStatus = AgentStatus.CreateSafeDefault(now),
             FeatureFlags = featureFlags,
             PermissionRequestCount = pendingRequests.Count,
-            ActiveGrantCount = grants.Count,
+            ActiveGrantCount = grants.Count(grant => grant.IsActiveAt(now)),
             AuditEventCount = auditEvents.Count,
         };
     }

@@ -106,4 +106,19 @@ public sealed class EvidenceRuleTests
         Assert.Equal(Assert.Single(result.CreatedRequestIds), Assert.Single(await services.Permissions.ListApprovedGrantsAsync()).RequestId);
         Assert.Equal(2, result.AuditSummaries.Count);
     }
+
+    [Fact]
+    public async Task DiagnosticsSnapshotCountsOnlyGrantsNotRevoked()
+    {
+        using var services = new EvidenceServices();
+        foreach (var folder in new[] { "/home/owner/Documents", "/home/owner/Music" })
+        {
+            var request = await services.Permissions.CreateFolderReadRequestAsync(folder, "Test Agent");
+            await services.Permissions.SubmitDecisionAsync(request.RequestId, ApprovalDecision.Approved, "owner");
+        }
+
+        await services.Permissions.RevokeGrantAsync((await services.Permissions.ListApprovedGrantsAsync())[0].GrantId, "owner");
+
+        Assert.Equal(1, (await services.Snapshots.CreateSnapshotAsync()).ActiveGrantCount);
+    }
 }
