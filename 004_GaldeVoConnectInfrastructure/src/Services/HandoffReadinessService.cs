@@ -50,7 +50,7 @@ public sealed class HandoffReadinessService : IHandoffReadinessService
             OpenRequestRoomCount = open,
             SnoozedRequestRoomCount = snoozed,
             DecisionReceiptCount = rooms.Sum(room => room.Receipts.Count),
-            TrayStatusSummary = $"{tray.StatusLabel} Runtime endpoint access: {tray.RuntimeEndpointAccess}.",
+            TrayStatusSummary = $"{tray.StatusLabel}.",
             RequestRoomReadinessSummary = $"{rooms.Count} local request room(s): {open} open, {snoozed} snoozed. Rooms stay on this computer.",
             DemoUris = scenarioCatalog.ListScenarios().Select(scenario => new PublicSiteDemoUri
             {

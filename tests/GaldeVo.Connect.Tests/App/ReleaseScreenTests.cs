@@ -231,6 +231,7 @@ public sealed class ReleaseScreenTests
         await screen.LoadAsync();
 
         Assert.NotEmpty(screen.Snapshot.SnapshotId);
+        Assert.Equal("Runtime endpoint access: Disabled.", screen.Snapshot.TrayStatusSummary);
         Assert.StartsWith("Snapshot refreshed locally.", screen.StatusMessage);
         var audit = Assert.Single(await app.Get<IAuditLog>().ListAsync(AuditEventType.HandoffReadinessSnapshotProduced));
         Assert.Equal(screen.Snapshot.GeneratedUtc, audit.UtcTimestamp);
