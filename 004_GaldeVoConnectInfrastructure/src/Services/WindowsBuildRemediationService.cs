@@ -56,12 +56,10 @@ public sealed class WindowsBuildRemediationService : IWindowsBuildRemediationSer
             EnvironmentSummary = $"{RuntimeInformation.OSDescription}; {RuntimeInformation.FrameworkDescription}. Commands are not run by the app.",
             CommandAttempts =
             [
-                Attempt("dotnet-restore", "Restore", @"dotnet restore .\GaldeVo.Connect.sln", "Restore completes with no errors.", "01-dotnet-restore.log"),
-                Attempt("dotnet-build-release", "Build Release", @"dotnet build .\GaldeVo.Connect.sln -c Release --no-restore", "Build succeeded with 0 errors.", "02-dotnet-build-release.log"),
-                Attempt("dotnet-test-release", "Test Release", @"dotnet test .\GaldeVo.Connect.sln -c Release --no-build", "All tests pass.", "03-dotnet-test-release.log"),
-                Attempt("dotnet-format-verify", "Format verify", @"dotnet format .\GaldeVo.Connect.sln --verify-no-changes", "No formatting changes needed.", "04-dotnet-format.log"),
-                Attempt("test-safety-boundary", "Safety boundary script", @".\scripts\Test-SafetyBoundary.ps1", "Boundary script reports every runtime capability disabled.", "05-safety-boundary.log"),
-                Attempt("test-winui-navigation-matrix", "WinUI navigation matrix", @".\scripts\Test-WinUiNavigationMatrix.ps1", "Every critical route opens its page.", "06-winui-navigation.log")
+                Attempt("dotnet-restore", "Restore", @"dotnet restore .\GaldeVoConnect.slnx", "Restore completes with no errors.", "01-dotnet-restore.log"),
+                Attempt("dotnet-build-release", "Build Release", @"dotnet build .\GaldeVoConnect.slnx -c Release --no-restore", "Build succeeded with 0 errors.", "02-dotnet-build-release.log"),
+                Attempt("dotnet-test-release", "Test Release", @"dotnet test .\GaldeVoConnect.slnx -c Release --no-build", "All tests pass.", "03-dotnet-test-release.log"),
+                Attempt("dotnet-format-verify", "Format verify", @"dotnet format .\GaldeVoConnect.slnx --verify-no-changes", "No formatting changes needed.", "04-dotnet-format.log")
             ],
             UiNavigationItems = uiShellCatalogService.GetSnapshot().Routes.Select(route => new UiNavigationValidationItem
             {

@@ -4,7 +4,7 @@ using GaldeVo.Connect.Core.Services;
 namespace GaldeVo.Connect.Infrastructure.Services;
 
 /// <summary>
-/// The plan an operator follows on a Windows validation machine: the commands and scripts to run,
+/// The plan an operator follows on a Windows validation machine: the commands to run on the solution,
 /// the tests that only run there and the static searches that prove no blocked capability crept in.
 /// The app runs none of it.
 /// </summary>
@@ -25,15 +25,10 @@ public sealed class WindowsValidationPlanService : IWindowsValidationPlanService
             GeneratedUtc = clock.UtcNow(),
             Commands =
             [
-                Command("restore", "Restore", @"dotnet restore .\GaldeVo.Connect.sln", "Restores every project's packages.", "Restore completes with no errors."),
-                Command("build", "Build", @"dotnet build .\GaldeVo.Connect.sln -c Release --no-restore", "Compiles the WinUI app and every library.", "Build succeeded with 0 errors."),
-                Command("test", "Test", @"dotnet test .\GaldeVo.Connect.sln -c Release --no-build", "Runs every test, Windows-only ones included.", "All tests pass."),
-                Command("format", "Format verify", @"dotnet format .\GaldeVo.Connect.sln --verify-no-changes", "Checks the code style.", "No changes needed.", isRequired: false)
-            ],
-            Scripts =
-            [
-                new() { ScriptPath = @".\scripts\Test-SafetyBoundary.ps1", Purpose = "Confirms every runtime capability stays disabled." },
-                new() { ScriptPath = @".\scripts\Test-WinUiNavigationMatrix.ps1", Purpose = "Opens each critical route.", WritesArtifacts = true, ArtifactLocation = @"reports\winui-navigation" }
+                Command("restore", "Restore", @"dotnet restore .\GaldeVoConnect.slnx", "Restores every project's packages.", "Restore completes with no errors."),
+                Command("build", "Build", @"dotnet build .\GaldeVoConnect.slnx -c Release --no-restore", @"Compiles every project, 001_GaldeVoConnectApp\GaldeVo.Connect.App.csproj among them.", "Build succeeded with 0 errors."),
+                Command("test", "Test", @"dotnet test .\GaldeVoConnect.slnx -c Release --no-build", "Runs every test, Windows-only ones included.", "All tests pass."),
+                Command("format", "Format verify", @"dotnet format .\GaldeVoConnect.slnx --verify-no-changes", "Checks the code style.", "No changes needed.", isRequired: false)
             ],
             WindowsOnlyTests =
             [
@@ -43,8 +38,8 @@ public sealed class WindowsValidationPlanService : IWindowsValidationPlanService
             ],
             StaticSearchCommands =
             [
-                @"Select-String -Path .\src\**\*.cs -Pattern 'HttpListener|TcpListener'",
-                @"Select-String -Path .\src\**\*.cs -Pattern 'Process.Start'"
+                @"Get-ChildItem .\*\src -Recurse -Filter *.cs | Select-String -Pattern 'HttpListener|TcpListener'",
+                @"Get-ChildItem .\*\src -Recurse -Filter *.cs | Select-String -Pattern 'Process.Start'"
             ],
             SafetyBoundarySummary = "The plan is shown only; the app runs no command, script or test from it.",
             ExternalBlockerPolicy = "A failure caused outside this repository (SDK, workload, signing certificate) is recorded as an external blocker with its exact output, never marked passed."

@@ -35,6 +35,8 @@ public sealed class ReleaseScreenTests
         await screen.RefreshAsync();
 
         Assert.NotEmpty(screen.Commands);
+        Assert.All(screen.Commands.Select(command => command.CommandLine).Concat(screen.CommandResults.Select(result => result.CommandLine)), line => Assert.Contains(@" .\GaldeVoConnect.slnx", line));
+        Assert.Empty(screen.Scripts);
         Assert.Equal(DateTimeOffset.Parse(screen.GeneratedUtc), screen.RemediationSnapshot.GeneratedUtc);
         Assert.Equal(screen.RemediationSnapshot.UiNavigationItems.Where(route => route.IsCriticalRoute), screen.RequiredUiRoutes);
         Assert.Equal(screen.RemediationSnapshot.CommandAttempts, screen.CommandResults);
