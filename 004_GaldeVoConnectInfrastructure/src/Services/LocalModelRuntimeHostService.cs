@@ -8,8 +8,8 @@ namespace GaldeVo.Connect.Infrastructure.Services;
 /// Decides whether the active model of the local model registry may be handed to its worker: the
 /// policy engine's runtime readiness decision for the entry, its stored snapshot still matching
 /// the registry on disk, an unblocked offload plan and a verified worker engine. Nothing starts
-/// here; the gate is ReadyForWorker only with the user's runtime approval, and the local API opens
-/// only with its own approval on a named pipe or 127.0.0.1.
+/// here; the gate is ReadyForWorker whenever nothing blocks, and the local API opens only with its
+/// own approval on a named pipe or 127.0.0.1.
 /// </summary>
 public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
 {
@@ -83,7 +83,7 @@ public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
             findings.Add("Runtime blocked: the runtime offload plan blocks readiness.");
         }
 
-        // Every finding so far blocks; the local API and approval notes below do not.
+        // Every finding so far blocks; the local API note below does not.
         var blocked = findings.Count > 0;
         var localApiEnabled = userApprovedLocalApi && requestedLocalApiBinding != LocalModelLocalApiBinding.Disabled;
         if (requestedLocalApiBinding != LocalModelLocalApiBinding.Disabled && !userApprovedLocalApi)
@@ -91,13 +91,7 @@ public sealed class LocalModelRuntimeHostService : ILocalModelRuntimeHostService
             findings.Add("Runtime local API stays disabled: the user has not approved the local API.");
         }
 
-        var gateState = blocked
-            ? LocalModelRuntimeGateState.Blocked
-            : userApprovedRuntimeStart ? LocalModelRuntimeGateState.ReadyForWorker : LocalModelRuntimeGateState.ApprovalRequired;
-        if (gateState == LocalModelRuntimeGateState.ApprovalRequired)
-        {
-            findings.Add("Runtime approval required: the user must approve the runtime start.");
-        }
+        var gateState = blocked ? LocalModelRuntimeGateState.Blocked : LocalModelRuntimeGateState.ReadyForWorker;
 
         return readiness with
         {

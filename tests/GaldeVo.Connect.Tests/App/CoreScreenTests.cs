@@ -103,7 +103,7 @@ public sealed class CoreScreenTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task RuntimeEvaluatesBlockedThenInstallsTheWorkerPackageFromThePickedFolder()
+    public async Task RuntimeEvaluatesBlockedThenPassesOnceThePickedWorkerPackageIsInstalledAndAModelIsActive()
     {
         var runtime = app.Get<RuntimeViewModel>();
         await runtime.EvaluateAsync();
@@ -117,6 +117,10 @@ public sealed class CoreScreenTests : IAsyncLifetime
         Assert.Equal(app.Picker.Answer, runtime.GgufPackageAdapterOutputDirectory);
         Assert.Equal(app.Get<ILocalModelWorkerEngineAvailability>().GetStatus(GgufWorkerProcess.Contract).EngineExecutableSha256, runtime.GgufEngineExecutableSha256);
         Assert.NotEmpty(runtime.GgufEngineExecutableSha256);
+
+        await ActivateTinyModelAsync();
+        await runtime.EvaluateAsync();
+        Assert.Equal((LocalModelRuntimeGateState.ReadyForWorker, "Runtime gate passed for the active verified local model."), (runtime.GateState, runtime.StatusMessage));
     }
 
     [Fact]

@@ -119,14 +119,12 @@ public sealed class WorkerEngineRuntimeTests : IDisposable
         Assert.Contains("Runtime blocked: the verified worker engine for the active model is not available.", noEngine.ChatTurn.RuntimeReadiness.Findings);
 
         await runtime.Publisher.InstallGgufAdapterPackageAsync(runtime.PublishRequest(), RuntimeComposition.Now);
-        var noRuntimeApproval = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn() with { UserApprovedRuntimeStart = false }, RuntimeComposition.Now);
         var noWorkerApproval = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn() with { UserApprovedWorkerStart = false }, RuntimeComposition.Now);
         var cancelled = await runtime.ProviderSdk.StartTurnAsync(RuntimeComposition.Turn() with { CancellationRequestedByUser = true }, RuntimeComposition.Now);
 
-        Assert.Equal(LocalModelProviderTurnOutcome.RuntimeApprovalRequired, noRuntimeApproval.Outcome);
         Assert.Equal(LocalModelProviderTurnOutcome.WorkerApprovalRequired, noWorkerApproval.Outcome);
         Assert.Equal((LocalModelProviderTurnOutcome.Blocked, LocalChatTurnOutcome.Cancelled), (cancelled.Outcome, cancelled.ChatTurn.Outcome));
-        Assert.All([noEngine, noRuntimeApproval, noWorkerApproval, cancelled], turn => Assert.Null(turn.WorkerSession));
+        Assert.All([noEngine, noWorkerApproval, cancelled], turn => Assert.Null(turn.WorkerSession));
     }
 
     [Fact]
