@@ -18,21 +18,21 @@ namespace SOLVELIA.LmRuntime.Models.Llama;
 /// </summary>
 internal static class MappedSourceValidation
 {
-    internal static (int ColumnCount, int RowCount) ValidateMatrix(MappedTensorView view, GgmlTensorType expectedType)
+    internal static (int RowCount, int ColumnCount) ValidateMatrix(MappedTensorView view, GgmlTensorType expectedType)
     {
         if (view.Descriptor.GgmlType != expectedType) throw new NotSupportedException($"Tensor '{view.Descriptor.Name}' must use {expectedType} storage.");
         // Only nonzero two-dimensional shapes whose sizes fit in an int are accepted, so the
         // checked casts below cannot overflow.
         if (view.LogicalDimensions.Count != 2 || view.LogicalDimensions[0] == 0 || view.LogicalDimensions[1] == 0 || view.LogicalDimensions[0] > int.MaxValue || view.LogicalDimensions[1] > int.MaxValue) throw new InvalidDataException($"Tensor '{view.Descriptor.Name}' does not expose a supported logical matrix shape.");
-        var columnCount = checked((int)view.LogicalDimensions[0]);
-        var rowCount = checked((int)view.LogicalDimensions[1]);
-        // Dimension zero is the column count and dimension one the row count, so a tensor listed
-        // as 4096 by 32000 has 32000 rows of 4096 values each.
+        var rowCount = checked((int)view.LogicalDimensions[0]);
+        var columnCount = checked((int)view.LogicalDimensions[1]);
+        // The binder lists logical dimensions rows first (output width, input width), so a tensor
+        // stored as 4096 by 32000 has the logical shape 32000 by 4096: 32000 rows of 4096 values.
         var storage = ReferenceMatrixRowDispatcher.Describe(expectedType, columnCount, rowCount);
         // The stored byte length must equal the computed storage size exactly; a tensor that is
         // too short or too long is rejected rather than partly read.
         if (view.Descriptor.ByteLength != checked((ulong)storage.RequiredByteCount)) throw new InvalidDataException($"Tensor '{view.Descriptor.Name}' byte length {view.Descriptor.ByteLength} does not match required matrix storage {storage.RequiredByteCount}.");
-        return (columnCount, rowCount);
+        return (rowCount, columnCount);
     }
 
     internal static void ValidateRowAndDestination(int rowIndex, int rowCount, int columnCount, Span<float> destination)

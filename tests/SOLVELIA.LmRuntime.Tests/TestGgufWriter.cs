@@ -23,13 +23,14 @@ internal sealed class TestGgufWriter
         return this;
     }
 
-    /// <summary>Adds an F32 or F16 tensor; dimensions are in GGUF order, columns first.</summary>
+    /// <summary>Adds an F32, F16 or Q8_0 tensor; dimensions are in GGUF order, columns first.</summary>
     public TestGgufWriter Tensor(string name, float[] values, GgmlTensorType type, params int[] dimensions)
     {
         var data = type switch
         {
             GgmlTensorType.F32 => values.SelectMany(value => BitConverter.GetBytes(value)).ToArray(),
             GgmlTensorType.F16 => values.SelectMany(value => BitConverter.GetBytes(BitConverter.HalfToUInt16Bits((Half)value))).ToArray(),
+            GgmlTensorType.Q8_0 => values.Chunk(32).SelectMany(QuantizeQ8_0).ToArray(),
             _ => throw new NotSupportedException(type.ToString()),
         };
         tensors.Add((name, dimensions.Select(dimension => (ulong)dimension).ToArray(), type, data));
@@ -126,6 +127,13 @@ internal sealed class TestGgufWriter
 
         Pad(writer);
         return path;
+    }
+
+    /// <summary>One Q8_0 block: a half scale (the largest magnitude over 127), then 32 signed bytes.</summary>
+    private static byte[] QuantizeQ8_0(float[] block)
+    {
+        var scale = block.Max(MathF.Abs) / 127f;
+        return [.. BitConverter.GetBytes(BitConverter.HalfToUInt16Bits((Half)scale)), .. block.Select(value => (byte)(sbyte)(scale == 0 ? 0 : MathF.Round(value / scale)))];
     }
 
     private static void WriteValue(BinaryWriter writer, object value, bool withType)

@@ -13,12 +13,40 @@ internal static class TinyLlama
 {
     public static readonly string[] Tokens = ["<unk>", "A", "B", "C"];
 
-    public static readonly LlamaModelConfig Config = new()
+    public static readonly LlamaModelConfig Config = Model(embedding: 4, feedForward: 6);
+
+    /// <summary>
+    /// The same maps widened to one Q8_0 block: embedding and feed-forward width 32, so every
+    /// matrix row is one block, while the 4 vocabulary rows and 16 key/value rows are not whole blocks.
+    /// </summary>
+    public static readonly LlamaModelConfig WideConfig = Model(embedding: 32, feedForward: 32);
+
+    public static LlamaReferenceModelWeights Weights(bool tiedOutput = false) => new()
+    {
+        TokenEmbeddings = [1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1],
+        OutputNorm = [1, 1, 1, 1],
+        OutputProjection = tiedOutput ? [] : [0, 0, 0, 0, 0, 0, 0, 4, 0, 4, 0, 0, 0, 0, 4, 0],
+        Layers = [Layer(0, Config), Layer(1, Config)],
+    };
+
+    public static LlamaReferenceModelWeights WideWeights() => new()
+    {
+        TokenEmbeddings = Widen(Weights().TokenEmbeddings),
+        OutputNorm = Ones(32),
+        OutputProjection = Widen(Weights().OutputProjection),
+        Layers = [Layer(0, WideConfig), Layer(1, WideConfig)],
+    };
+
+    /// <summary>Writes the model as GGUF and returns the path.</summary>
+    public static string Write(string path, bool tiedOutput = false, GgmlTensorType matrixType = GgmlTensorType.F32) =>
+        TestGgufWriter.ForLlama(Config, Weights(tiedOutput), Tokens, matrixType).Save(path);
+
+    private static LlamaModelConfig Model(int embedding, int feedForward) => new()
     {
         Architecture = "llama",
-        EmbeddingLength = 4,
+        EmbeddingLength = embedding,
         BlockCount = 2,
-        FeedForwardLength = 6,
+        FeedForwardLength = feedForward,
         AttentionHeadCount = 2,
         AttentionKeyValueHeadCount = 1,
         ContextLength = 8,
@@ -28,30 +56,28 @@ internal static class TinyLlama
         RmsNormEpsilon = 1e-5f,
     };
 
-    public static LlamaReferenceModelWeights Weights(bool tiedOutput = false) => new()
+    private static LlamaReferenceLayerWeights Layer(int seed, LlamaModelConfig config)
     {
-        TokenEmbeddings = [1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1],
-        OutputNorm = [1, 1, 1, 1],
-        OutputProjection = tiedOutput ? [] : [0, 0, 0, 0, 0, 0, 0, 4, 0, 4, 0, 0, 0, 0, 4, 0],
-        Layers = [Layer(0), Layer(1)],
-    };
+        int embedding = config.EmbeddingLength, keyValue = config.KeyValueDimension, feedForward = config.FeedForwardLength;
+        return new()
+        {
+            AttentionNorm = Ones(embedding),
+            AttentionQuery = Small(embedding * embedding, seed),
+            AttentionKey = Small(keyValue * embedding, seed + 1),
+            AttentionValue = Small(keyValue * embedding, seed + 2),
+            AttentionOutput = Small(embedding * embedding, seed + 3),
+            FeedForwardNorm = Ones(embedding),
+            FeedForwardGate = Small(feedForward * embedding, seed + 4),
+            FeedForwardUp = Small(feedForward * embedding, seed + 5),
+            FeedForwardDown = Small(embedding * feedForward, seed + 6),
+        };
+    }
 
-    /// <summary>Writes the model as GGUF and returns the path.</summary>
-    public static string Write(string path, bool tiedOutput = false, GgmlTensorType matrixType = GgmlTensorType.F32) =>
-        TestGgufWriter.ForLlama(Config, Weights(tiedOutput), Tokens, matrixType).Save(path);
+    private static float[] Ones(int length) => Enumerable.Repeat(1f, length).ToArray();
 
-    private static LlamaReferenceLayerWeights Layer(int seed) => new()
-    {
-        AttentionNorm = [1, 1, 1, 1],
-        AttentionQuery = Small(16, seed),
-        AttentionKey = Small(8, seed + 1),
-        AttentionValue = Small(8, seed + 2),
-        AttentionOutput = Small(16, seed + 3),
-        FeedForwardNorm = [1, 1, 1, 1],
-        FeedForwardGate = Small(24, seed + 4),
-        FeedForwardUp = Small(24, seed + 5),
-        FeedForwardDown = Small(24, seed + 6),
-    };
+    /// <summary>Pads each 4-wide row of a vocabulary matrix with zeros to 32 columns.</summary>
+    private static float[] Widen(float[] matrix) =>
+        Enumerable.Range(0, 4 * 32).Select(index => index % 32 < 4 ? matrix[index / 32 * 4 + index % 32] : 0f).ToArray();
 
     private static float[] Small(int length, int seed) =>
         Enumerable.Range(0, length).Select(index => ((index * 7 + seed) % 5 - 2) / 64f).ToArray();

@@ -58,6 +58,23 @@ public sealed class LlamaRuntimeTests : IDisposable
     }
 
     [Fact]
+    public void Q8_0ModelWhoseRowsAreNotWholeBlocksGeneratesAsItsF32Copy()
+    {
+        var generated = new[] { GgmlTensorType.F32, GgmlTensorType.Q8_0 }.Select(type =>
+        {
+            var path = TestGgufWriter.ForLlama(TinyLlama.WideConfig, TinyLlama.WideWeights(), TinyLlama.Tokens, type).Save(Path.Combine(folder.FullName, $"wide-{type}.gguf"));
+            using var model = new LlamaMappedModelLoader().Load(path);
+            using var session = model.CreateReferenceSession();
+            var tokens = new int[4];
+            session.GenerateGreedy("AB", tokens, new float[4], new LlamaGreedyGenerationOptions { MaximumTokens = 4 });
+            return tokens;
+        }).ToArray();
+
+        Assert.Equal([3, 1, 2, 3], generated[0]);
+        Assert.Equal(generated[0], generated[1]);
+    }
+
+    [Fact]
     public void MissingOutputTensorIsTiedToTheTokenEmbeddings()
     {
         using var model = new LlamaMappedModelLoader().Load(TinyLlama.Write(Path.Combine(folder.FullName, "tied.gguf"), tiedOutput: true));
