@@ -72,6 +72,7 @@ public sealed record DorteRioApprovalRequest
 
 /// <summary>
 /// Absent lists deserialize as empty, so callers can enumerate them without null checks.
+/// They are settable, because the source-generated reader sets an absent init-only list to null.
 /// </summary>
 public sealed record DorteRioWorkItemsEnvelope
 {
@@ -79,10 +80,10 @@ public sealed record DorteRioWorkItemsEnvelope
     public bool Ok { get; init; }
 
     [JsonPropertyName("instructions")]
-    public List<DorteRioInstruction> Instructions { get; init; } = [];
+    public List<DorteRioInstruction> Instructions { get; set; } = [];
 
     [JsonPropertyName("approval_requests")]
-    public List<DorteRioApprovalRequest> ApprovalRequests { get; init; } = [];
+    public List<DorteRioApprovalRequest> ApprovalRequests { get; set; } = [];
 }
 
 public sealed record DorteRioInstructionAckRequest

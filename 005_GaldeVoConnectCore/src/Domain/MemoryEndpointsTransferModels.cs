@@ -15,6 +15,8 @@ public sealed record MemoryEndpointsSearchEnvelope
     {
         // All three lists start empty, so EffectiveItems and HasAcceptedSearchShape can read Count
         // without a null check when a reply omits a list.
+        // The lists are settable, not init-only: the source-generated reader passes every init-only
+        // member through the object initializer and so sets a list that the reply omits to null.
         Items = new List<MemoryEndpointsSearchItem>();
         Results = new List<MemoryEndpointsSearchItem>();
         Memories = new List<MemoryEndpointsSearchItem>();
@@ -35,14 +37,14 @@ public sealed record MemoryEndpointsSearchEnvelope
     /// Items wins over Results and Memories whenever it is non-empty, so a reply filling several
     /// lists shows only one of them.
     /// </summary>
-    public List<MemoryEndpointsSearchItem> Items { get; init; }
+    public List<MemoryEndpointsSearchItem> Items { get; set; }
 
-    public List<MemoryEndpointsSearchItem> Results { get; init; }
+    public List<MemoryEndpointsSearchItem> Results { get; set; }
 
     /// <summary>
     /// Memories is returned as the fallback even when empty, so EffectiveItems is never null.
     /// </summary>
-    public List<MemoryEndpointsSearchItem> Memories { get; init; }
+    public List<MemoryEndpointsSearchItem> Memories { get; set; }
 
     /// <summary>
     /// Nullable so that an absent redaction flag stays distinct from an explicit false.

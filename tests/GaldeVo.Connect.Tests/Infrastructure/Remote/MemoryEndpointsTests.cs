@@ -1,5 +1,7 @@
+using System.Text.Json;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
+using GaldeVo.Connect.Infrastructure.Serialization;
 using GaldeVo.Connect.Infrastructure.Services;
 using GaldeVo.Connect.Stubs.MemoryEndpoints;
 
@@ -38,6 +40,20 @@ public sealed class MemoryEndpointsTests
         Assert.Equal(1, result.SearchItemCount);
         Assert.False(refused.Succeeded);
         Assert.Equal(["Connector failure type: ArgumentException."], refused.Findings);
+    }
+
+    [Fact]
+    public async Task AZeroHitSearchAndABrokerReplyWithoutItsListsReadAsEmpty()
+    {
+        await using var stub = MemoryEndpointsServer.Start("http://127.0.0.1:0", WorkspaceId, WorkspaceKey);
+        var auth = new MemoryEndpointsConnectorAuth { WorkspaceId = WorkspaceId, WorkspaceKey = WorkspaceKey };
+
+        var search = await new MemoryEndpointsConnectorClient(RemoteServices.ClientFor(stub)).SearchAsync(auth, new MemoryEndpointsSearchRequest { Query = "nothing stored" });
+        var workItems = JsonSerializer.Deserialize("""{"ok":true,"instructions":[]}""", GaldeVoJsonContext.Default.DorteRioWorkItemsEnvelope)!;
+
+        Assert.Equal(0, search.Count);
+        Assert.Empty(search.EffectiveItems);
+        Assert.Empty(workItems.ApprovalRequests);
     }
 
     [Fact]
