@@ -7,7 +7,8 @@ namespace GaldeVo.Connect.App.Services;
 /// Handles a galdevo link that opened the app: the link is parsed against the scenario
 /// allowlist, a rejected link is audited and files nothing, and an accepted one files a pending
 /// inbox request with its request room. A DorteRio handoff link also claims its remote session
-/// for that request.
+/// for that request; a claim the broker refuses denies that request and is audited as a rejected
+/// link is.
 /// </summary>
 public sealed class ProtocolActivationService
 {
@@ -44,14 +45,7 @@ public sealed class ProtocolActivationService
         var now = clock.UtcNow();
         if (!activation.IsAccepted || activation.Request is null)
         {
-            // The rejected link itself is not recorded, only the reason.
-            await auditLog.AppendAsync(AuditEvent.Create(
-                AuditEventType.PreviewProtocolActivationRejected,
-                Actor,
-                now,
-                decision: ApprovalDecision.Blocked,
-                scopeSummary: activation.RejectionReason), cancellationToken).ConfigureAwait(false);
-            return new ProtocolActivationResult();
+            return await RejectAsync(activation.RejectionReason, now, cancellationToken).ConfigureAwait(false);
         }
 
         var handoff = activation.Request.DorteRioHandoff;
@@ -79,9 +73,32 @@ public sealed class ProtocolActivationService
         if (handoff is not null)
         {
             var settings = await settingsStore.LoadAsync(cancellationToken).ConfigureAwait(false);
-            await dorteRioSessionService.StartSessionAsync(handoff, request, settings, now, cancellationToken).ConfigureAwait(false);
+            try
+            {
+                await dorteRioSessionService.StartSessionAsync(handoff, request, settings, now, cancellationToken).ConfigureAwait(false);
+            }
+            catch (HttpRequestException exception)
+            {
+                var reason = "DorteRio refused the session claim: " + exception.Message;
+                await inboxService.SubmitDecisionAsync(request.RequestId, AgentInboxRequestDecision.Deny, Actor, now, reason, cancellationToken).ConfigureAwait(false);
+                return await RejectAsync(reason, now, cancellationToken).ConfigureAwait(false);
+            }
         }
 
         return new ProtocolActivationResult { Request = request };
+    }
+
+    /// <summary>
+    /// The rejected link itself is not recorded, only the reason.
+    /// </summary>
+    private async Task<ProtocolActivationResult> RejectAsync(string reason, DateTimeOffset now, CancellationToken cancellationToken)
+    {
+        await auditLog.AppendAsync(AuditEvent.Create(
+            AuditEventType.PreviewProtocolActivationRejected,
+            Actor,
+            now,
+            decision: ApprovalDecision.Blocked,
+            scopeSummary: reason), cancellationToken).ConfigureAwait(false);
+        return new ProtocolActivationResult();
     }
 }
