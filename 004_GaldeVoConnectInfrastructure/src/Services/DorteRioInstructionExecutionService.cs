@@ -15,6 +15,9 @@ public sealed class DorteRioInstructionExecutionService : IDorteRioInstructionEx
     private readonly IDorteRioDesktopActionService desktopActionService;
     private readonly IDorteRioActionAuthorizationService authorizationService;
     private readonly IAuditLog auditLog;
+    // The permission requests already audited as waiting: each one is bound to one instruction,
+    // which a refresh runs again while it waits.
+    private readonly HashSet<string> auditedApprovalRequestIds = new(StringComparer.Ordinal);
 
     public DorteRioInstructionExecutionService(
         IDorteRioInstructionPlanner planner,
@@ -73,7 +76,7 @@ public sealed class DorteRioInstructionExecutionService : IDorteRioInstructionEx
         var authorization = await authorizationService
             .AuthorizeAsync(remoteSessionId, instruction, [action], observedUtc, cancellationToken)
             .ConfigureAwait(false);
-        if (authorization.IsPending)
+        if (authorization.IsPending && !auditedApprovalRequestIds.Contains(authorization.PermissionRequestId))
         {
             await auditLog.AppendAsync(
                 AuditEvent.Create(
@@ -91,6 +94,11 @@ public sealed class DorteRioInstructionExecutionService : IDorteRioInstructionEx
                         ["actionType"] = validation.ActionType,
                     }),
                 cancellationToken).ConfigureAwait(false);
+            auditedApprovalRequestIds.Add(authorization.PermissionRequestId);
+        }
+
+        if (authorization.IsPending)
+        {
             return new DorteRioInstructionExecutionResult
             {
                 AcknowledgementStatus = "pending",

@@ -34,6 +34,7 @@ public sealed class DorteRioTests
         var (request, sessionId) = await services.ConnectDorteRioSessionAsync(broker);
         await RemoteServices.PostAsync(broker, $"/api/connect/sessions/{sessionId}/instructions", new { instruction_text = "open notepad.exe" });
 
+        await services.Sessions.RefreshSessionAsync(request.RequestId, services.AppData.Clock.UtcNow());
         var waiting = await services.Sessions.RefreshSessionAsync(request.RequestId, services.AppData.Clock.UtcNow());
         Assert.Equal(1, waiting.InstructionsPendingApproval);
         Assert.Empty(services.Platform.Launched);
