@@ -28,7 +28,7 @@ public static class UpdateFeedServer
                 ? Directory.EnumerateFiles(folder, "GaldeVo.Connect_*_x64.msix")
                     .Select(path => (Path: path, Version: Version.TryParse(Path.GetFileName(path).Split('_')[1], out var version) ? version : null))
                     .Where(release => release.Version is not null)
-                    .MaxBy(release => release.Version)
+                    .OrderByDescending(release => release.Version).FirstOrDefault()
                 : default;
             if (latest.Version is null)
             {
