@@ -1,3 +1,4 @@
+using System.Text;
 using System.Text.Json;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
@@ -12,7 +13,9 @@ namespace GaldeVo.Connect.Infrastructure.Services;
 /// model selection, the prompt assembly with the SOLVELIA profile loaded for this app instance, the
 /// viability checks and the worker turn envelope (the prompt only by its SHA-256 and length). A
 /// prepared turn is recorded in the episodic ledger by hashes and counts; records past the ledger's
-/// cap move to the memory archive. Prompt and generated text are never written.
+/// cap move to the memory archive. Its included memory and file sources are kept in the semantic
+/// memory index, and a turn that compacted a source in the compaction journal. Prompt, source and
+/// generated text are never written.
 /// </summary>
 public sealed class LocalChatSessionService : ILocalChatSessionService
 {
@@ -21,10 +24,12 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
     private const string MemoryArchiveRelativePath = "Chat\\local-chat-memory-archive.json";
     private const string MemoryCompactionRelativePath = "Chat\\local-chat-memory-compaction.json";
 
+    private readonly IFileSystem fileSystem;
     private readonly IAppDataPathProvider pathProvider;
     private readonly ILocalModelRuntimeHostService runtimeHost;
     private readonly ISolveliaMemoryPackageService memoryPackages;
     private readonly IDesktopAppInstanceContext appInstance;
+    private readonly ILocalFileWorkspaceService fileWorkspace;
     private readonly AtomicJsonFileStore<LocalChatEpisodicLedgerDocument> ledgerStore;
     private readonly AtomicJsonFileStore<LocalChatSemanticMemoryIndexDocument> semanticIndexStore;
     private readonly AtomicJsonFileStore<LocalChatMemoryArchiveDocument> archiveStore;
@@ -36,12 +41,15 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
         IAppDataPathProvider pathProvider,
         ILocalModelRuntimeHostService runtimeHost,
         ISolveliaMemoryPackageService memoryPackages,
-        IDesktopAppInstanceContext appInstance)
+        IDesktopAppInstanceContext appInstance,
+        ILocalFileWorkspaceService fileWorkspace)
     {
+        this.fileSystem = fileSystem;
         this.pathProvider = pathProvider;
         this.runtimeHost = runtimeHost;
         this.memoryPackages = memoryPackages;
         this.appInstance = appInstance;
+        this.fileWorkspace = fileWorkspace;
         ledgerStore = new(fileSystem, GaldeVoJsonContext.Default.LocalChatEpisodicLedgerDocument, static () => new());
         semanticIndexStore = new(fileSystem, GaldeVoJsonContext.Default.LocalChatSemanticMemoryIndexDocument, static () => new());
         archiveStore = new(fileSystem, GaldeVoJsonContext.Default.LocalChatMemoryArchiveDocument, static () => new());
@@ -84,12 +92,13 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
         var selection = LocalChatModelSelectionEvidence.Create(request.RequestedModelEntryId, readiness);
         var context = await LoadSolveliaRuntimeContextAsync(cancellationToken).ConfigureAwait(false);
         var prompt = request.PromptText ?? string.Empty;
+        var limit = Math.Min(boundary.MaximumPromptCharacters, request.PromptAssemblyBudgetCharacters);
         var findings = new List<string>();
         if (string.IsNullOrWhiteSpace(prompt))
         {
             findings.Add("Chat turn blocked: prompt text is required.");
         }
-        else if (prompt.Length > Math.Min(boundary.MaximumPromptCharacters, request.PromptAssemblyBudgetCharacters))
+        else if (prompt.Length > limit)
         {
             findings.Add("Chat turn blocked: prompt text exceeds the prompt character limit or the prompt assembly budget.");
         }
@@ -108,15 +117,43 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
             }
         }
 
-        var promptSha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(prompt);
+        // Required sources (the prompt, then the persona) take the budget first; the others follow
+        // in reading order, each whole while it fits, then cut once, then left out. The prompt
+        // closes the assembled text.
+        var sources = (await ReadSourcesAsync(request, prompt, context, generatedUtc, cancellationToken).ConfigureAwait(false))
+            .OrderBy(item => item.Source.Kind is not (LocalChatPromptAssemblySourceKind.UserPrompt or LocalChatPromptAssemblySourceKind.SolveliaRequiredPersona))
+            .ToList();
+        var remaining = limit - prompt.Length;
+        var assembledText = new StringBuilder();
+        for (var index = 1; index < sources.Count; index++)
+        {
+            var (source, text) = sources[index];
+            var header = $"[{source.Label}]\n";
+            var room = Math.Min(text.Length, remaining - header.Length - 2);
+            if (room > 0)
+            {
+                assembledText.Append(header).Append(text, 0, room).Append("\n\n");
+                remaining -= header.Length + room + 2;
+            }
+
+            sources[index] = (source with { Included = room > 0, Compacted = room > 0 && room < text.Length }, text);
+        }
+
+        var assembled = assembledText.Append(prompt).ToString();
+        var promptSha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(assembled);
+        var included = sources.Select(item => item.Source).Where(source => source.Included).ToList();
         var assembly = new LocalChatPromptAssembly
         {
-            AssembledPromptText = prompt,
+            AssembledPromptText = assembled,
             AssembledPromptSha256 = promptSha256,
-            AssembledPromptCharacterCount = prompt.Length,
+            AssembledPromptCharacterCount = assembled.Length,
             BudgetCharacters = request.PromptAssemblyBudgetCharacters,
-            SourceCount = 1,
-            IncludedSourceCount = 1,
+            SourceCount = sources.Count,
+            IncludedSourceCount = included.Count,
+            CompactedSourceCount = included.Count(source => source.Compacted),
+            RequiredPersonaIncluded = included.Any(source => source.Kind == LocalChatPromptAssemblySourceKind.SolveliaRequiredPersona),
+            LongTermWikiIncluded = included.Any(source => source.Kind == LocalChatPromptAssemblySourceKind.LongTermWikiMemory),
+            RegisteredFileContextIncluded = included.Any(source => source.Kind == LocalChatPromptAssemblySourceKind.RegisteredLocalFileContext),
             LoadedSolveliaProfilePresent = context.LoadedSolveliaProfilePresent,
             LoadedSolveliaProfileId = context.LoadedSolveliaProfileId,
             LoadedSolveliaProfileDisplayName = context.LoadedSolveliaProfileDisplayName,
@@ -124,18 +161,7 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
             LongTermMemoryRootId = context.LongTermMemoryRootId,
             LongTermMemoryRootRelativePath = context.LongTermMemoryRootRelativePath,
             SolveliaRuntimeContext = context,
-            Sources =
-            [
-                new LocalChatPromptAssemblySource
-                {
-                    Kind = LocalChatPromptAssemblySourceKind.UserPrompt,
-                    Label = "User prompt",
-                    RequiredStatus = "Required",
-                    Sha256 = promptSha256,
-                    CharacterCount = prompt.Length,
-                    Included = true
-                }
-            ]
+            Sources = sources.Select(item => item.Source).ToList()
         };
         var viability = LocalChatViabilityEvidence.Create(boundary, readiness, selection, assembly);
         var outcome = request.CancellationRequestedByUser ? LocalChatTurnOutcome.Cancelled
@@ -149,7 +175,7 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
         }
 
         var ready = outcome == LocalChatTurnOutcome.ReadyForWorker;
-        var estimatedPromptTokens = (prompt.Length + 3) / 4;
+        var estimatedPromptTokens = (assembled.Length + 3) / 4;
         var result = new LocalChatTurnResult
         {
             GeneratedUtc = generatedUtc,
@@ -167,7 +193,7 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
                     WorkerContract = readiness.WorkerContract,
                     RuntimeEvidenceReceiptSha256 = readiness.RuntimeEvidenceReceiptSha256,
                     PromptSha256 = promptSha256,
-                    PromptCharacterCount = prompt.Length,
+                    PromptCharacterCount = assembled.Length,
                     Sampling = request.Sampling,
                     ContextTracking = new LocalChatContextTracking
                     {
@@ -290,7 +316,79 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
         };
     }
 
-    /// <summary>Appends the turn to the episodic ledger; records past its cap move to the archive.</summary>
+    /// <summary>
+    /// The turn's sources with their text: the user prompt; when a profile is loaded and the request
+    /// asks for it, the profile's required persona and its other memory (.uai) files, as the memory
+    /// package service reads them; when asked, the pages under the session's long-term wiki root; when
+    /// asked, the files registered on the Files screen, from the context store.
+    /// </summary>
+    private async Task<List<(LocalChatPromptAssemblySource Source, string Text)>> ReadSourcesAsync(
+        LocalChatTurnRequest request,
+        string prompt,
+        LocalChatSolveliaRuntimeContext context,
+        DateTimeOffset generatedUtc,
+        CancellationToken cancellationToken)
+    {
+        var sources = new List<(LocalChatPromptAssemblySource Source, string Text)> { (Source(LocalChatPromptAssemblySourceKind.UserPrompt, "User prompt", string.Empty, "Required", prompt) with { Included = true }, prompt) };
+        var memoryBoundary = memoryPackages.GetBoundary();
+        if (context.LoadedSolveliaProfilePresent && request.IncludeLoadedSolveliaProfileMemory)
+        {
+            var files = await memoryPackages.ListProfileFilesAsync(context.LoadedSolveliaProfileId, generatedUtc, cancellationToken).ConfigureAwait(false);
+            foreach (var file in files.Where(file => string.Equals(file.Extension, ".uai", StringComparison.OrdinalIgnoreCase)))
+            {
+                var read = await memoryPackages.ReadProfileFileAsync(context.LoadedSolveliaProfileId, file.RelativePath, generatedUtc, cancellationToken).ConfigureAwait(false);
+                var persona = string.Equals(file.RelativePath, memoryBoundary.RequiredPersonaFilePath, StringComparison.Ordinal);
+                if (read.Outcome == SolveliaMemoryPackageOutcome.Success)
+                {
+                    sources.Add((Source(
+                        persona ? LocalChatPromptAssemblySourceKind.SolveliaRequiredPersona : LocalChatPromptAssemblySourceKind.SolveliaProfileMemory,
+                        file.RelativePath,
+                        file.RelativePath,
+                        persona ? memoryBoundary.RequiredPersonaStatus : file.RequiredStatus,
+                        read.Content), read.Content));
+                }
+            }
+        }
+
+        if (context.LoadedSolveliaProfilePresent && request.IncludeLongTermWikiMemory
+            && SolveliaLongTermWikiPathResolver.Create(memoryPackages.GetLongTermWikiDirectory()).TryResolveRoot(context.LongTermMemoryRootRelativePath, out var wikiRoot))
+        {
+            IEnumerable<string> Pages(string folder) => fileSystem.ListFiles(folder, "*").Concat(fileSystem.ListDirectories(folder).SelectMany(Pages));
+            foreach (var page in Pages(wikiRoot.RootPath))
+            {
+                var relativePath = Path.GetRelativePath(wikiRoot.DocumentsWikiRoot, page).Replace('\\', '/');
+                var text = await fileSystem.ReadAllTextAsync(page, cancellationToken).ConfigureAwait(false);
+                sources.Add((Source(LocalChatPromptAssemblySourceKind.LongTermWikiMemory, relativePath, relativePath, "Optional", text), text));
+            }
+        }
+
+        if (request.IncludeRegisteredLocalFileContext)
+        {
+            foreach (var entry in (await fileWorkspace.LoadRegistryAsync(cancellationToken).ConfigureAwait(false)).Entries.Where(entry => entry.Status == LocalFileContextStatus.Registered))
+            {
+                var text = await fileSystem.ReadAllTextAsync(ToPath(entry.StoredRelativePath), cancellationToken).ConfigureAwait(false);
+                sources.Add((Source(LocalChatPromptAssemblySourceKind.RegisteredLocalFileContext, entry.Name, entry.StoredRelativePath, "Optional", text), text));
+            }
+        }
+
+        return sources;
+    }
+
+    private static LocalChatPromptAssemblySource Source(LocalChatPromptAssemblySourceKind kind, string label, string relativePath, string requiredStatus, string text) => new()
+    {
+        Kind = kind,
+        Label = label,
+        RelativePath = relativePath,
+        RequiredStatus = requiredStatus,
+        Sha256 = LocalWorkerProtocolEvidenceRules.ComputeSha256(text),
+        CharacterCount = text.Length
+    };
+
+    /// <summary>
+    /// Appends the turn to the episodic ledger; records past its cap move to the archive. Its
+    /// included memory and file sources enter the semantic memory index (a source seen again is
+    /// re-indexed in place), and a turn that compacted a source adds a compaction journal record.
+    /// </summary>
     private async Task<LocalChatTurnResult> RecordAsync(LocalChatTurnResult turn, LocalChatTurnRequest request, string schemaSha256, CancellationToken cancellationToken)
     {
         var assembly = turn.PromptAssembly!;
@@ -326,6 +424,9 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
             SourceCount = assembly.SourceCount,
             IncludedSourceCount = assembly.IncludedSourceCount,
             CompactedSourceCount = assembly.CompactedSourceCount,
+            RequiredPersonaIncluded = assembly.RequiredPersonaIncluded,
+            LongTermWikiIncluded = assembly.LongTermWikiIncluded,
+            RegisteredFileContextIncluded = assembly.RegisteredFileContextIncluded,
             Sources = assembly.Sources.Select(source => new LocalChatEpisodicLedgerSourceRecord
             {
                 Kind = source.Kind,
@@ -358,7 +459,77 @@ public sealed class LocalChatSessionService : ILocalChatSessionService
             }
 
             await ledgerStore.WriteAsync(GetEpisodicLedgerPath(), ledger with { UpdatedUtc = turn.GeneratedUtc, Records = records }, cancellationToken).ConfigureAwait(false);
-            return turn with { EpisodicLedgerRecordCount = records.Count, MemoryArchiveRecordCount = archive.Records.Count };
+            var index = await LoadSemanticMemoryIndexAsync(cancellationToken).ConfigureAwait(false);
+            var indexed = assembly.Sources.Where(source => source.Included && source.Kind != LocalChatPromptAssemblySourceKind.UserPrompt).Select(source => new LocalChatSemanticMemoryIndexEntry
+            {
+                SemanticKey = $"{source.Kind}:{source.RelativePath}:{source.Sha256}",
+                Kind = source.Kind,
+                Label = source.Label,
+                RelativePath = source.RelativePath,
+                RequiredStatus = source.RequiredStatus,
+                Sha256 = source.Sha256,
+                CharacterCount = source.CharacterCount,
+                FirstIndexedUtc = turn.GeneratedUtc,
+                LastIndexedUtc = turn.GeneratedUtc,
+                LoadedSolveliaProfileId = assembly.LoadedSolveliaProfileId,
+                LoadedSolveliaLoadSessionId = assembly.LoadedSolveliaLoadSessionId,
+                LongTermMemoryRootId = assembly.LongTermMemoryRootId,
+                LongTermMemoryRootRelativePath = assembly.LongTermMemoryRootRelativePath
+            }).ToList();
+            if (indexed.Count > 0)
+            {
+                index = index with
+                {
+                    UpdatedUtc = turn.GeneratedUtc,
+                    Entries = index.Entries.Where(entry => indexed.All(item => item.SemanticKey != entry.SemanticKey))
+                        .Concat(indexed.Select(item => item with { FirstIndexedUtc = index.Entries.FirstOrDefault(entry => entry.SemanticKey == item.SemanticKey)?.FirstIndexedUtc ?? item.FirstIndexedUtc }))
+                        .TakeLast(Math.Max(1, index.MaximumEntryCount))
+                        .ToList()
+                };
+                await semanticIndexStore.WriteAsync(GetSemanticMemoryIndexPath(), index, cancellationToken).ConfigureAwait(false);
+            }
+
+            var compaction = await LoadMemoryCompactionAsync(cancellationToken).ConfigureAwait(false);
+            if (assembly.CompactedSourceCount > 0)
+            {
+                compaction = compaction with
+                {
+                    UpdatedUtc = turn.GeneratedUtc,
+                    Records = compaction.Records.Append(new LocalChatMemoryCompactionRecord
+                    {
+                        CompactionId = Guid.NewGuid().ToString("N"),
+                        GeneratedUtc = turn.GeneratedUtc,
+                        Outcome = turn.Outcome,
+                        PromptSha256 = assembly.AssembledPromptSha256,
+                        LoadedSolveliaProfileId = assembly.LoadedSolveliaProfileId,
+                        LoadedSolveliaLoadSessionId = assembly.LoadedSolveliaLoadSessionId,
+                        LongTermMemoryRootId = assembly.LongTermMemoryRootId,
+                        LongTermMemoryRootRelativePath = assembly.LongTermMemoryRootRelativePath,
+                        SourceCount = assembly.SourceCount,
+                        IncludedSourceCount = assembly.IncludedSourceCount,
+                        CompactedSourceCount = assembly.CompactedSourceCount,
+                        Sources = assembly.Sources.Select(source => new LocalChatMemoryCompactionSourceRecord
+                        {
+                            Kind = source.Kind,
+                            RelativePath = source.RelativePath,
+                            RequiredStatus = source.RequiredStatus,
+                            Sha256 = source.Sha256,
+                            CharacterCount = source.CharacterCount,
+                            Included = source.Included,
+                            Compacted = source.Compacted
+                        }).ToList()
+                    }).TakeLast(Math.Max(1, compaction.MaximumRecordCount)).ToList()
+                };
+                await compactionStore.WriteAsync(GetMemoryCompactionPath(), compaction, cancellationToken).ConfigureAwait(false);
+            }
+
+            return turn with
+            {
+                EpisodicLedgerRecordCount = records.Count,
+                MemoryArchiveRecordCount = archive.Records.Count,
+                SemanticMemoryEntryCount = index.Entries.Count,
+                MemoryCompactionRecordCount = compaction.Records.Count
+            };
         }
         finally
         {

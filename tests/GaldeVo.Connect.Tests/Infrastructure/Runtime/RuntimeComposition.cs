@@ -34,7 +34,7 @@ internal sealed class RuntimeComposition : IDisposable
         RuntimeHost = new LocalModelRuntimeHostService(fileSystem, Intake, policy, Availability);
         var appInstance = new DesktopAppInstanceContext();
         Memory = new SolveliaMemoryPackageService(paths, fileSystem, appInstance, AppData.AuditLog);
-        Chat = new LocalChatSessionService(fileSystem, paths, RuntimeHost, Memory, appInstance);
+        Chat = new LocalChatSessionService(fileSystem, paths, RuntimeHost, Memory, appInstance, new LocalFileWorkspaceService(paths, fileSystem));
         WorkerHost = new LocalModelWorkerHostManager(fileSystem, paths, GgufAdapter, onnxAdapter);
         ProviderSdk = new LocalModelProviderSdk(Chat, WorkerHost);
         SmokeEvidence = new LocalGgufSmokeTestEvidenceService(fileSystem, paths, RuntimeHost, Availability, WorkerHost, new DesktopAppRuntimeIdentityEvidenceService());
