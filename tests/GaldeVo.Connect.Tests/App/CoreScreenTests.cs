@@ -90,6 +90,52 @@ public sealed class CoreScreenTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ChatTurnAssemblesTheRegisteredFilesIntoTheWorkersPromptOnlyWhileTheirToggleIsOn()
+    {
+        await InstallWorkerAsync();
+        await ActivateTinyModelAsync();
+        await RegisterFilesAsync(("a.txt", "alpha notes"), ("b.txt", "beta notes"));
+        var chat = app.Get<ChatViewModel>();
+        await chat.RefreshModelsAsync();
+        chat.PromptAssemblyBudgetCharacters = 32000;
+        chat.IncludeRegisteredLocalFileContext = true;
+        chat.PromptText = "user: AB";
+        chat.MaximumOutputTokens = 4;
+        await chat.PrepareTurnAsync();
+
+        Assert.Equal("Completed", chat.WorkerSessionTerminalKind);
+        Assert.Equal((chat.AssemblySourceCount, 0, true), (chat.AssemblyIncludedSourceCount, chat.AssemblyCompactedSourceCount, chat.RequiredPersonaIncluded));
+        Assert.NotEqual(GgufWorkerProcess.Sha256("user: AB"u8.ToArray()), chat.PromptSha256);
+        var withFiles = chat.AssemblyIncludedSourceCount;
+        Assert.Equal(withFiles - 1, chat.SemanticMemoryEntryCount);
+
+        chat.IncludeRegisteredLocalFileContext = false;
+        chat.PromptText = "user: AB";
+        await chat.PrepareTurnAsync();
+        Assert.Equal((withFiles - 2, withFiles - 1), (chat.AssemblyIncludedSourceCount, chat.SemanticMemoryEntryCount));
+        var ledger = (await app.Get<ILocalChatSessionService>().LoadEpisodicLedgerAsync()).Records;
+        Assert.Equal([2, 0], ledger.Select(record => record.Sources.Count(source => source.Kind == LocalChatPromptAssemblySourceKind.RegisteredLocalFileContext)));
+    }
+
+    [Fact]
+    public async Task ChatTurnOverItsAssemblyBudgetCutsTheSourceThatDoesNotFitAndJournalsTheCompaction()
+    {
+        await RegisterFilesAsync(("a.txt", new string('a', 40)), ("b.txt", new string('b', 60)));
+        var chat = app.Get<ILocalChatSessionService>();
+        var request = new LocalChatTurnRequest { PromptText = "user: AB", PromptAssemblyBudgetCharacters = 100 };
+
+        var assembly = (await chat.PrepareTurnAsync(request, DateTimeOffset.UtcNow)).PromptAssembly!;
+        Assert.Equal((3, 3, 1, 100), (assembly.SourceCount, assembly.IncludedSourceCount, assembly.CompactedSourceCount, assembly.AssembledPromptCharacterCount));
+        Assert.Equal([false, false, true], assembly.Sources.Select(source => source.Compacted));
+        Assert.EndsWith("b\n\nuser: AB", assembly.AssembledPromptText, StringComparison.Ordinal);
+
+        var repeat = await chat.PrepareTurnAsync(request, DateTimeOffset.UtcNow);
+        Assert.Equal((2, 2), (repeat.SemanticMemoryEntryCount, repeat.MemoryCompactionRecordCount));
+        Assert.Equal(1, (await chat.LoadMemoryCompactionAsync()).Records[^1].CompactedSourceCount);
+        Assert.DoesNotContain("bbbb", await File.ReadAllTextAsync(chat.GetMemoryCompactionPath()) + await File.ReadAllTextAsync(chat.GetSemanticMemoryIndexPath()));
+    }
+
+    [Fact]
     public async Task ChatEnterWithoutAVerifiedModelKeepsTheMessageAndNamesTheBlocker()
     {
         var chat = app.Get<ChatViewModel>();
@@ -237,6 +283,16 @@ public sealed class CoreScreenTests : IAsyncLifetime
         var publisher = app.Get<ILocalGgufWorkerAdapterPackagePublisher>();
         var installed = await publisher.InstallGgufAdapterPackageAsync(RuntimeComposition.PublishRequest(app.PathProvider, publisher, DateTimeOffset.UtcNow), DateTimeOffset.UtcNow);
         Assert.Equal(LocalGgufWorkerAdapterPackagePublishOutcome.Installed, installed.Outcome);
+    }
+
+    private async Task RegisterFilesAsync(params (string Name, string Text)[] files)
+    {
+        var workspace = app.Get<ILocalFileWorkspaceService>();
+        foreach (var (name, text) in files)
+        {
+            await File.WriteAllTextAsync(Path.Combine(Directory.CreateDirectory(workspace.GetInboxDirectory()).FullName, name), text);
+            Assert.Equal(LocalFileContextRegistrationOutcome.Succeeded, (await workspace.RegisterContextFileAsync(name, DateTimeOffset.UtcNow, true)).Outcome);
+        }
     }
 
     private Task<string> ActivateTinyModelAsync() => RuntimeComposition.ActivateTinyModelAsync(

@@ -34,11 +34,14 @@ internal static class GgufWorkerProcess
         LongTermMemoryMode = "Isolated",
     };
 
-    /// <summary>The tiny Llama with "A" as its end-of-sequence token, so "user: AB" continues with C and ends on A.</summary>
+    /// <summary>
+    /// The tiny Llama with "A" as its end-of-sequence token, so "user: AB" continues with C and ends on A,
+    /// and a context that holds a chat prompt assembled with the built-in profile's memory before it.
+    /// </summary>
     public static string WriteModel(string path) =>
         TestGgufWriter.ForLlama(TinyLlama.Config, TinyLlama.Weights(), TinyLlama.Tokens)
             .Add("tokenizer.ggml.eos_token_id", 1u)
-            .Add("llama.context_length", 64u)
+            .Add("llama.context_length", 4096u)
             .Save(path);
 
     /// <summary>Copies the built worker (its apphost, program files and the assemblies beside it) into a folder.</summary>
