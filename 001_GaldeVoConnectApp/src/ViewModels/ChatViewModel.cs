@@ -1063,7 +1063,18 @@ public sealed class ChatViewModel : ViewModelBase
         // The registry and profile state are reloaded without replacing the model selection
         // status. This can turn ChatInputEnabled off if the active model disappeared since the
         // last refresh.
-        await RefreshModelsAsync(false).ConfigureAwait(true);
+        try
+        {
+            await RefreshModelsAsync(false).ConfigureAwait(true);
+        }
+        catch (Exception exception)
+        {
+            StatusMessage = $"Local model turn failed before a response ({exception.GetType().Name}). Follow-up is available after the issue is fixed.";
+            activeTurnStartedAtUtc = null;
+            TurnInProgress = false;
+            NotifyChatActionStateChanged();
+            return;
+        }
         // This early return sits outside the try, so it must clear TurnInProgress and the start
         // time itself. The finally block below does not cover it.
         if (!ChatInputEnabled)
