@@ -383,9 +383,14 @@ public sealed partial class UxSmokeTestViewModel : ViewModelBase
                 .ToList();
             foreach (LocalUiDogfoodPromptQueueItem prompt in runPrompts)
             {
-                // Cancellation is checked before each prompt. If it throws here, outside the inner
-                // catch, it escapes the method, and only the finally block runs.
-                runCancellation!.Token.ThrowIfCancellationRequested();
+                // Cancellation is checked before each prompt. A requested stop ends the loop here,
+                // so the completed results are still checkpointed and saved below.
+                if (runCancellation!.Token.IsCancellationRequested)
+                {
+                    cancelled = true;
+                    break;
+                }
+
                 SetFullModelCurrentPrompt(prompt, results.Count + 1, runLimit);
                 LocalUiDogfoodPromptRunItemResult result;
                 try
