@@ -148,10 +148,16 @@ internal sealed record LocalModelStoredSnapshotEvidenceFile(
         }
 
         var fullPath = Path.GetFullPath(Path.Combine(root, RelativePath));
-        // Plain prefix test: a sibling folder whose name starts with the root's text also passes,
-        // and a root without a trailing separator matches it. GetFullPath above has already folded
+        var rootPrefix = Path.GetFullPath(root);
+        if (!Path.EndsInDirectorySeparator(rootPrefix))
+        {
+            rootPrefix += Path.DirectorySeparatorChar;
+        }
+
+        // Prefix test against the full root ending in a separator, so a sibling folder whose name
+        // starts with the root's text does not pass. GetFullPath above has already folded
         // ".." segments, so "../x" cannot slip through literally.
-        if (!fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+        if (!fullPath.StartsWith(rootPrefix, StringComparison.OrdinalIgnoreCase))
         {
             findings.Add(CreateFinding(findingStyle, StoredSnapshotFindingKind.PathOutsideRoot));
             return;
