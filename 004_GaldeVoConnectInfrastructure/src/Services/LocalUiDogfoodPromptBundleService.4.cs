@@ -288,7 +288,7 @@ public sealed partial class LocalUiDogfoodPromptBundleService : ILocalUiDogfoodP
         IReadOnlyDictionary<string, LocalUiDogfoodPromptQueueItem> promptsById)
     {
         // A result with an unknown PromptId cannot cover a contract and counts as not matching.
-        if (!promptsById.TryGetValue(result.PromptId, out var expectedPrompt))
+        if (!ResultHasUiEvidenceFields(result) || !promptsById.TryGetValue(result.PromptId, out var expectedPrompt))
         {
             return false;
         }
