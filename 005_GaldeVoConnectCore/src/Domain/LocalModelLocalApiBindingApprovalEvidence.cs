@@ -35,6 +35,15 @@ public sealed record LocalModelLocalApiBindingApprovalEvidence(
                 finding: "Local API request blocked: unsupported local API binding.");
         }
 
+        if (!userApprovedLocalApi)
+        {
+            return Safe(
+                bindingRequestAccepted: false,
+                localApiEnabled: false,
+                binding: LocalModelLocalApiBinding.Disabled,
+                finding: "Local API request blocked: user approval is required.");
+        }
+
         // Only Loopback127001 can reach here besides NamedPipe, since the allow-list check above
         // has passed.
         if (requestedBinding != LocalModelLocalApiBinding.NamedPipe)
