@@ -58,11 +58,10 @@ public sealed record LocalModelProviderCancellationTerminalEvidence(
             }
         };
 
-        // The returned lifecycle is the original one observing the terminal event, not
-        // endedLifecycle.
+        // The returned lifecycle is the ended lifecycle observing the terminal event.
         return new LocalModelProviderCancellationTerminalEvidence(
             terminalEvent,
-            lifecycle.Observe(terminalEvent),
+            endedLifecycle.Observe(terminalEvent),
             finding);
     }
 }
