@@ -256,7 +256,7 @@ public sealed record LocalModelRuntimeNativeGenerationAssetAcceptance
             NativeAssetState = nativeAssetState,
             NativeAssetStateAccepted = nativeAssetStateAccepted,
             NativeAssetPackageLaneCount = nativeAssetPackageLaneCount,
-            AcceptedNativeAssetPackageLaneCount = packageLaneReadinessAcceptedNativeAssetPackageLaneCount,
+            AcceptedNativeAssetPackageLaneCount = acceptedNativeAssetPackageLaneCount,
             PackageManifestLaneBindingAcceptedNativeAssetPackageLaneCount =
                 packageManifestLaneBindingAcceptedNativeAssetPackageLaneCount,
             GenerationAssetLaneBindingAcceptedNativeAssetPackageLaneCount =
