@@ -581,12 +581,14 @@ public sealed record LocalTrustedAutoApprovalPolicy
 
     private static bool IdsAccepted(IEnumerable<string> sourceValues, IEnumerable<string> normalizedValues, IEnumerable<string> knownValues)
     {
-        return NormalizeIds(sourceValues, knownValues).ToHashSet(StringComparer.Ordinal).SetEquals(normalizedValues);
+        var known = knownValues.ToHashSet(StringComparer.Ordinal);
+        return (sourceValues ?? []).All(known.Contains)
+            && (sourceValues ?? []).ToHashSet(StringComparer.Ordinal).SetEquals(normalizedValues);
     }
 
     private static bool ApprovedAppIdsAccepted(IEnumerable<string> sourceValues, IEnumerable<string> normalizedValues)
     {
-        return NormalizeApprovedAppIds(sourceValues).ToHashSet(StringComparer.Ordinal).SetEquals(normalizedValues);
+        return (sourceValues ?? []).ToHashSet(StringComparer.Ordinal).SetEquals(normalizedValues);
     }
 
     /// <summary>
@@ -623,6 +625,11 @@ public sealed record LocalTrustedAutoApprovalPolicy
             return EmailCategoryId;
         }
 
+        if (ContainsAny(value, "1password", "bitwarden", "keepass", "lastpass", "dashlane", "credential", "password"))
+        {
+            return "credential-vault";
+        }
+
         if (ContainsAny(value, "word", "excel", "powerpnt", "powerpoint", "onenote", "acrobat", "notepad", "libreoffice"))
         {
             return "office-documents";
@@ -646,11 +653,6 @@ public sealed record LocalTrustedAutoApprovalPolicy
         if (ContainsAny(value, "settings", "systemsettings", "control", "regedit", "taskmgr", "defender", "firewall"))
         {
             return "system-settings";
-        }
-
-        if (ContainsAny(value, "1password", "bitwarden", "keepass", "lastpass", "dashlane", "credential", "password"))
-        {
-            return "credential-vault";
         }
 
         return OtherAppsCategoryId;
