@@ -962,6 +962,8 @@ public sealed record SolveliaMemoryPackageBoundary
         "Required For Export Inventory",
         "Required For Manifest Overlay Export",
         "Required For Package Model Export",
+        "Required For Memory Graph Export",
+        "Required For Generated Knowledge Graph Export",
         "Required For LLM Text Export",
         "Required For Full LLM Text Export",
         "Required For Session Evidence Log",
@@ -973,6 +975,7 @@ public sealed record SolveliaMemoryPackageBoundary
     public IReadOnlyList<string> AllowedManifestMediaTypes { get; init; } =
     [
         "application/json",
+        "application/ld+json",
         "text/markdown",
         "text/plain",
         "text/x-uai",
