@@ -169,9 +169,10 @@ namespace SOLVELIA.LmRuntime.Sampling
 
                 _finishReason = GenerationFinishReason.StopToken;
 
+                // Bytes the matcher still holds came before the stop token, so they go first.
                 return Result(
                     _options.IncludeStopToken,
-                    _options.IncludeStopToken ? decodedBytes.ToArray() : [],
+                    _options.IncludeStopToken ? [.. _stopMatcher.Complete(), .. decodedBytes] : [],
                     _finishReason);
             }
 
@@ -242,11 +243,14 @@ namespace SOLVELIA.LmRuntime.Sampling
         }
 
         /// <summary>
-        /// Flushes bytes the matcher held back. Once a finish reason is set, nothing is returned.
+        /// Flushes bytes the matcher held back. After stop text, cancellation or an execution
+        /// error, nothing is returned.
         /// </summary>
         public byte[] CompleteVisibleBytes()
         {
-            if (_finishReason != GenerationFinishReason.None)
+            if (_finishReason is GenerationFinishReason.StopText
+                or GenerationFinishReason.Cancelled
+                or GenerationFinishReason.ExecutionError)
             {
                 return [];
             }
