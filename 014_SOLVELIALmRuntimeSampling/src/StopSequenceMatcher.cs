@@ -65,14 +65,16 @@ public sealed class StopSequenceMatcher
         {
             _pending.Add(value);
             var match = _stops.FirstOrDefault(item =>
-                _pending.SequenceEqual(item.bytes));
+                item.bytes.Length <= _pending.Count &&
+                _pending.Skip(_pending.Count - item.bytes.Length).SequenceEqual(item.bytes));
             if (match.bytes is not null)
             {
                 // Bytes after the match in this chunk are never returned, and later Append calls
                 // throw.
                 _completed = true;
-                if (_includeMatchedBytes)
-                    visible.AddRange(_pending);
+                visible.AddRange(_pending.Take(_includeMatchedBytes
+                    ? _pending.Count
+                    : _pending.Count - match.bytes.Length));
                 _pending.Clear();
                 return new StopSequenceMatchResult
                 {
