@@ -128,7 +128,7 @@ public sealed class SentencePieceBpeTokenizerEngine : IGgufTokenizerEngine
                     continue;
                 }
 
-                builder.Append(escapeWhitespaces ? '▁' : ' ');
+                builder.Append(rune.Value == ' ' ? (escapeWhitespaces ? "▁" : " ") : rune.ToString());
                 previousWhitespace = true;
                 continue;
             }
