@@ -149,6 +149,21 @@ public sealed class CoreScreenTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ChatEnterWhenTheModelRegistryCannotBeReadEndsTheTurnAndNamesTheFailure()
+    {
+        await ActivateTinyModelAsync();
+        var chat = app.Get<ChatViewModel>();
+        await chat.RefreshModelsAsync();
+        await File.WriteAllTextAsync(app.Get<ILocalModelIntakeService>().GetRegistryPath(), "{");
+        chat.PromptText = "hello";
+
+        await chat.PrepareTurnAsync();
+
+        Assert.StartsWith("Local model turn failed before a response", chat.StatusMessage, StringComparison.Ordinal);
+        Assert.False(chat.TurnInProgress);
+    }
+
+    [Fact]
     public async Task RuntimeEvaluatesBlockedThenPassesOnceThePickedWorkerPackageIsInstalledAndAModelIsActive()
     {
         var runtime = app.Get<RuntimeViewModel>();
