@@ -32,6 +32,17 @@ public sealed class LocalTrustedAutoApprovalPolicyTests
     }
 
     [Fact]
+    public void UnlistedPasswordManagerIsACredentialVaultAndRewrittenApprovalListsAreReported()
+    {
+        var app = LocalTrustedAutoApprovalPolicy.ClassifyInstalledApp(LocalTrustedAutoApprovalInstalledAppCandidate.Create("1Password", "1password.exe", "running process"));
+        var policy = LocalTrustedAutoApprovalPolicy.Create(new AppSettings { TrustedAutoApprovalApprovedCategoryIds = ["Browser"], TrustedAutoApprovalApprovedAppIds = ["Chrome.EXE"] });
+
+        Assert.Equal(("credential-vault", "Critical"), (app.CategoryId, app.RiskLevel));
+        Assert.True(policy.NormalizationApplied);
+        Assert.False(policy.IsAccepted);
+    }
+
+    [Fact]
     public void EnabledPolicyApprovesNothingUntilTheMachineIsAcknowledged()
     {
         var policy = LocalTrustedAutoApprovalPolicy.Create(new AppSettings
