@@ -52,6 +52,20 @@ public sealed class GgufReaderTests : IDisposable
         Assert.NotEmpty(GgufReader.TryRead(Path.Combine(_folder, "magic.gguf")).Diagnostics);
     }
 
+    [Fact]
+    public void TensorTypeCodeIsTheFileFormats()
+    {
+        // GGUF stores GGML_TYPE_I32 as 26; the code follows the tensor's name, dimension count and one dimension.
+        string path = Write("i32.gguf", version: 3);
+        byte[] bytes = File.ReadAllBytes(path);
+        BitConverter.TryWriteBytes(bytes.AsSpan(bytes.AsSpan().IndexOf("output_norm.weight"u8) + 18 + 4 + 8), 26u);
+        File.WriteAllBytes(path, bytes);
+
+        Assert.True(GgufReader.Read(path, new GgufParseOptions()).TryGetTensor("output_norm.weight", out GgufTensorDescriptor? tensor));
+        Assert.Equal(GgmlTensorType.I32, tensor.GgmlType);
+        Assert.Equal(16UL, tensor.ByteLength);
+    }
+
     private string Write(string name, uint version)
     {
         string path = new TestGgufWriter()

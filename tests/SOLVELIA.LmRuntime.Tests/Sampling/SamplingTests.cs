@@ -45,6 +45,22 @@ public sealed class SamplingTests
     }
 
     [Fact]
+    public void ShorterStopInsideAHeldLongerStopEndsGenerationAndALimitFlushesHeldBytes()
+    {
+        var controller = new GenerationController(8, 0, new SamplingOptions { StopSequences = ["\nUser:", "User"] });
+        GenerationStepResult stopped = controller.AcceptToken(0, "Hi\nUsers"u8);
+
+        Assert.Equal(GenerationFinishReason.StopText, stopped.FinishReason);
+        Assert.Equal("Hi\n", Encoding.UTF8.GetString(stopped.VisibleBytes));
+
+        var limited = new GenerationController(8, 0, new SamplingOptions { StopSequences = ["END"], MaximumGeneratedTokens = 1 });
+        byte[] visible = [.. limited.AcceptToken(0, "Hi E"u8).VisibleBytes, .. limited.CompleteVisibleBytes()];
+
+        Assert.Equal(GenerationFinishReason.TokenLimit, limited.FinishReason);
+        Assert.Equal("Hi E", Encoding.UTF8.GetString(visible));
+    }
+
+    [Fact]
     public void ControllerStopsAtStopTokenAndTokenLimit()
     {
         var stopping = new GenerationController(8, 0, new SamplingOptions { StopTokenIds = new HashSet<int> { 7 } });

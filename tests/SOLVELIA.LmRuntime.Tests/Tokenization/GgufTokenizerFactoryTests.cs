@@ -35,12 +35,12 @@ public sealed class GgufTokenizerFactoryTests
     [Fact]
     public void Create_SentencePieceMetadata_MergesByScoreWithByteFallback()
     {
-        string[] tokens = ["<unk>", "<s>", "</s>", "▁", "h", "i", "▁h", "▁hi", "<0xC3>", "<0xA9>"];
+        string[] tokens = ["<unk>", "<s>", "</s>", "▁", "h", "i", "▁h", "▁hi", "<0xC3>", "<0xA9>", "<0x0A>"];
         ITokenizer tokenizer = new GgufTokenizerFactory().Create(Model(
             ("tokenizer.ggml.model", "llama"),
             ("tokenizer.ggml.tokens", tokens),
-            ("tokenizer.ggml.scores", new[] { 0f, 0f, 0f, -3f, -4f, -4f, -2f, -1f, 0f, 0f }),
-            ("tokenizer.ggml.token_type", new[] { 2, 3, 3, 1, 1, 1, 1, 1, 6, 6 }),
+            ("tokenizer.ggml.scores", new[] { 0f, 0f, 0f, -3f, -4f, -4f, -2f, -1f, 0f, 0f, 0f }),
+            ("tokenizer.ggml.token_type", new[] { 2, 3, 3, 1, 1, 1, 1, 1, 6, 6, 6 }),
             ("tokenizer.ggml.add_space_prefix", true),
             ("tokenizer.ggml.unknown_token_id", 0u),
             ("tokenizer.ggml.bos_token_id", 1u)));
@@ -50,6 +50,9 @@ public sealed class GgufTokenizerFactoryTests
         Assert.IsType<SentencePieceGgufTokenizer>(tokenizer);
         Assert.Equal([1, 7, 3, 8, 9], ids);
         Assert.Equal(" hi é", tokenizer.Decode(ids));
+        // Only a space becomes the marker; a newline falls back to its byte token.
+        Assert.Equal([7, 10, 4, 5], tokenizer.Encode("hi\nhi"));
+        Assert.Equal(" hi\nhi", tokenizer.Decode([7, 10, 4, 5]));
     }
 
     [Fact]
