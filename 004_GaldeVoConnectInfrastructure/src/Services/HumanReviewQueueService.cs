@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Core.Services;
 using GaldeVo.Connect.Infrastructure.Persistence;
@@ -41,7 +42,7 @@ public sealed class HumanReviewQueueService : IHumanReviewQueueService
         }
 
         items.Sort((left, right) => right.CreatedUtc.CompareTo(left.CreatedUtc));
-        return new ReadOnlyFileList<HumanReviewQueueItem>(items);
+        return new ReadOnlyCollection<HumanReviewQueueItem>(items);
     }
 
     public async Task<HumanReviewQueueSummary> GetSummaryAsync(CancellationToken cancellationToken = default)

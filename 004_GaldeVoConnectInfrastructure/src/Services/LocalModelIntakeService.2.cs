@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.Security.Cryptography;
 using System.Text.Json;
 using SOLVELIA.LmRuntime.Gguf;
@@ -82,7 +83,7 @@ namespace GaldeVo.Connect.Infrastructure.Services
                     Decision = LocalModelIntakeDecision.Blocked,
                     ActivationAllowed = false,
                     RuntimeExecutionAllowed = false,
-                    Findings = new SingleItemList<string>("Model intake scan blocked: app-local intake directory could not be enumerated.")
+                    Findings = new ReadOnlyCollection<string>(["Model intake scan blocked: app-local intake directory could not be enumerated."])
                 });
                 return new LocalModelIntakeSnapshot
                 {
@@ -112,7 +113,7 @@ namespace GaldeVo.Connect.Infrastructure.Services
             // Directories and files are classified in separate loops, so the case-insensitive sort
             // by relative path gives the list a stable order independent of listing order.
             IEnumerable<LocalModelIntakeCandidate> collection = discoveredCandidates.OrderBy(candidate => candidate.RelativePath, StringComparer.OrdinalIgnoreCase);
-            result = result with { Candidates = new ReadOnlyFileList<LocalModelIntakeCandidate>(new List<LocalModelIntakeCandidate>(collection)) };
+            result = result with { Candidates = new ReadOnlyCollection<LocalModelIntakeCandidate>(new List<LocalModelIntakeCandidate>(collection)) };
             return result;
         }
         private async Task<LocalModelIntakeCandidateProcessingOutcome> ProcessIntakeFileCandidateAsync(LocalModelIntakeCandidate candidate, IReadOnlyDictionary<string, LocalModelRegistryEntry> entries, LocalModelIntakeCandidateSource source, CancellationToken cancellationToken, DateTimeOffset generatedUtc)
@@ -164,8 +165,8 @@ namespace GaldeVo.Connect.Infrastructure.Services
                 // Entry findings, health findings and the skip note are merged with ordinal
                 // de-duplication, so repeated intake of the same file does not pile up identical
                 // lines.
-                findings.AddRange(entry.Findings.Concat(localModelStoredSnapshotEvidenceHealth.Findings).Concat(new SingleItemList<string>("Intake candidate already had a matching immutable stored snapshot; verifier processing was skipped.")).Distinct(StringComparer.Ordinal));
-                localModelRegistryEntry = localModelRegistryEntry with { Findings = new ReadOnlyFileList<string>(findings) };
+                findings.AddRange(entry.Findings.Concat(localModelStoredSnapshotEvidenceHealth.Findings).Concat(new ReadOnlyCollection<string>(["Intake candidate already had a matching immutable stored snapshot; verifier processing was skipped."])).Distinct(StringComparer.Ordinal));
+                localModelRegistryEntry = localModelRegistryEntry with { Findings = new ReadOnlyCollection<string>(findings) };
                 return LocalModelIntakeCandidateProcessingOutcome.AlreadyStored(localModelRegistryEntry);
             }
             IReadOnlyList<string> structuredMetadataConflictFindings = localModelSourceSidecarMatchEvidence.CreateConflictFindings();
