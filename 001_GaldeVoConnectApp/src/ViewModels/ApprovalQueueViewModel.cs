@@ -376,7 +376,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
 
     public async Task LoadAsync()
     {
-        await RefreshActiveDorteRioessionsAsync();
+        await RefreshActiveDorteRioSessionsAsync();
         PendingRequests.Clear();
         foreach (var request in await permissionService.ListPendingRequestsAsync())
         {
@@ -430,7 +430,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
         }
     }
 
-    private async Task RefreshActiveDorteRioessionsAsync()
+    private async Task RefreshActiveDorteRioSessionsAsync()
     {
         var activeSessions = await dorteRioActiveSessions.ListSessionsAsync();
         var refreshed = 0;

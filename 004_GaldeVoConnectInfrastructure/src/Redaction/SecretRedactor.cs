@@ -30,5 +30,5 @@ public static partial class SecretRedactor
     private static partial Regex SecretPatternRegex();
 
     [GeneratedRegex("Bearer\\s+[A-Za-z0-9._~+\\/-]+=*", RegexOptions.IgnoreCase)]
-    public static partial Regex BearerTokenRegex2();
+    public static partial Regex BearerTokenRegex();
 }

@@ -21,7 +21,7 @@ public sealed partial class DefaultRedactionService : IRedactionService
         }
 
         var value = PrivateKeyBlockRegex().Replace(input, Replacement);
-        value = SecretRedactor.BearerTokenRegex2().Replace(value, "Bearer " + Replacement);
+        value = SecretRedactor.BearerTokenRegex().Replace(value, "Bearer " + Replacement);
         value = SecretAssignmentRegex().Replace(value, match => match.Groups["key"].Value + match.Groups["separator"].Value + Replacement);
         return SecretRedactor.Redact(value);
     }

@@ -98,10 +98,10 @@ namespace GaldeVo.Connect.Infrastructure.Services
                 cancellationToken.ThrowIfCancellationRequested();
                 discoveredCandidates.AddRange(await this.ClassifyDirectoryAsync(boundaryPath, path, cancellationToken).ConfigureAwait(false));
             }
-            foreach (string path2 in files)
+            foreach (string filePath in files)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                discoveredCandidates.Add(await this.ClassifyFileAsync(boundaryPath, path2, cancellationToken).ConfigureAwait(false));
+                discoveredCandidates.Add(await this.ClassifyFileAsync(boundaryPath, filePath, cancellationToken).ConfigureAwait(false));
             }
 
             LocalModelIntakeSnapshot result = new LocalModelIntakeSnapshot
