@@ -27,11 +27,10 @@ public sealed class StopSequenceMatcher
                 ? throw new ArgumentException(
                     "Stop sequences must be non-empty.",
                     nameof(stopSequences))
-                : (text, System.Text.Encoding.UTF8.GetBytes(text)))
-            .DistinctBy(static item => Convert.ToHexString(item.Item2), StringComparer.Ordinal)
-            .OrderByDescending(static item => item.Item2.Length)
+                : (text, bytes: System.Text.Encoding.UTF8.GetBytes(text)))
+            .DistinctBy(static item => Convert.ToHexString(item.bytes), StringComparer.Ordinal)
+            .OrderByDescending(static item => item.bytes.Length)
             .ThenBy(static item => item.text, StringComparer.Ordinal)
-            .Select(static item => (item.text, item.Item2))
             .ToArray();
         _includeMatchedBytes = includeMatchedBytes;
     }

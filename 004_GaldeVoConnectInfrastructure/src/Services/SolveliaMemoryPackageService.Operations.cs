@@ -652,7 +652,7 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
         var improvementDeclared = ReadDeclaredActiveCount(Path.Combine(improvementDirectory, "README.md"));
         var contentCount = activeFiles.Count(file => file.Bucket == "Content");
         var improvementCount = activeFiles.Count - contentCount;
-        var checks = new[]
+        var checks = new (string Key, string Label, string Path, string RequiredFor)[]
         {
             ("content-readme", "Content README", "agent-file-handoff/Content/README.md", "active Content count"),
             ("improvement-readme", "Improvement README", "agent-file-handoff/Improvement/README.md", "active Improvement count"),
@@ -661,8 +661,8 @@ public sealed partial class SolveliaMemoryPackageService : ISolveliaMemoryPackag
             ("long-term-memory", "Long-term memory", ".uai/long-term-memory.uai", "long-term memory link")
         }.Select(check =>
         {
-            var found = fileSystem.FileExists(Path.Combine(workspace.FullName, ToPlatformPath(check.Item3)));
-            return new SolveliaAgentFileHandoffEvidenceCheck { Key = check.Item1, Label = check.Item2, Path = check.Item3, Found = found, RequiredFor = check.Item4, Status = found ? "Found" : "Missing" };
+            var found = fileSystem.FileExists(Path.Combine(workspace.FullName, ToPlatformPath(check.Path)));
+            return new SolveliaAgentFileHandoffEvidenceCheck { Key = check.Key, Label = check.Label, Path = check.Path, Found = found, RequiredFor = check.RequiredFor, Status = found ? "Found" : "Missing" };
         }).ToList();
         var mismatch = (contentDeclared is { } content && content != contentCount) || (improvementDeclared is { } improvement && improvement != improvementCount);
         var passed = checks.Count(check => check.Found);
