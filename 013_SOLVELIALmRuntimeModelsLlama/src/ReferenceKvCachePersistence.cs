@@ -239,7 +239,7 @@ public static partial class ReferenceKvCacheSerializer
         int fullCapacityValues = checked(layerCount * contextLength * valuesPerTokenLayer);
 
         if (ReadInt32(source, ref offset) != populatedValues ||
-            (long)ReadInt32(source, ref offset) != (long)populatedValues * sizeof(float) * 2)
+            ReadInt32(source, ref offset) != (long)populatedValues * sizeof(float) * 2)
             throw new InvalidDataException("Portable key/value snapshot payload counts do not match its geometry.");
 
         string configuration = ReadString(source, ref offset, "configuration fingerprint");

@@ -153,7 +153,7 @@ public sealed record WindowsBuildRemediationSnapshot
         builder.Append(", ReleaseName = ");
         builder.Append((object?)ReleaseName);
         builder.Append(", GeneratedUtc = ");
-        builder.Append((object)GeneratedUtc);
+        builder.Append(GeneratedUtc);
         builder.Append(", EnvironmentSummary = ");
         builder.Append((object?)EnvironmentSummary);
         builder.Append(", LocalEvidencePath = ");
@@ -167,25 +167,25 @@ public sealed record WindowsBuildRemediationSnapshot
         builder.Append(", CommandAttempts = ");
         // Appending a list as object writes whatever its ToString returns, which for arrays and
         // most lists is the type name, not the items.
-        builder.Append((object)CommandAttempts);
+        builder.Append(CommandAttempts);
         // The alias members are printed as well, so each command and route list appears more than
         // once in the output.
         builder.Append(", CommandResults = ");
-        builder.Append((object)CommandResults);
+        builder.Append(CommandResults);
         builder.Append(", UiNavigationItems = ");
-        builder.Append((object)UiNavigationItems);
+        builder.Append(UiNavigationItems);
         builder.Append(", NavigationItems = ");
-        builder.Append((object)NavigationItems);
+        builder.Append(NavigationItems);
         builder.Append(", NavigationResults = ");
-        builder.Append((object)NavigationResults);
+        builder.Append(NavigationResults);
         builder.Append(", UiRouteResults = ");
-        builder.Append((object)UiRouteResults);
+        builder.Append(UiRouteResults);
         builder.Append(", ReleaseValidationCategories = ");
-        builder.Append((object)ReleaseValidationCategories);
+        builder.Append(ReleaseValidationCategories);
         builder.Append(", LogCaptureItems = ");
-        builder.Append((object)LogCaptureItems);
+        builder.Append(LogCaptureItems);
         builder.Append(", ReleaseReadinessNotes = ");
-        builder.Append((object)ReleaseReadinessNotes);
+        builder.Append(ReleaseReadinessNotes);
         builder.Append(", WindowsValidationStatus = ");
         builder.Append((object?)WindowsValidationStatus);
         builder.Append(", UiStabilizationStatus = ");
