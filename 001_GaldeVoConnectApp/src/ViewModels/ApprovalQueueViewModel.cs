@@ -493,8 +493,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
         SelectedInboxRequest = PendingInboxRequests.FirstOrDefault(item => string.Equals(item.RequestId, request.RequestId, StringComparison.OrdinalIgnoreCase)) ?? request;
         // The room is fetched again and assigned so it is showing immediately, without waiting for
         // the setter's fire-and-forget load.
-        var room = await requestRoomService.GetOrCreateAsync(request.RequestId, clock.UtcNow());
-        SelectedRequestRoom = room;
+        SelectedRequestRoom = await requestRoomService.GetOrCreateAsync(request.RequestId, clock.UtcNow());
         StatusMessage = $"Safe demo request {request.RequestId} created and selected. Review the comfort check before mock approval; no runtime endpoint access is activated.";
     }
 
@@ -508,8 +507,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
             return;
         }
 
-        var room = await requestRoomService.GetOrCreateAsync(SelectedInboxRequest.RequestId, clock.UtcNow());
-        SelectedRequestRoom = room;
+        SelectedRequestRoom = await requestRoomService.GetOrCreateAsync(SelectedInboxRequest.RequestId, clock.UtcNow());
         StatusMessage = "Request room opened locally. Nothing was sent to an agent.";
     }
 
@@ -536,8 +534,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
             return;
         }
 
-        var room = await requestRoomService.AddOwnerNoteAsync(requestId, OwnerNoteDraft, "GaldeVo Connect UI", clock.UtcNow());
-        SelectedRequestRoom = room;
+        SelectedRequestRoom = await requestRoomService.AddOwnerNoteAsync(requestId, OwnerNoteDraft, "GaldeVo Connect UI", clock.UtcNow());
         StatusMessage = "Private owner note saved locally. It was not transmitted.";
     }
 
@@ -550,8 +547,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
             return;
         }
 
-        var room = await requestRoomService.DraftClarificationAsync(requestId, ClarificationQuestion, "GaldeVo Connect UI", clock.UtcNow());
-        SelectedRequestRoom = room;
+        SelectedRequestRoom = await requestRoomService.DraftClarificationAsync(requestId, ClarificationQuestion, "GaldeVo Connect UI", clock.UtcNow());
         StatusMessage = "Clarification draft saved locally. Copy it manually if useful; no message was sent.";
     }
 
@@ -568,12 +564,11 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
         // above 1 are kept for the due time, but the ":0" format rounds them in the text, so 1.6
         // shows as "2".
         var minutes = Math.Max(1, SnoozeMinutes);
-        var room = await requestRoomService.SnoozeAsync(
+        SelectedRequestRoom = await requestRoomService.SnoozeAsync(
             SelectedInboxRequest.RequestId,
             now.AddMinutes(minutes),
             $"Review again in {minutes:0} minute(s).",
             now);
-        SelectedRequestRoom = room;
         StatusMessage = $"Request room snoozed for {minutes:0} minute(s). This is a local reminder state only.";
     }
 
@@ -659,8 +654,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
         await LoadAsync();
         // After LoadAsync the selection may point at a different pending request, so the decided
         // request's room is loaded and shown explicitly.
-        var room = await requestRoomService.GetAsync(updated.RequestId);
-        SelectedRequestRoom = room;
+        SelectedRequestRoom = await requestRoomService.GetAsync(updated.RequestId);
         var explanation = await shareCardService.GenerateExplanationAsync(updated.RequestId, clock.UtcNow());
         ShareableExplanation = explanation.ExplanationText;
         StatusMessage = finalStatus;
@@ -685,8 +679,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
         // same request, for example from LoadAsync, keeps the ticked boxes. The comparison ignores
         // case to match the id lookups elsewhere.
         var requestChanged = !string.Equals(comfortCheckRequestId, request.RequestId, StringComparison.OrdinalIgnoreCase);
-        var room = await requestRoomService.GetOrCreateAsync(request.RequestId, clock.UtcNow());
-        SelectedRequestRoom = room;
+        SelectedRequestRoom = await requestRoomService.GetOrCreateAsync(request.RequestId, clock.UtcNow());
         PostDecisionContextSummary = request.Status == AgentInboxRequestStatus.Pending
             ? $"Viewing pending preview request: {request.RequestType}. No local decision has been recorded yet."
             : $"Viewing {request.Status} local decision: {request.RequestType}. {request.DecisionNote}";
@@ -721,8 +714,7 @@ public sealed class ApprovalQueueViewModel : ViewModelBase
             return;
         }
 
-        var room = await requestRoomService.GetOrCreateAsync(request.RequestId, clock.UtcNow());
-        SelectedRequestRoom = room;
+        SelectedRequestRoom = await requestRoomService.GetOrCreateAsync(request.RequestId, clock.UtcNow());
         PostDecisionContextSummary = $"Viewing {request.Status} local decision: {request.RequestType}. {request.DecisionNote}";
         DecisionMeaningText = request.Status switch
         {

@@ -92,8 +92,7 @@ public sealed class DevicePairingViewModel : ViewModelBase
 
     public async Task LoadAsync()
     {
-        var loaded = await store.GetAsync();
-        Session = loaded;
+        Session = await store.GetAsync();
     }
 
     public async Task StartMockPairingAsync()
@@ -101,29 +100,23 @@ public sealed class DevicePairingViewModel : ViewModelBase
         // Two sessions are published in turn: the started one first, then the waiting one, so
         // bindings can briefly show the started state. If the second call throws, the started
         // session stays displayed.
-        var started = await service.StartMockPairingAsync();
-        Session = started;
-        var waiting = await service.MarkWaitingForUserAsync();
-
-        Session = waiting;
+        Session = await service.StartMockPairingAsync();
+        Session = await service.MarkWaitingForUserAsync();
     }
 
     public async Task SimulateApprovalAsync()
     {
-        var approved = await service.SimulateApprovalAsync();
-        Session = approved;
+        Session = await service.SimulateApprovalAsync();
     }
 
     public async Task CancelPairingAsync()
     {
-        var cancelled = await service.CancelAsync();
-        Session = cancelled;
+        Session = await service.CancelAsync();
     }
 
     public async Task RevokeDeviceAsync()
     {
-        var revoked = await service.RevokeAsync();
-        Session = revoked;
+        Session = await service.RevokeAsync();
     }
 
     #endregion

@@ -321,8 +321,7 @@ public sealed class SolveliaTalismanClientViewModel : ViewModelBase
     {
         // ConfigureAwait(true) resumes on the captured UI context, so the Snapshot and
         // StatusMessage setters raise change notifications on the thread that owns the bindings.
-        var value = await boundaryService.CreateSnapshotAsync(clock.UtcNow()).ConfigureAwait(true);
-        Snapshot = value;
+        Snapshot = await boundaryService.CreateSnapshotAsync(clock.UtcNow()).ConfigureAwait(true);
         StatusMessage = "Snapshot refreshed locally. No hub sync, MySQL connection, credential validation, wp-admin access, command execution, or protected-anchor mutation was performed.";
     }
 
@@ -330,8 +329,7 @@ public sealed class SolveliaTalismanClientViewModel : ViewModelBase
     {
         // Writes the snapshot and shows the returned instance, so LocalEvidencePath in the message
         // reflects the file just written.
-        var value = await boundaryService.WriteLocalSnapshotAsync(clock.UtcNow()).ConfigureAwait(true);
-        Snapshot = value;
+        Snapshot = await boundaryService.WriteLocalSnapshotAsync(clock.UtcNow()).ConfigureAwait(true);
         StatusMessage = "Local SOLVELIA Talisman boundary snapshot written: " + Snapshot.LocalEvidencePath;
     }
 }

@@ -53,8 +53,7 @@ public sealed class WindowsBuildRemediationViewModel : ViewModelBase
     {
         // The timestamp comes from the injected clock rather than the system time, so tests can
         // fix it.
-        var latest = await remediationService.CreateSnapshotAsync(clock.UtcNow());
-        Snapshot = latest;
+        Snapshot = await remediationService.CreateSnapshotAsync(clock.UtcNow());
         StatusMessage = "Snapshot refreshed. Windows build, tests, WinUI manual smoke, MSIX packaging, signing, and clean-machine validation remain pending until externally run.";
     }
 
@@ -62,8 +61,7 @@ public sealed class WindowsBuildRemediationViewModel : ViewModelBase
     {
         // The service returns the snapshot it wrote, so Snapshot and the path in the status
         // message describe the same write.
-        var latest = await remediationService.WriteLocalSnapshotAsync(clock.UtcNow());
-        Snapshot = latest;
+        Snapshot = await remediationService.WriteLocalSnapshotAsync(clock.UtcNow());
         // Reads Snapshot after assignment, so the message shows the path of the snapshot just
         // stored.
         StatusMessage = $"Local remediation evidence written: {Snapshot.LocalEvidencePath}";

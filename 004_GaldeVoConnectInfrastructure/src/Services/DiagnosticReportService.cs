@@ -87,14 +87,13 @@ public sealed class DiagnosticReportService : IDiagnosticReportService
 
         // The "N" format gives 32 hex digits with no hyphens, so the id is "diagnostics-" followed
         // by that string.
-        var report = new DiagnosticReport
+        return new DiagnosticReport
         {
             ReportId = $"diagnostics-{Guid.NewGuid():N}",
             GeneratedUtc = generatedUtc,
             RedactionStatus = "Redacted before export; no secrets or protected anchor contents included.",
             Sections = sections
         };
-        return report;
     }
 
     public async Task<string> ExportJsonAsync(CancellationToken cancellationToken = default)

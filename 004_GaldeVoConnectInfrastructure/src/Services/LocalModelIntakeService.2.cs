@@ -112,8 +112,7 @@ namespace GaldeVo.Connect.Infrastructure.Services
             };
             // Directories and files are classified in separate loops, so the case-insensitive sort
             // by relative path gives the list a stable order independent of listing order.
-            IEnumerable<LocalModelIntakeCandidate> collection = discoveredCandidates.OrderBy(candidate => candidate.RelativePath, StringComparer.OrdinalIgnoreCase);
-            result = result with { Candidates = new ReadOnlyCollection<LocalModelIntakeCandidate>(new List<LocalModelIntakeCandidate>(collection)) };
+            result = result with { Candidates = new ReadOnlyCollection<LocalModelIntakeCandidate>(new List<LocalModelIntakeCandidate>(discoveredCandidates.OrderBy(candidate => candidate.RelativePath, StringComparer.OrdinalIgnoreCase))) };
             return result;
         }
         private async Task<LocalModelIntakeCandidateProcessingOutcome> ProcessIntakeFileCandidateAsync(LocalModelIntakeCandidate candidate, IReadOnlyDictionary<string, LocalModelRegistryEntry> entries, LocalModelIntakeCandidateSource source, CancellationToken cancellationToken, DateTimeOffset generatedUtc)

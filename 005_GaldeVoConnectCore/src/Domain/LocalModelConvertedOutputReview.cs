@@ -48,7 +48,7 @@ public sealed record LocalModelConvertedOutputReviewDisplayProjection
             statusText = $"{statusText} {findings}";
         }
 
-        LocalModelConvertedOutputReviewDisplayProjection projection = new()
+        return new LocalModelConvertedOutputReviewDisplayProjection
         {
             ReadyForIntakeReview = result.ReadyForIntakeReview,
             SelectedFileName = selectedFileName,
@@ -60,8 +60,6 @@ public sealed record LocalModelConvertedOutputReviewDisplayProjection
                 $"target {FormatDisplayToken(result.HandoffEvidence.TargetFormat)}; runtime allowed {result.RuntimeExecutionAllowed}.",
             ReviewStatusText = statusText
         };
-
-        return projection;
     }
 
     private static string FormatDisplayToken(string value)

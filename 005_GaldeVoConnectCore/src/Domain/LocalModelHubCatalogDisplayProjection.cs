@@ -63,7 +63,7 @@ public sealed record LocalModelHubCatalogDisplayProjection
         // always written "1200".
         var readyCountText = readyCount.ToString(CultureInfo.InvariantCulture);
         // Only BrowseSave appends result findings; HubRun text never includes them.
-        var baseText = scope switch
+        return scope switch
         {
             LocalModelHubCatalogDisplayScope.BrowseSave => AppendFindings(
                 $"Hugging Face Hub browse saved {readyCountText} local-download-ready GGUF catalog entry record(s).",
@@ -72,8 +72,6 @@ public sealed record LocalModelHubCatalogDisplayProjection
                 $"Hugging Face Hub run browse produced {readyCountText} local-download-ready GGUF candidate(s).",
             _ => throw new ArgumentOutOfRangeException(nameof(scope), scope, "Unknown Hub catalog display scope."),
         };
-
-        return baseText;
     }
 
     private static string CreateBeginnerStatusText(
