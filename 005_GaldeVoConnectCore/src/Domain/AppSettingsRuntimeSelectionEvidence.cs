@@ -132,10 +132,9 @@ public sealed record AppSettingsRuntimeSelectionEvidence
             RuntimePreferredDeviceId = candidateSelection.PreferredDeviceId
         };
 
-        var selectorIsAccepted = true;
         var selectionWasCleared = false;
         var selectionEvidence = candidateSelection.Validate(FindingPrefix);
-        selectorIsAccepted = selectionEvidence.IsAccepted;
+        var selectorIsAccepted = selectionEvidence.IsAccepted;
         findings.AddRange(selectionEvidence.Findings);
 
         // GpuRequired needs both a backend and a device. If either one is missing, the preference
