@@ -79,7 +79,7 @@ public sealed class MappedQ4_KMatrixSource : IReadOnlyMatrixSource
     /// Integer division drops any remainder, so this layout assumes the column count is a multiple
     /// of 256; the block decoder only reads little-endian data, hence the byte-order check.
     /// </summary>
-    public MappedQ4_KMatrixSource(MappedTensorView view) { _view=view??throw new ArgumentNullException(nameof(view)); (RowCount,ColumnCount)=MappedSourceValidation.ValidateMatrix(view,GgmlTensorType.Q4_K); MappedSourceValidation.RequireLittleEndianQuantized(view); _blocksPerRow=ColumnCount/256; _rowByteCount=checked(_blocksPerRow*144); StorageDiagnostics=MappedSourceValidation.Diagnostics(view,false); }
+    public MappedQ4_KMatrixSource(MappedTensorView view) { _view=view??throw new ArgumentNullException(nameof(view)); (RowCount,ColumnCount)=MappedSourceValidation.ValidateMatrix(view,GgmlTensorType.Q4_K); MappedSourceValidation.RequireLittleEndianQuantized(view); _blocksPerRow=ColumnCount/KQuantizedCpuKernels.BlockElementCount; _rowByteCount=checked(_blocksPerRow*KQuantizedCpuKernels.Q4KBlockByteCount); StorageDiagnostics=MappedSourceValidation.Diagnostics(view,false); }
     [Display(Name="Row Count")] public int RowCount { get; }
     [Display(Name="Column Count")] public int ColumnCount { get; }
     [Display(Name="Data Type")] public TensorDataType DataType => TensorDataType.Q4_K;
@@ -88,7 +88,7 @@ public sealed class MappedQ4_KMatrixSource : IReadOnlyMatrixSource
     /// <summary>
     /// Blocks are decoded one at a time into consecutive 256-float windows of the destination.
     /// </summary>
-    public void CopyRowTo(int rowIndex,Span<float> destination) { MappedSourceValidation.ValidateRowAndDestination(rowIndex,RowCount,ColumnCount,destination); ReadOnlySpan<byte> row=_view.GetSpan().Slice(checked(rowIndex*_rowByteCount),_rowByteCount); for(int column=0;column<_blocksPerRow;column++) checked { KQuantizedCpuKernels.DequantizeQ4_K(row.Slice(column*144,144),destination.Slice(column*256,256)); } }
+    public void CopyRowTo(int rowIndex,Span<float> destination) { MappedSourceValidation.ValidateRowAndDestination(rowIndex,RowCount,ColumnCount,destination); ReadOnlySpan<byte> row=_view.GetSpan().Slice(checked(rowIndex*_rowByteCount),_rowByteCount); for(int column=0;column<_blocksPerRow;column++) checked { KQuantizedCpuKernels.DequantizeQ4_K(row.Slice(column*KQuantizedCpuKernels.Q4KBlockByteCount,KQuantizedCpuKernels.Q4KBlockByteCount),destination.Slice(column*KQuantizedCpuKernels.BlockElementCount,KQuantizedCpuKernels.BlockElementCount)); } }
     public void Multiply(ReadOnlySpan<float> vector,Span<float> output) { MappedSourceValidation.ValidateMultiplyBuffers(ColumnCount,RowCount,vector,output); KQuantizedCpuKernels.MatVecQ4_K(_view.GetSpan(),RowCount,ColumnCount,vector,output); }
 }
 
@@ -103,13 +103,13 @@ public sealed class MappedQ6_KMatrixSource : IReadOnlyMatrixSource
     /// As with Q4_K, the per-row block count relies on whole 256-column blocks and little-endian
     /// storage.
     /// </summary>
-    public MappedQ6_KMatrixSource(MappedTensorView view) { _view=view??throw new ArgumentNullException(nameof(view)); (RowCount,ColumnCount)=MappedSourceValidation.ValidateMatrix(view,GgmlTensorType.Q6_K); MappedSourceValidation.RequireLittleEndianQuantized(view); _blocksPerRow=ColumnCount/256; _rowByteCount=checked(_blocksPerRow*210); StorageDiagnostics=MappedSourceValidation.Diagnostics(view,false); }
+    public MappedQ6_KMatrixSource(MappedTensorView view) { _view=view??throw new ArgumentNullException(nameof(view)); (RowCount,ColumnCount)=MappedSourceValidation.ValidateMatrix(view,GgmlTensorType.Q6_K); MappedSourceValidation.RequireLittleEndianQuantized(view); _blocksPerRow=ColumnCount/KQuantizedCpuKernels.BlockElementCount; _rowByteCount=checked(_blocksPerRow*KQuantizedCpuKernels.Q6KBlockByteCount); StorageDiagnostics=MappedSourceValidation.Diagnostics(view,false); }
     [Display(Name="Row Count")] public int RowCount { get; }
     [Display(Name="Column Count")] public int ColumnCount { get; }
     [Display(Name="Data Type")] public TensorDataType DataType => TensorDataType.Q6_K;
     [Display(Name="Storage Type")] public GgmlTensorType StorageType => GgmlTensorType.Q6_K;
     [Display(Name="Storage Diagnostics")] public WeightSourceStorageDiagnostics StorageDiagnostics { get; }
-    public void CopyRowTo(int rowIndex,Span<float> destination) { MappedSourceValidation.ValidateRowAndDestination(rowIndex,RowCount,ColumnCount,destination); ReadOnlySpan<byte> row=_view.GetSpan().Slice(checked(rowIndex*_rowByteCount),_rowByteCount); for(int column=0;column<_blocksPerRow;column++) checked { KQuantizedCpuKernels.DequantizeQ6_K(row.Slice(column*210,210),destination.Slice(column*256,256)); } }
+    public void CopyRowTo(int rowIndex,Span<float> destination) { MappedSourceValidation.ValidateRowAndDestination(rowIndex,RowCount,ColumnCount,destination); ReadOnlySpan<byte> row=_view.GetSpan().Slice(checked(rowIndex*_rowByteCount),_rowByteCount); for(int column=0;column<_blocksPerRow;column++) checked { KQuantizedCpuKernels.DequantizeQ6_K(row.Slice(column*KQuantizedCpuKernels.Q6KBlockByteCount,KQuantizedCpuKernels.Q6KBlockByteCount),destination.Slice(column*KQuantizedCpuKernels.BlockElementCount,KQuantizedCpuKernels.BlockElementCount)); } }
     public void Multiply(ReadOnlySpan<float> vector,Span<float> output) { MappedSourceValidation.ValidateMultiplyBuffers(ColumnCount,RowCount,vector,output); KQuantizedCpuKernels.MatVecQ6_K(_view.GetSpan(),RowCount,ColumnCount,vector,output); }
 }
 
