@@ -26,7 +26,7 @@ public sealed class WindowsValidationPlanService : IWindowsValidationPlanService
             Commands =
             [
                 Command("restore", "Restore", @"dotnet restore .\GaldeVoConnect.slnx", "Restores every project's packages.", "Restore completes with no errors."),
-                Command("build", "Build", @"dotnet build .\GaldeVoConnect.slnx -c Release --no-restore", @"Compiles every project, 001_GaldeVoConnectApp\GaldeVo.Connect.App.csproj among them.", "Build succeeded with 0 errors."),
+                Command("build", "Build", @"dotnet build .\GaldeVoConnect.slnx -c Release --no-restore", @"Compiles every project, .\src\GaldeVo.Connect.App\GaldeVo.Connect.App.csproj among them.", "Build succeeded with 0 errors."),
                 Command("test", "Test", @"dotnet test .\GaldeVoConnect.slnx -c Release --no-build", "Runs every test, Windows-only ones included.", "All tests pass."),
                 Command("format", "Format verify", @"dotnet format .\GaldeVoConnect.slnx --verify-no-changes", "Checks the code style.", "No changes needed.", isRequired: false)
             ],
@@ -38,8 +38,8 @@ public sealed class WindowsValidationPlanService : IWindowsValidationPlanService
             ],
             StaticSearchCommands =
             [
-                @"Get-ChildItem .\*\src -Recurse -Filter *.cs | Select-String -Pattern 'HttpListener|TcpListener'",
-                @"Get-ChildItem .\*\src -Recurse -Filter *.cs | Select-String -Pattern 'Process.Start'"
+                @"Get-ChildItem .\src -Recurse -Filter *.cs | Select-String -Pattern 'HttpListener|TcpListener'",
+                @"Get-ChildItem .\src -Recurse -Filter *.cs | Select-String -Pattern 'Process.Start'"
             ],
             SafetyBoundarySummary = "The plan is shown only; the app runs no command, script or test from it.",
             ExternalBlockerPolicy = "A failure caused outside this repository (SDK, workload, signing certificate) is recorded as an external blocker with its exact output, never marked passed."
