@@ -29,10 +29,21 @@ internal sealed class MemoryPackageFixture : IDisposable
     /// Writes every file a desktop package requires, listed with its size and hash in a closed
     /// manifest; extra entries go into the ZIP without being listed.
     /// </summary>
-    public string WritePackage(string fileName, string profileId, params string[] unlistedEntries)
+    public string WritePackage(string fileName, string profileId, params string[] unlistedEntries) =>
+        WritePackage(fileName, profileId, [], unlistedEntries);
+
+    /// <summary>
+    /// As above, with the files of the given requirements also listed, each with the status, scope
+    /// and media type its requirement declares.
+    /// </summary>
+    public string WritePackage(string fileName, string profileId, IEnumerable<SolveliaMemoryPackageFileRequirement> listed, params string[] unlistedEntries)
     {
         var boundary = Service.GetBoundary();
-        var files = boundary.RequiredForAllGaldeVoDesktopPackageFiles.Where(path => path != ".uai/manifest.solvelia.json").ToDictionary(path => path, path => Encoding.UTF8.GetBytes($"{path} of {profileId}\n"));
+        var files = boundary.RequiredForAllGaldeVoDesktopPackageFiles.Where(path => path != ".uai/manifest.solvelia.json")
+            .Select(path => (Path: path, RequiredStatus: "Required For All GaldeVo Desktop Packages", Scope: "all-galdevo-desktop-packages", MediaType: "text/x-uai"))
+            .Concat(listed.Select(item => (item.Path, item.RequiredStatus, item.Scope, item.MediaType)))
+            .Select(file => (file.Path, file.RequiredStatus, file.Scope, file.MediaType, Content: Encoding.UTF8.GetBytes($"{file.Path} of {profileId}\n")))
+            .ToList();
         var supportBoundary = new JsonObject();
         boundary.RequiredSupportBoundaryDisabledFields.ToList().ForEach(field => supportBoundary[field] = false);
         var manifest = new JsonObject
@@ -42,15 +53,15 @@ internal sealed class MemoryPackageFixture : IDisposable
             ["entrypoints"] = new JsonArray(".uai/persona.uai"), ["integrity"] = new JsonObject { ["inventoryClosed"] = true }, ["supportBoundary"] = supportBoundary,
             ["files"] = new JsonArray(files.Select(file => (JsonNode)new JsonObject
             {
-                ["path"] = file.Key, ["role"] = "memory", ["requiredStatus"] = "Required For All GaldeVo Desktop Packages", ["scope"] = "all-galdevo-desktop-packages",
-                ["mediaType"] = "text/x-uai", ["sizeBytes"] = file.Value.Length, ["sha256"] = Convert.ToHexStringLower(SHA256.HashData(file.Value)),
+                ["path"] = file.Path, ["role"] = "memory", ["requiredStatus"] = file.RequiredStatus, ["scope"] = file.Scope,
+                ["mediaType"] = file.MediaType, ["sizeBytes"] = file.Content.Length, ["sha256"] = Convert.ToHexStringLower(SHA256.HashData(file.Content)),
                 ["reviewState"] = "reviewed", ["source"] = "tests"
             }).ToArray())
         };
         var path = Path.Combine(Service.GetIntakeDirectory(), fileName);
         using var archive = ZipFile.Open(path, ZipArchiveMode.Create);
-        foreach (var (entryPath, content) in files.Append(new(".uai/manifest.solvelia.json", Encoding.UTF8.GetBytes(manifest.ToJsonString())))
-                     .Concat(unlistedEntries.Select(entry => new KeyValuePair<string, byte[]>(entry, [1]))))
+        foreach (var (entryPath, content) in files.Select(file => (file.Path, file.Content)).Append((".uai/manifest.solvelia.json", Encoding.UTF8.GetBytes(manifest.ToJsonString())))
+                     .Concat(unlistedEntries.Select(entry => (entry, new byte[] { 1 }))))
         {
             using var stream = archive.CreateEntry(entryPath).Open();
             stream.Write(content);

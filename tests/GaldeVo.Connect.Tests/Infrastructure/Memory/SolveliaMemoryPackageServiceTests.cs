@@ -1,7 +1,4 @@
 using System.IO.Compression;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json.Nodes;
 using GaldeVo.Connect.Core.Domain;
 using GaldeVo.Connect.Infrastructure.Services;
 
@@ -138,27 +135,7 @@ public sealed class SolveliaMemoryPackageServiceTests
     {
         using var fixture = new MemoryPackageFixture();
         var graph = fixture.Service.GetBoundary().PackageFileRequirements.Single(item => item.Path == ".uai/exports/memory-graph.jsonld");
-        var path = fixture.WritePackage("graph.solvelia", "p1");
-        JsonNode manifest;
-        using (var package = ZipFile.OpenRead(path))
-        {
-            manifest = JsonNode.Parse(package.GetEntry(".uai/manifest.solvelia.json")!.Open())!;
-        }
-
-        manifest["files"]!.AsArray().Add(new JsonObject
-        {
-            ["path"] = graph.Path, ["role"] = "memory", ["requiredStatus"] = graph.RequiredStatus, ["scope"] = graph.Scope, ["mediaType"] = graph.MediaType,
-            ["sizeBytes"] = 2, ["sha256"] = Convert.ToHexStringLower(SHA256.HashData("{}"u8)), ["reviewState"] = "reviewed", ["source"] = "tests"
-        });
-        using (var archive = ZipFile.Open(path, ZipArchiveMode.Update))
-        {
-            archive.GetEntry(".uai/manifest.solvelia.json")!.Delete();
-            foreach (var (entryPath, content) in new[] { (".uai/manifest.solvelia.json", Encoding.UTF8.GetBytes(manifest.ToJsonString())), (graph.Path, "{}"u8.ToArray()) })
-            {
-                using var stream = archive.CreateEntry(entryPath).Open();
-                stream.Write(content);
-            }
-        }
+        fixture.WritePackage("graph.solvelia", "p1", [graph]);
 
         var preview = await fixture.Service.PreviewPackageAsync("graph.solvelia", fixture.Now);
 
