@@ -280,8 +280,8 @@ public sealed record LocalTrustedAutoApprovalPolicy
                 : "Trusted-machine auto approval is active only for selected apps and categories.");
         }
 
-        if (!IdsAccepted(source.TrustedAutoApprovalApprovedCategoryIds, approvedCategoryIds, CategoryCatalog.Select(static category => category.CategoryId))
-            || !ApprovedAppIdsAccepted(source.TrustedAutoApprovalApprovedAppIds, approvedAppIds))
+        if (!IdsAccepted(source.TrustedAutoApprovalApprovedCategoryIds, approvedCategoryIds)
+            || !IdsAccepted(source.TrustedAutoApprovalApprovedAppIds, approvedAppIds))
         {
             findings.Add("Trusted-machine auto approval lists were normalized to known categories and safe executable app identifiers.");
         }
@@ -579,14 +579,7 @@ public sealed record LocalTrustedAutoApprovalPolicy
             .ToArray();
     }
 
-    private static bool IdsAccepted(IEnumerable<string> sourceValues, IEnumerable<string> normalizedValues, IEnumerable<string> knownValues)
-    {
-        var known = knownValues.ToHashSet(StringComparer.Ordinal);
-        return (sourceValues ?? []).All(known.Contains)
-            && (sourceValues ?? []).ToHashSet(StringComparer.Ordinal).SetEquals(normalizedValues);
-    }
-
-    private static bool ApprovedAppIdsAccepted(IEnumerable<string> sourceValues, IEnumerable<string> normalizedValues)
+    private static bool IdsAccepted(IEnumerable<string> sourceValues, IEnumerable<string> normalizedValues)
     {
         return (sourceValues ?? []).ToHashSet(StringComparer.Ordinal).SetEquals(normalizedValues);
     }
