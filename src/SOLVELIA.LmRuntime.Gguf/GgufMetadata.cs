@@ -222,11 +222,12 @@ public static class GgufShardResolver
         // Strips a suffix like -00001-of-00003.gguf. For an unsplit name nothing matches and the
         // prefix keeps the .gguf ending, so only the file itself and names made of its full name
         // plus a shard suffix are picked up.
-        string prefix = Regex.Replace(baseName, @"-\d{5}-of-\d{5}\.gguf$", string.Empty, RegexOptions.IgnoreCase);
+        const string ShardSuffix = @"-\d{5}-of-\d{5}\.gguf$";
+        string prefix = Regex.Replace(baseName, ShardSuffix, string.Empty, RegexOptions.IgnoreCase);
+        Regex shardName = new("^" + Regex.Escape(prefix) + ShardSuffix, RegexOptions.IgnoreCase);
         return file.Directory.EnumerateFiles("*.gguf")
             .Where(candidate => candidate.Name.Equals(baseName, StringComparison.OrdinalIgnoreCase) ||
-                (candidate.Name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) &&
-                 Regex.IsMatch(candidate.Name.Substring(prefix.Length), @"^-\d{5}-of-\d{5}\.gguf$", RegexOptions.IgnoreCase)))
+                shardName.IsMatch(candidate.Name))
             .OrderBy(candidate => candidate.Name, StringComparer.OrdinalIgnoreCase)
             .Select(candidate => candidate.FullName)
             .ToArray();
