@@ -39,6 +39,8 @@ public sealed class ChatTokenizationTests
 
         Assert.Equal("<system>\nhello\n</system>\n<user>\nhello world\n</user>\n", rendered);
         Assert.Empty(report.Mismatches);
+        Assert.Empty(new ChatTemplateConformanceSuite().RenderAndValidate("[{{ messages }}]", [Chat[0], Chat[1], Chat[0]]).Mismatches);
+        Assert.Equal(2, new ChatTemplateConformanceSuite().RenderAndValidate("[]", Chat).Mismatches.Count);
     }
 
     [Fact]
